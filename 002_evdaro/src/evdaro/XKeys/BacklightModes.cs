@@ -1,0 +1,11 @@
+namespace evdaro.XKeys
+{
+    /// <summary>
+    /// Only these two backlight colours can be selected.
+    /// </summary>
+    public enum BacklightModes
+    {
+        Blue,
+        Red
+    }
+}
