@@ -11,16 +11,6 @@ using System.Text;
 namespace WebSocketLibrary
 {
     /// <summary>
-    /// Called from the receive callback thread or the timer-tick caller, inside the state-machine
-    /// lock.
-    /// </summary>
-    public interface IUDPBroadastClient2Owner
-    {
-        void IUBc2OGotDiscoveryResponse(AdapterInfo hAdapterInfo, IPAddress hResponseCamIPAddress, DiscoveryACamera hDiscoveryCamera);
-        void IUBc2ODiscoverTimeOutOccurred(AdapterInfo hAdapterInfo);
-    }
-
-    /// <summary>
     /// Passed back unchanged to the owner with every reply and every timeout.
     /// </summary>
     public struct AdapterInfo

@@ -24,6 +24,10 @@ namespace WebSocketLibrary
 
     public enum Events4Discovery { EV_DiscoveryIsSend, EV_Tick, EV_GotResponse };
 
+    /// <summary>
+    /// Called from the receive callback thread or the timer-tick caller, inside the state-machine
+    /// lock.
+    /// </summary>
     public interface IUDPBroadastClient2Owner
     {
         /// <summary>

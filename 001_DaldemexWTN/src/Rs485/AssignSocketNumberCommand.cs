@@ -38,7 +38,7 @@ namespace Daldemex.WTN.Rs485
 
         public AssignSocketNumberCommand(byte[] cmdData = null) : base(cmdData)
         {
-            Cmd = (byte)CommandId.AssignSocketNumberCmd;
+            Cmd = (byte)CommandId.ASSIGN_SOCKET_NUMBER_COMMAND;
             if (cmdData != null)
             {
                 // When a frame is parsed, the address is rebuilt from the raw frame at its address
@@ -47,7 +47,7 @@ namespace Daldemex.WTN.Rs485
             }
         }
 
-        public AssignSocketNumberCommand(byte addr, string hexCompressedAddress, uint socketNumber) : base(addr, CommandId.AssignSocketNumberCmd)
+        public AssignSocketNumberCommand(byte addr, string hexCompressedAddress, uint socketNumber) : base(addr, CommandId.ASSIGN_SOCKET_NUMBER_COMMAND)
         {
             SocketNumber = socketNumber;
             CompressedExtAddr = new CompressedAddress(hexCompressedAddress);

@@ -38,11 +38,11 @@ namespace Daldemex.WTN.Rs485
 
 		public ExternalSyncCommand(byte[] cmdData = null) : base(cmdData)
 		{
-			Cmd = (byte)CommandId.ExternalSyncCmd;
+			Cmd = (byte)CommandId.EXTSYNC;
 		}
 
 		public ExternalSyncCommand(byte addr, byte channel, Int64 dateTime)
-			: base(addr, CommandId.ExternalSyncCmd)
+			: base(addr, CommandId.EXTSYNC)
 		{
 			Channel = channel;
 			DateTime = dateTime;

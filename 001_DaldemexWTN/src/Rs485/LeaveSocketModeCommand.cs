@@ -49,14 +49,14 @@ namespace Daldemex.WTN.Rs485
 
         public LeaveSocketModeCommand(byte[] cmdData = null) : base(cmdData)
         {
-            Cmd = (byte)CommandId.LeaveSocketModeCmd;
+            Cmd = (byte)CommandId.LEAVESOCKETMODE_COMMAND;
         }
 
         /// <summary>
         /// The rfu argument is a byte, so it fills only the low byte of the 2-byte RFU field and
         /// the high byte is 0.
         /// </summary>
-        public LeaveSocketModeCommand(byte addr, uint deviceCategoryBitMask, byte rfu) : base(addr, CommandId.LeaveSocketModeCmd)
+        public LeaveSocketModeCommand(byte addr, uint deviceCategoryBitMask, byte rfu) : base(addr, CommandId.LEAVESOCKETMODE_COMMAND)
         {
             DeviceCategoryBitMask = deviceCategoryBitMask;
             RFU = rfu;

@@ -18,7 +18,7 @@ namespace Daldemex.WTN.Rs485
         /// The default address 2 is the one the test routines use when they create this without an
         /// argument.
         /// </summary>
-        public OptiLeaveRs485ModeCommand(byte addr = 2) : base(addr, CommandId.LeaveRs485ModeCmd)
+        public OptiLeaveRs485ModeCommand(byte addr = 2) : base(addr, (CommandId)OptiCommandId.LEAVE_RS485_MODE)
         {
         }
     }

@@ -85,7 +85,7 @@ namespace Daldemex.WTN.Rs485 {
 			Thread.Sleep (cmd_wait_time);
 
 			// set rising edge time delay
-			ChannelDelayTimeCommand delayTimeCmd = new ChannelDelayTimeCommand(0, 0, EdgeType.Rising, 0, 100);
+			ChannelDelayTimeCommand delayTimeCmd = new ChannelDelayTimeCommand(0, 0, EdgeType.RisingEdge, 0, 100);
 			stream.Write(switchRs485Bytes, 0, switchRs485Bytes.Length);
 			Thread.Sleep (rs485_wait_time);
 			SendCmd (delayTimeCmd, stream);
@@ -94,7 +94,7 @@ namespace Daldemex.WTN.Rs485 {
 			Thread.Sleep (cmd_wait_time);
 
 			// set falling edge time delay
-			delayTimeCmd = new ChannelDelayTimeCommand(0, 0, EdgeType.Falling, 0, 100);
+			delayTimeCmd = new ChannelDelayTimeCommand(0, 0, EdgeType.FallingEdge, 0, 100);
 			stream.Write(switchRs485Bytes, 0, switchRs485Bytes.Length);
 			Thread.Sleep (rs485_wait_time);
 			SendCmd (delayTimeCmd, stream);
@@ -103,7 +103,7 @@ namespace Daldemex.WTN.Rs485 {
 			Thread.Sleep (cmd_wait_time);
 
 			// set rising edge time delay
-			delayTimeCmd = new ChannelDelayTimeCommand(0, 0, EdgeType.Rising, 1, 200);
+			delayTimeCmd = new ChannelDelayTimeCommand(0, 0, EdgeType.RisingEdge, 1, 200);
 			stream.Write(switchRs485Bytes, 0, switchRs485Bytes.Length);
 			Thread.Sleep (rs485_wait_time);
 			SendCmd (delayTimeCmd, stream);
@@ -112,7 +112,7 @@ namespace Daldemex.WTN.Rs485 {
 			Thread.Sleep (cmd_wait_time);
 
 			// set falling edge time delay
-			delayTimeCmd = new ChannelDelayTimeCommand(0, 0, EdgeType.Falling, 1, 200);
+			delayTimeCmd = new ChannelDelayTimeCommand(0, 0, EdgeType.FallingEdge, 1, 200);
 			stream.Write(switchRs485Bytes, 0, switchRs485Bytes.Length);
 			Thread.Sleep (rs485_wait_time);
 			SendCmd (delayTimeCmd, stream);
@@ -121,7 +121,7 @@ namespace Daldemex.WTN.Rs485 {
 			Thread.Sleep (cmd_wait_time);
 
 			// set rising edge time delay
-			delayTimeCmd = new ChannelDelayTimeCommand(0, 0, EdgeType.Rising, 2, 300);
+			delayTimeCmd = new ChannelDelayTimeCommand(0, 0, EdgeType.RisingEdge, 2, 300);
 			stream.Write(switchRs485Bytes, 0, switchRs485Bytes.Length);
 			Thread.Sleep (rs485_wait_time);
 			SendCmd (delayTimeCmd, stream);
@@ -130,7 +130,7 @@ namespace Daldemex.WTN.Rs485 {
 			Thread.Sleep (cmd_wait_time);
 
 			// set falling edge time delay
-			delayTimeCmd = new ChannelDelayTimeCommand(0, 0, EdgeType.Falling, 2, 300);
+			delayTimeCmd = new ChannelDelayTimeCommand(0, 0, EdgeType.FallingEdge, 2, 300);
 			stream.Write(switchRs485Bytes, 0, switchRs485Bytes.Length);
 			Thread.Sleep (rs485_wait_time);
 			SendCmd (delayTimeCmd, stream);
@@ -241,7 +241,7 @@ namespace Daldemex.WTN.Rs485 {
 
 			// One command object is reused. Changing its channel or edge and resending changes
 			// only those payload fields.
-			ChannelDelayTimeCommand delayTimeCmd = new ChannelDelayTimeCommand (0, 0, EdgeType.Rising, 0, 100);
+			ChannelDelayTimeCommand delayTimeCmd = new ChannelDelayTimeCommand (0, 0, EdgeType.RisingEdge, 0, 100);
 			SwitchAndSend (delayTimeCmd);
 			delayTimeCmd.IsFallingEdge = false;
 			SwitchAndSend (delayTimeCmd);

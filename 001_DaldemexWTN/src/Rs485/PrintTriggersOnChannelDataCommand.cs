@@ -40,10 +40,10 @@ namespace Daldemex.WTN.Rs485
 
 		public PrintTriggersOnChannelDataCommand(byte[] cmdData = null) : base(cmdData)
 		{
-			Cmd = (byte)CommandId.PrintTriggersOnChannelDataCmd;
+			Cmd = (byte)CommandId.PRINT_TRIGGERS_ON_CHANNELDATA_COMMAND;
 		}
 
-		public PrintTriggersOnChannelDataCommand(byte addr) : base(addr, CommandId.PrintTriggersOnChannelDataCmd)
+		public PrintTriggersOnChannelDataCommand(byte addr) : base(addr, CommandId.PRINT_TRIGGERS_ON_CHANNELDATA_COMMAND)
 		{
 		}
 

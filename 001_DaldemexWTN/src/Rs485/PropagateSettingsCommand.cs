@@ -21,13 +21,13 @@ namespace Daldemex.WTN.Rs485
 
         public PropagateSettingsCommand(byte[] cmdData = null) : base(cmdData)
         {
-            Cmd = (byte)CommandId.PropagateSettingsCmd;
+            Cmd = (byte)CommandId.PROPAGATE_SETTINGS;
         }
 
         /// <summary>
         /// The payload keeps whatever the base gives it, since no field is set here.
         /// </summary>
-        public PropagateSettingsCommand(byte addr) : base(addr, CommandId.PropagateSettingsCmd)
+        public PropagateSettingsCommand(byte addr) : base(addr, CommandId.PROPAGATE_SETTINGS)
         {
         }
     }

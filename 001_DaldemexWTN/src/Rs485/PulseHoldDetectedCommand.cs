@@ -61,11 +61,11 @@ namespace Daldemex.WTN.Rs485
 
 		public PulseHoldDetectedCommand(byte[] cmdData = null) : base(cmdData)
 		{
-			Cmd = (byte)CommandId.PulseHoldDetectedCmd;
+			Cmd = (byte)CommandId.PULSE_HOLD_DETECTED;
 		}
 
 		public PulseHoldDetectedCommand(byte addr, byte timingDevice, byte terminalType, byte channel, byte pulseHoldState) : 
-			base(addr, CommandId.PulseHoldDetectedCmd)
+			base(addr, CommandId.PULSE_HOLD_DETECTED)
 		{
 			TimingDevice = timingDevice;
 			TerminalType = terminalType;

@@ -77,11 +77,11 @@ namespace Daldemex.WTN.Rs485
 
 		public RemoteRfUpdateCommand(byte[] cmdData = null) : base(cmdData)
 		{
-			Cmd = (byte) CommandId.RemoteRfUpdateCmd;
+			Cmd = (byte) CommandId.REMOTE_RF_UPDATE;
 		}
 
 		public RemoteRfUpdateCommand(byte addr, byte version, byte partSize, ushort nrOfParts, RemoteRfUpdateState state, SerialBaudrate baudrate) : 
-			base(addr, CommandId.RemoteRfUpdateCmd)
+			base(addr, CommandId.REMOTE_RF_UPDATE)
 		{
 			Version = version;
 			PartSize = partSize;

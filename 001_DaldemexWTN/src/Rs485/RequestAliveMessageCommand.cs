@@ -51,10 +51,10 @@ namespace Daldemex.WTN.Rs485
 
         public RequestAliveMessageCommand(byte[] cmdData = null) : base(cmdData)
         {
-            Cmd = (byte)CommandId.RequestAliveMessageCmd;
+            Cmd = (byte)CommandId.REQUEST_ALIVE_MSG_COMMAND;
         }
 
-        public RequestAliveMessageCommand(byte addr, uint deviceCategoryBitMask, ushort rfu) : base(addr, CommandId.RequestAliveMessageCmd)
+        public RequestAliveMessageCommand(byte addr, uint deviceCategoryBitMask, ushort rfu) : base(addr, CommandId.REQUEST_ALIVE_MSG_COMMAND)
         {
             DeviceCategoryBitMask = deviceCategoryBitMask;
             RFU = rfu;

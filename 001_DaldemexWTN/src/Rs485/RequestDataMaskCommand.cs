@@ -76,10 +76,10 @@ namespace Daldemex.WTN.Rs485
 
 		public RequestDataMaskCommand(byte[] cmdData = null) : base(cmdData)
 		{
-			Cmd = (byte)CommandId.RequestDataMaskCmd;
+			Cmd = (byte)CommandId.REQUESTDATAMASK_COMMAND;
 		}
 
-		public RequestDataMaskCommand(byte addr) : base(addr, CommandId.RequestDataMaskCmd)
+		public RequestDataMaskCommand(byte addr) : base(addr, CommandId.REQUESTDATAMASK_COMMAND)
 		{
 		}
 	}

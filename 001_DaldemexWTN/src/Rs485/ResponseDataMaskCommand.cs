@@ -121,10 +121,10 @@ namespace Daldemex.WTN.Rs485
 
 		public ResponseDataMaskCommand(byte[] cmdData = null) : base(cmdData)
 		{
-			Cmd = (byte)CommandId.ResponseDataMaskCmd;
+			Cmd = (byte)CommandId.RESPONSEDATAMASK_COMMAND;
 		}
 
-		public ResponseDataMaskCommand(byte addr) : base(addr, CommandId.ResponseDataMaskCmd)
+		public ResponseDataMaskCommand(byte addr) : base(addr, CommandId.RESPONSEDATAMASK_COMMAND)
 		{
 		}
 	}

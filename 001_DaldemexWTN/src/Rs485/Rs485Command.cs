@@ -71,6 +71,10 @@ namespace Daldemex.WTN.Rs485
       EXTSYNCSTARTED,
       REMOTE_RF_UPDATE,
       TRIGGER_CHANNEL,
+      /// <summary>
+      /// Stands for a command id that none of the above names.
+      /// </summary>
+      Unknown = 0xFF,
     } ;
 
     public enum OptiCommandId : byte

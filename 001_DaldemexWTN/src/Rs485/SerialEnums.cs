@@ -75,7 +75,11 @@ namespace Daldemex.WTN.Rs485
         TeamC = (byte)'C',
         TeamD = (byte)'D',
         TeamE = (byte)'E',
-        TeamF = (byte)'F'
+        TeamF = (byte)'F',
+        /// <summary>
+        /// No team: the fallback for a team byte that names none of the above.
+        /// </summary>
+        T_OFF = (byte)'0'
     };
 
     [Serializable()]
@@ -91,7 +95,12 @@ namespace Daldemex.WTN.Rs485
         Baud19200 = (byte)'4',
         Baud38400 = (byte)'5',
         Baud57600 = (byte)'6',
-        Baud115200 = (byte)'7'
+        Baud115200 = (byte)'7',
+        /// <summary>
+        /// Bounds of the GAZ baud-rate series, which takes in the rates above.
+        /// </summary>
+        BR_1200 = (byte)'0',
+        BR_1028571 = (byte)'8'
     };
 
     /// <summary>
@@ -103,7 +112,13 @@ namespace Daldemex.WTN.Rs485
         Power10mW = (byte)'1',
         Power25mW = (byte)'2',
         Power50mW = (byte)'3',
-        Power100mW = (byte)'4'
+        Power100mW = (byte)'4',
+        Power3dBm = (byte)'5',
+        Full = (byte)'6',
+        /// <summary>
+        /// Fallback for a power byte that names none of the levels above.
+        /// </summary>
+        P_99_0mW = 99
     };
 
     public enum SynchronizationState : byte
@@ -134,7 +149,15 @@ namespace Daldemex.WTN.Rs485
     public enum EdgeMode : byte
     {
         OneEdgeMode = (byte)'1',
-        TwoEdgesMode = (byte)'2'
+        TwoEdgesMode = (byte)'2',
+        /// <summary>
+        /// The device follows the edge mode set for the whole network.
+        /// </summary>
+        Global = (byte)'0',
+        /// <summary>
+        /// Falling edges only: the fallback for an edge-mode byte that names none of the above.
+        /// </summary>
+        FALLING = (byte)'F'
     };
 
     /// <summary>

@@ -61,11 +61,11 @@ namespace Daldemex.WTN.Rs485
 
 		public SetPulseHoldCommand(byte[] cmdData = null) : base(cmdData)
 		{
-			Cmd = (byte)CommandId.SetPulseHoldCmd;
+			Cmd = (byte)CommandId.PULSE_HOLD;
 		}
 
 		public SetPulseHoldCommand(byte addr, byte timingChannel, SignalDir signal, ushort threshold) : 
-			base(addr, CommandId.SetPulseHoldCmd)
+			base(addr, CommandId.PULSE_HOLD)
 		{
 			TimingChannel = timingChannel;
 			Signal = signal;

@@ -46,11 +46,11 @@ namespace Daldemex.WTN.Rs485
 
 		public StartExternalSyncCommand(byte[] cmdData = null) : base(cmdData)
 		{
-			Cmd = (byte)CommandId.StartExternalSyncCmd;
+			Cmd = (byte)CommandId.STARTEXTSYNC;
 		}
 
 		public StartExternalSyncCommand(byte addr, byte channel, byte timeout, Int64 dateTime)
-			: base(addr, CommandId.StartExternalSyncCmd)
+			: base(addr, CommandId.STARTEXTSYNC)
 		{
 			Channel = channel;
 			Timeout = timeout;

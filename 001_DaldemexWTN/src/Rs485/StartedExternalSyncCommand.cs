@@ -28,11 +28,11 @@ namespace Daldemex.WTN.Rs485
 
 		public StartedExternalSyncCommand(byte[] cmdData = null) : base(cmdData)
 		{
-			Cmd = (byte)CommandId.StartedExternalSyncCmd;
+			Cmd = (byte)CommandId.EXTSYNCSTARTED;
 		}
 
 		public StartedExternalSyncCommand(byte addr, byte channel)
-			: base(addr, CommandId.StartedExternalSyncCmd)
+			: base(addr, CommandId.EXTSYNCSTARTED)
 		{
 			Channel = channel;
 		}

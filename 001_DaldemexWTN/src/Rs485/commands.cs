@@ -435,7 +435,7 @@ namespace Daldemex.WTN.Rs485
             }
             // This is set after the length check, so an invalid frame throws before Cmd is
             // assigned. A response subclass then overwrites it with its own identifier.
-            Cmd = (byte)CommandId.BasicStateCommand;
+            Cmd = (byte)CommandId.BASIC_STATE;
         }
 
         /// <summary>
@@ -462,7 +462,7 @@ namespace Daldemex.WTN.Rs485
             Rs232Baudrate = rs232Baudrate;
         }
         public BasicStateCommand(byte addr, byte nrOfConnectedWtns, byte nrOfWtnsInTeam, byte nrOfWtnsInOtherTeams, byte[] eventsOccurred, SynchronizationState synchronized, EdgeMode edgeMode, OnOff pcUpdate, OnOff rfUpdateOngoing, byte lqi, byte rssi, Team team, RadioChannel radioChannel, RFPower rfPower, Baudrate gazBaudrate, Baudrate rs232Baudrate)
-            : this(CommandId.BasicStateCommand, addr, nrOfConnectedWtns, nrOfWtnsInTeam, nrOfWtnsInOtherTeams, eventsOccurred, synchronized, edgeMode, pcUpdate, rfUpdateOngoing, lqi, rssi, team, radioChannel, rfPower, gazBaudrate, rs232Baudrate)
+            : this(CommandId.BASIC_STATE, addr, nrOfConnectedWtns, nrOfWtnsInTeam, nrOfWtnsInOtherTeams, eventsOccurred, synchronized, edgeMode, pcUpdate, rfUpdateOngoing, lqi, rssi, team, radioChannel, rfPower, gazBaudrate, rs232Baudrate)
         {
         }
 
@@ -543,7 +543,7 @@ namespace Daldemex.WTN.Rs485
         public GazBaudrateCommand(byte[] cmdData = null)
             : base(cmdData)
         {
-            Cmd = (byte)CommandId.GazBaudrateCommand;
+            Cmd = (byte)CommandId.GAZ_BAUD_RATE;
         }
 
         /// <summary>
@@ -553,7 +553,7 @@ namespace Daldemex.WTN.Rs485
         /// <param name="baudrate"></param>
         /// <param name="allowInvalidValues"></param>
         public GazBaudrateCommand(byte addr, Baudrate baudrate, bool allowInvalidValues = false)
-            : base(addr, CommandId.GazBaudrateCommand)
+            : base(addr, CommandId.GAZ_BAUD_RATE)
         {
             // AllowInvalidValues has to be set before Baudrate, because the Baudrate setter reads
             // it to decide whether to throw.
@@ -601,7 +601,7 @@ namespace Daldemex.WTN.Rs485
         public EdgeModeCommand(byte[] cmdData = null)
             : base(cmdData)
         {
-            Cmd = (byte)CommandId.EdgeModeCommand;
+            Cmd = (byte)CommandId.EDGE_MODE;
         }
 
         /// <summary>
@@ -610,7 +610,7 @@ namespace Daldemex.WTN.Rs485
         /// <param name="addr"></param>
         /// <param name="mode"></param>
         public EdgeModeCommand(byte addr, EdgeMode mode)
-            : base(addr, CommandId.EdgeModeCommand)
+            : base(addr, CommandId.EDGE_MODE)
         {
             EdgeMode = mode;
         }
@@ -673,7 +673,7 @@ namespace Daldemex.WTN.Rs485
         {
             // The class is named EventMask, but the identifier is EventFlagConfigCommand. Keep
             // this identifier, since the receiving side matches on it.
-            Cmd = (byte)CommandId.EventFlagConfigCommand;
+            Cmd = (byte)CommandId.EVENT_MASK;
         }
 
         /// <summary>
@@ -684,7 +684,7 @@ namespace Daldemex.WTN.Rs485
         /// <param name="events1"></param>
         /// <param name="events2"></param>
         public EventMaskCommand(byte addr, UInt16 interval, EventMask1 events1, EventMask2 events2)
-            : base(addr, CommandId.EventFlagConfigCommand)
+            : base(addr, CommandId.EVENT_MASK)
         {
             Interval = interval;
             Events1 = events1;
@@ -739,11 +739,11 @@ namespace Daldemex.WTN.Rs485
             }
             // This overrides the BasicStateCommand identifier that the base constructor assigned
             // just before.
-            Cmd = (byte)CommandId.BasicStateCommandResponse;
+            Cmd = (byte)CommandId.REQUEST_BASIC_STATE_RSP;
         }
 
         public BasicStateCommandResponse(byte addr, byte nrOfConnectedWtns, byte nrOfWtnsInTeam, byte nrOfWtnsInOtherTeams, byte[] eventsOccurred, SynchronizationState synchronized, EdgeMode edgeMode, OnOff pcUpdate, OnOff rfUpdateOngoing, byte lqi, byte rssi, Team team, RadioChannel radioChannel, RFPower rfPower, Baudrate gazBaudrate, Baudrate rs232Baudrate)
-            : base(CommandId.BasicStateCommandResponse, addr, nrOfConnectedWtns, nrOfWtnsInTeam, nrOfWtnsInOtherTeams, eventsOccurred, synchronized, edgeMode, pcUpdate, rfUpdateOngoing, lqi, rssi, team, radioChannel, rfPower, gazBaudrate, rs232Baudrate)
+            : base(CommandId.REQUEST_BASIC_STATE_RSP, addr, nrOfConnectedWtns, nrOfWtnsInTeam, nrOfWtnsInOtherTeams, eventsOccurred, synchronized, edgeMode, pcUpdate, rfUpdateOngoing, lqi, rssi, team, radioChannel, rfPower, gazBaudrate, rs232Baudrate)
         {
         }
     }
@@ -794,11 +794,11 @@ namespace Daldemex.WTN.Rs485
         public ForwardCommands(byte[] cmdData = null)
             : base(cmdData)
         {
-            Cmd = (byte)CommandId.ForwardCommands;
+            Cmd = (byte)CommandId.FORWARD_COMMANDS;
         }
 
         public ForwardCommands(byte addr, byte endpoint, byte cid, bool enable)
-            : base(addr, CommandId.ForwardCommands)
+            : base(addr, CommandId.FORWARD_COMMANDS)
         {
             Endpoint = endpoint;
             Cid = cid;
@@ -908,7 +908,7 @@ namespace Daldemex.WTN.Rs485
         public ForwardedCommand(byte[] cmdData = null)
             : base(cmdData)
         {
-            Cmd = (byte)CommandId.ForwardedCommand;
+            Cmd = (byte)CommandId.FORWARDED_COMMAND;
         }
 
         /// <summary>
@@ -1022,7 +1022,7 @@ namespace Daldemex.WTN.Rs485
         public DeadTimeTriggerCommand(byte[] cmdData = null)
             : base(cmdData)
         {
-            Cmd = (byte)CommandId.DeadTimeTriggerCommand;
+            Cmd = (byte)CommandId.RS485_CMD_DEADTIMETRIGGER;
         }
 
         /// <summary>
@@ -1035,7 +1035,7 @@ namespace Daldemex.WTN.Rs485
         /// <param name="timingChannel"></param>
         /// <param name="delay"></param>
         public DeadTimeTriggerCommand(byte addr, byte terminal, bool isFallingEdge, bool isValid, byte timingChannel, Int32 delay)
-            : base(addr, CommandId.DeadTimeTriggerCommand)
+            : base(addr, CommandId.RS485_CMD_DEADTIMETRIGGER)
         {
             Terminal = terminal;
             IsFallingEdge = isFallingEdge;
@@ -1103,11 +1103,11 @@ namespace Daldemex.WTN.Rs485
         public TriggerChannel(byte[] cmdData = null)
             : base(cmdData)
         {
-            Cmd = (byte)CommandId.TriggerChannelCommand;
+            Cmd = (byte)CommandId.TRIGGER_CHANNEL;
         }
 
         public TriggerChannel(byte addr, byte channel, byte delay)
-            : base(addr, CommandId.TriggerChannelCommand)
+            : base(addr, CommandId.TRIGGER_CHANNEL)
         {
             // The Channel setter masks with 0x2F, so some channel numbers are altered silently, as
             // noted above.
@@ -1212,7 +1212,7 @@ namespace Daldemex.WTN.Rs485
         public DelayedTimeCommand(byte[] cmdData = null)
             : base(cmdData)
         {
-            Cmd = (byte)CommandId.DelayedTimeCommand;
+            Cmd = (byte)CommandId.DELAYED_TIME;
         }
 
         /// <summary>
@@ -1225,7 +1225,7 @@ namespace Daldemex.WTN.Rs485
         /// <param name="timingChannel"></param>
         /// <param name="delay"></param>
         public DelayedTimeCommand(byte addr, byte terminal, bool isFallingEdge, bool isValid, byte timingChannel, Int32 delay)
-            : base(addr, CommandId.DelayedTimeCommand)
+            : base(addr, CommandId.DELAYED_TIME)
         {
             Terminal = terminal;
             IsFallingEdge = isFallingEdge;
@@ -1314,7 +1314,7 @@ namespace Daldemex.WTN.Rs485
         public ChannelDelayTimeCommand(byte[] cmdData = null)
             : base(cmdData)
         {
-            Cmd = (byte)CommandId.ChannelDelayTimeCommand;
+            Cmd = (byte)CommandId.CHANNEL_DELAY_TIME;
         }
 
         /// <summary>
@@ -1326,7 +1326,7 @@ namespace Daldemex.WTN.Rs485
         /// <param name="channel"></param>
         /// <param name="delay"></param>
         public ChannelDelayTimeCommand(byte addr, byte terminal, EdgeType edge, byte channel, Int32 delay)
-            : base(addr, CommandId.ChannelDelayTimeCommand)
+            : base(addr, CommandId.CHANNEL_DELAY_TIME)
         {
             Terminal = terminal;
             // Only FallingEdge clears bit 0x80. Any other EdgeType is stored as rising.

@@ -118,10 +118,9 @@ namespace Daldemex.WTN.Serial
             bool resend = true;
             while (_rs485Comm.IsRunning && (resend && (counter < numOfResends)))
             {
-                Send(command);
-                // Set after Send, so a reply arriving before this line is not recognised as the
-                // response.
+                // Set before Send, so that a reply arriving at once is recognised as the response.
                 _reqPacket = command;
+                Send(command);
                 resend = false;
                 if (!_syncCommandsSem.WaitOne(timeout))
                 {

@@ -63,7 +63,7 @@ namespace Daldemex.WTN.Serial
                     }
                     switch (data[i])
                     {
-                        case Rs485Command.Rs485PackageStart: //handle SOH (Start of Header)
+                        case Daldemex.WTN.Slip.DaldemexSLIPer.SOH: //handle SOH (Start of Header)
                         {
                             _receiveBufferOffset = 0;
                             _receiveBuffer[_receiveBufferOffset++] = data[i];
@@ -71,7 +71,7 @@ namespace Daldemex.WTN.Serial
                         }
                         // The buffered bytes include SOH and EOT. DaldemexSLIPer.Unslip needs that
                         // trailing EOT to accept the frame.
-                        case Rs485Command.Rs485PackageEnd: //SJS-BOK end of transmission
+                        case Daldemex.WTN.Slip.DaldemexSLIPer.EOT: //SJS-BOK end of transmission
                         {
                             _receiveBuffer[_receiveBufferOffset++] = data[i];
                             SerialPacket packet = null;
