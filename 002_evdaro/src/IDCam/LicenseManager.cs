@@ -658,7 +658,7 @@ namespace IDCam
                 }
             }
 
-            ApplicationVersionInfo = string.Join(Environment.NewLine, info);
+            ApplicationVersionInfo = string.Join(System.Environment.NewLine, info);
 
             if (previousMode != ApplicationMode)
             {

@@ -14,7 +14,6 @@ using evdaro.Logging;
 using System.Windows;
 using evdaro.UI;
 using evdaro.Competition.Samplers;
-using evdaro.Math;
 using PelraVik.OptiC3.Analysis;
 using System.Runtime.CompilerServices;
 

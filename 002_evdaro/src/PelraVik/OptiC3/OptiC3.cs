@@ -159,7 +159,7 @@ namespace PelraVik.OptiC3
 		}
 
 
-		private Stopwatch _sw = new Stopwatch();
+		private System.Diagnostics.Stopwatch _sw = new System.Diagnostics.Stopwatch();
 
 		void ThreadWork()
 		{

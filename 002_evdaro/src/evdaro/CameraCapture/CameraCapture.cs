@@ -249,7 +249,7 @@ namespace evdaro.CameraCapture
         public int FramesReceived = 0;
         public int Framerate = 0;
         int framesInLastSecond = 0;
-        Stopwatch watch = new Stopwatch();
+        System.Diagnostics.Stopwatch watch = new System.Diagnostics.Stopwatch();
 
         MotionDetector motionDetector = new MotionDetector(new SimpleBackgroundModelingDetector());
 
