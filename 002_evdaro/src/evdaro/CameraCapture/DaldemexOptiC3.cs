@@ -33,7 +33,7 @@ namespace evdaro.CameraCapture
 
         DateTime lastImageUpdate = DateTime.MinValue;
 
-        public DaldemexOptiC3Camera(ISynchronizeInvoke dispatcher, DaldemexOptiC3CameraSettings settings, Logging log) : base(dispatcher, settings)
+        public DaldemexOptiC3Camera(ISynchronizeInvoke dispatcher, DaldemexOptiC3CameraSettings settings, evdaro.Logging.Logging log) : base(dispatcher, settings)
         {
             this.Settings = settings;
             
