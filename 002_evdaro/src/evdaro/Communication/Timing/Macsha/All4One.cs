@@ -64,17 +64,17 @@ namespace evdaro.Communication.Timing.Macsha
 
         internal static void OnTimingOnOnPortConnectionStateChanged(
             Timing timing, 
-            CommunicationInterfaces.PortConnectionStateChangedEventArgs args)
+            PortConnectionStateChangedEventArgs args)
         {
             switch (args.ConnectionState)
             {
-                case CommunicationInterfaces.PortConnectionState.Connected:
+                case enumConnectionState.Connected:
                     // An info request is sent on each new connection; attempts and disconnects
                     // need no action.
                     timing.SendEncapsulated("<info-request>");
                     break;
-                case CommunicationInterfaces.PortConnectionState.ConnectionAttempt:
-                case CommunicationInterfaces.PortConnectionState.Disconnected:
+                case enumConnectionState.Connecting:
+                case enumConnectionState.Disconnected:
                     break;
             }
         }

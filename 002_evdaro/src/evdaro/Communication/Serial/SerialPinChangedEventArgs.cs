@@ -1,0 +1,15 @@
+// evdaro.Communication.Serial.SerialPinChangedEventArgs: a handshake pin of a serial port changed its level.
+using System;
+
+namespace evdaro.Communication.Serial
+{
+	public class SerialPinChangedEventArgs : EventArgs
+	{
+		public SerialPins Pin { get; set; }
+
+		/// <summary>
+		/// The level after the change: true when the pin is now set.
+		/// </summary>
+		public bool IsSet { get; set; }
+	}
+}

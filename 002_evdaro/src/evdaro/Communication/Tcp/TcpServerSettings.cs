@@ -1,0 +1,18 @@
+// TcpServerSettings: the port a TCP server layer listens on (all network interfaces).
+using System;
+using System.ComponentModel;
+
+namespace evdaro.Communication.Tcp
+{
+	[Serializable]
+	[TypeConverter(typeof(ExpandableObjectConverter))]
+	public class TcpServerSettings
+	{
+		public int ListeningPort { get; set; }
+
+		public override string ToString()
+		{
+			return ":" + ListeningPort;
+		}
+	}
+}

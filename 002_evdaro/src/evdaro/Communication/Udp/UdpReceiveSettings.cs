@@ -1,0 +1,23 @@
+// UdpReceiveSettings: the port a UDP receiver layer listens on (all network interfaces).
+using System;
+using System.ComponentModel;
+
+namespace evdaro.Communication.Udp
+{
+	[Serializable]
+	[TypeConverter(typeof(ExpandableObjectConverter))]
+	public class UdpReceiveSettings
+	{
+		public int ListeningPort { get; set; }
+
+		/// <summary>
+		/// Lets other sockets on this computer bind the same port, so several programs can receive its broadcasts.
+		/// </summary>
+		public bool ReuseAddress { get; set; }
+
+		public override string ToString()
+		{
+			return ":" + ListeningPort;
+		}
+	}
+}
