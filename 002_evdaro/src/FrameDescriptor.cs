@@ -14,10 +14,10 @@ internal class FrameDescriptor
     public FrameFormat Format { get; }
 
     /// <summary>
-    /// A zero size or FrameFormat.None marks the descriptor as not yet set, like the one
+    /// A zero size or FrameFormat.Unknown marks the descriptor as not yet set, like the one
     /// H264Decoder starts with.
     /// </summary>
-    public bool IsValid => Width != 0 && Height != 0 && Format != FrameFormat.None;
+    public bool IsValid => Width != 0 && Height != 0 && Format != FrameFormat.Unknown;
 
     protected bool ValuesEqual(FrameDescriptor other)
     {

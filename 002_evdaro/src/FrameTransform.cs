@@ -124,10 +124,10 @@ internal class FrameTransform
     {
         switch (scaleQuality)
         {
-            case ScalingQuality.Auto: return ScalerFlags.BicubicLin;
-            case ScalingQuality.Bilinear: return ScalerFlags.BiLinear;
-            case ScalingQuality.FastBilinear: return ScalerFlags.FastBiLinear;
-            case ScalingQuality.Bicubic: return ScalerFlags.BiCubic;
+            case ScalingQuality.Nearest: return ScalerFlags.Nearest;
+            case ScalingQuality.Bilinear: return ScalerFlags.Bilinear;
+            case ScalingQuality.FastBilinear: return ScalerFlags.Bilinear;
+            case ScalingQuality.Bicubic: return ScalerFlags.Bicubic;
             default:
                 throw new ArgumentOutOfRangeException(nameof(scaleQuality));
         }
@@ -138,9 +138,9 @@ internal class FrameTransform
         switch (targetPixelFormat)
         {
             case PixelFormat.Bgra32: return FrameFormat.Bgra;
-            // Bgr8 is produced as single-channel gray, one byte per pixel, matching the 8 bits in
+            // Grayscale is produced as single-channel gray, one byte per pixel, matching the 8 bits in
             // GetBitsPerPixel.
-            case PixelFormat.Bgr8: return FrameFormat.Gray8;
+            case PixelFormat.Grayscale: return FrameFormat.Gray8;
             case PixelFormat.Bgr24: return FrameFormat.Bgr24;
             default:
                 throw new ArgumentOutOfRangeException(nameof(targetPixelFormat));

@@ -14,7 +14,7 @@ internal class H264Decoder
     /// <summary>
     /// Starts invalid, so the first successfully decoded frame always replaces it.
     /// </summary>
-    internal FrameDescriptor MunicTransformedFrame = new FrameDescriptor(0, 0, FrameFormat.None);
+    internal FrameDescriptor MunicTransformedFrame = new FrameDescriptor(0, 0, FrameFormat.Unknown);
 
     private readonly Dictionary<TransformParameters, FrameTransform> _imageTransforms =
         new Dictionary<TransformParameters, FrameTransform>();

@@ -19,7 +19,7 @@ internal static class PixelFormatHelpers
     {
         switch (pixelFormat)
         {
-            case PixelFormat.Bgr8:
+            case PixelFormat.Grayscale:
                 return 8;
             case PixelFormat.Bgr24:
                 return 24;

@@ -8,6 +8,7 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using evdaro.CameraCapture.Localization;
+using Vapix;
 
 namespace evdaro.CameraCapture
 {
@@ -55,6 +56,7 @@ namespace evdaro.CameraCapture
             Connected,
             Connecting,
             Disconnected,
+            Initial,
         }
 
         public ConnectionStateChangedEventArgs.ConnectionStates ConnectionState { get; set; }
@@ -549,9 +551,8 @@ namespace evdaro.CameraCapture
 
         private void ApplyCameraProperty(string key,string value)
         {
-            // Builds the list-action URL, not the update-action URL, with the key and value
-            // unescaped.
-            string url = CreateQueryUrl("ImageSource.I0." + key + "="+value);
+            // The key and value go unescaped into the update-action URL.
+            string url = CreateSetStuffUrl("ImageSource.I0." + key + "="+value);
 
             HttpWebResponse resp = CreateHttpWebRequest(url).GetResponse() as HttpWebResponse;
             if (resp.StatusCode != HttpStatusCode.OK)

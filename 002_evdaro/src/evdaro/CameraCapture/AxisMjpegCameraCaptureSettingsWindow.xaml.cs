@@ -53,7 +53,7 @@ namespace evdaro.CameraCapture
             // opens and the user can retry with the read button.
             try
             {
-                Camera.ReadImageSettingsValues();
+                Camera.QueryDefaultSettings();
             }
             catch (Exception e)
             {
@@ -71,7 +71,7 @@ namespace evdaro.CameraCapture
         {
             // Unlike reading, applying the values has no error handling, so any exception from the
             // camera propagates out of the click handler.
-            Camera.ApplyImageSettingsValues();
+            Camera.ApplyWhiteBalance();
         }
 
     }

@@ -179,7 +179,7 @@ namespace evdaro.CameraCapture
         /// <summary>
         /// Static, so decoders are shared by all instances and keyed only by codec.
         /// </summary>
-        private static readonly Dictionary<CodecID, DecodersPool> _decodersPool = new Dictionary<CodecID, DecodersPool>();
+        private static readonly Dictionary<VideoCodec, H264Decoder> _decodersPool = new Dictionary<VideoCodec, H264Decoder>();
 
         /// <summary>
         /// Allocated once and replaced only when the stream resolution changes; kept for the life
@@ -198,7 +198,7 @@ namespace evdaro.CameraCapture
                 return;
 
             // Picks the decoder by frame type; other frame types throw here.
-            DecodersPool pool = GetDecodersPool(rawVideoFrame);
+            H264Decoder pool = GetDecodersPool(rawVideoFrame);
 
             IDecodedVideoFrame decodedVideoFrame = pool.DecodeFrame(rawVideoFrame);
 
@@ -208,17 +208,17 @@ namespace evdaro.CameraCapture
 
             // Stride for 24-bit rows must match the bitmap's locked stride, since the decoder
             // writes straight into Scan0.
-            int stride = ImageUtils.GetStride(pool.Resolution.Width, H264Decoding.PixelFormat.Bgr24);
+            int stride = PixelFormatHelpers.GetStride(pool.MunicTransformedFrame.Width, H264Decoding.PixelFormat.Bgr24);
 
             // Single allocation, reused on every frame.
-            if (_converted == null || _converted.Width != pool.Resolution.Width || _converted.Height != pool.Resolution.Height)
+            if (_converted == null || _converted.Width != pool.MunicTransformedFrame.Width || _converted.Height != pool.MunicTransformedFrame.Height)
             {
-                _converted = new Bitmap(pool.Resolution.Width, pool.Resolution.Height, System.Drawing.Imaging.PixelFormat.Format24bppRgb);
+                _converted = new Bitmap(pool.MunicTransformedFrame.Width, pool.MunicTransformedFrame.Height, System.Drawing.Imaging.PixelFormat.Format24bppRgb);
             }
 
             var transformParameters = new TransformParameters(
                 System.Drawing.RectangleF.Empty,
-                new System.Drawing.Size(pool.Resolution.Width, pool.Resolution.Height),
+                new System.Drawing.Size(pool.MunicTransformedFrame.Width, pool.MunicTransformedFrame.Height),
                 ScalingPolicy.Stretch,
                 H264Decoding.PixelFormat.Bgr24,
                 ScalingQuality.Bicubic
@@ -286,28 +286,28 @@ namespace evdaro.CameraCapture
             }
         }
 
-        private DecodersPool GetDecodersPool(RawVideoFrame rawVideoFrame)
+        private H264Decoder GetDecodersPool(RawVideoFrame rawVideoFrame)
         {
-            CodecID codecId = GetCodecId(rawVideoFrame);
+            VideoCodec codecId = GetCodecId(rawVideoFrame);
 
-            DecodersPool pool;
+            H264Decoder pool;
 
             if (!_decodersPool.TryGetValue(codecId, out pool))
             {
-                pool = DecodersPool.FromCodecId(codecId);
+                pool = H264Decoder.Open(codecId);
                 _decodersPool.Add(codecId, pool);
             }
 
             return pool;
         }
 
-        private CodecID GetCodecId(RawVideoFrame rawVideoFrame)
+        private VideoCodec GetCodecId(RawVideoFrame rawVideoFrame)
         {
             if (rawVideoFrame is RawJpegFrame)
-                return CodecID.Jpeg;
+                return VideoCodec.Primary;
 
             if (rawVideoFrame is RawH264Frame)
-                return CodecID.H264;
+                return VideoCodec.Secondary;
 
             // Only JPEG and H.264 frames are supported.
             throw new ArgumentOutOfRangeException(nameof(rawVideoFrame));
