@@ -68,7 +68,7 @@ internal class TimingDataHandler
                 e.Channel = passing.InputType.ToString();
                 e.Time = passing.Time;
 
-                timing.TimingEvents.OnPassingReceived(e);
+                timing.TimingEvents.OnPassing(e);
             }
             catch (Exception)
             {

@@ -46,3 +46,4 @@ namespace evdaro.Communication.Timing
         Flanke
     }
 }
+namespace evdaro.Shared.General { }

@@ -31,7 +31,7 @@ namespace evdaro.Communication.Timing
                 // received data. The device is checked on each change, so the check follows later
                 // changes to the settings.
                 if (TimingSettings.Device == Devices.evdaro_SerialHandshake)
-                    SerialHandshake.Produce(TimingEvents, e);
+                    SerialHandshake.ParsePinChange(TimingEvents, e);
             };
         }
 
@@ -45,7 +45,7 @@ namespace evdaro.Communication.Timing
             SerialPinChanged += (sender, e) =>
             {
                 if (TimingSettings.Device == Devices.evdaro_SerialHandshake)
-                    SerialHandshake.Produce(TimingEvents, e);
+                    SerialHandshake.ParsePinChange(TimingEvents, e);
             };
         }
 
@@ -66,7 +66,7 @@ namespace evdaro.Communication.Timing
                     case Devices.TagHeuer_ChronelecDecoder:
                         // The Chronelec decoder receives both raw bytes here and lines in the line
                         // handler, so its input arrives by two routes.
-                        ChronelecDecoder.ParseBytes(this, e.Bytes);
+                        TimingDataHandler.ProcessBytes(this, e.Bytes);
                         break;
                 }
             }
@@ -85,7 +85,7 @@ namespace evdaro.Communication.Timing
             // All4One is told about connection state changes before the base class raises its own
             // notification.
             if (TimingSettings.Device == Devices.Macsha_All4One)
-                All4One.PortConnectionStateChanged(this, e);
+                All4One.OnTimingOnOnPortConnectionStateChanged(this, e);
             
             // The base call comes last, so base subscribers see the state after All4One has
             // reacted to it.
@@ -177,25 +177,25 @@ namespace evdaro.Communication.Timing
                         Cp540.ParseLine(TimingEvents, line);
                         break;
                     case Devices.TagHeuer_ChronelecDecoder:
-                        ChronelecDecoder.ParseLine(this, line);
+                        TimingDataHandler.ProcessLine(this, line);
                         break;
                     case Devices.evdaro_TransponderManager:
                         TransponderManager.ParseLine(TimingEvents, line);
                         break;
                     case Devices.MyLaps_Orbits:
-                        Orbits.ParseLine(TimingEvents, line);
+                        FixedWidthPassingParser.ParseLine(TimingEvents, line);
                         break;
                     case Devices.RaceResult_RaceResultSystem:
-                        RaceResultSystem.Produce(this, line);
+                        RaceResultSystem.ParseRaceResultLine(this, line);
                         break;
                     case Devices.MyLaps_ToolkitTcpIpExporter:
                         ToolkitTcpIpExporter.ParseLine(this, line);
                         break;
                     case Devices.DigitechTiming_Master:
-                        Master.Produce(this, line);
+                        Master.ParseLine(this, line);
                         break;
                     case Devices.Macsha_All4One:
-                        All4One.Produce(this, line);
+                        All4One.ParseLine(this, line);
                         break;
                     case Devices.Matrix_Powertag:
                         Powertag.Produce(this, line);

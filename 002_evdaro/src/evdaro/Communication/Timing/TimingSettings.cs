@@ -111,10 +111,10 @@ namespace evdaro.Communication.Timing
         case Devices.Daldemex_Ted2:
         case Devices.Daldemex_Asc3:
           // All these Daldemex devices, and the serial handshake device, share one default set.
-          defaultSettings = SharedObjects.DefaultTimingSettings;
+          defaultSettings = Daldemex.Tdc8000Settings.DefaultTimingSettings;
           break;
         case Devices.Daldemex_S3:
-          defaultSettings = SharedObjects.DefaultS3TimingSettings;
+          defaultSettings = Daldemex.Tdc8000Settings.DefaultS3TimingSettings;
           break;
         case Devices.evdaro_TransponderManager:
           defaultSettings = Evdaro.TransponderManager.DefaultTimingSettings;
@@ -132,7 +132,7 @@ namespace evdaro.Communication.Timing
           defaultSettings = MyLaps.P3Protocol.DefaultTimingSettings;
           break;
         case Devices.TagHeuer_ChronelecDecoder:
-          defaultSettings = TagHeuer.Chronelec.DefaultTimingSettings;
+          defaultSettings = TimingDataHandler.DefaultTimingSettings;
           break;
         case Devices.MyLaps_ToolkitTcpIpExporter:
           defaultSettings = MyLaps.ToolkitTcpIpExporter.DefaultTimingSettings;

@@ -340,7 +340,54 @@ namespace evdaro.Communication.Timing
            else
               heartbeat((object)this, args);
         }
+
+        public event BibTimeEventHandler BibFinished_2, BibFinished_3, BibFinished_4, Channel_2_Start, Channel_2_Finish, X1, Xn, H2, SonderKanal2, Manually, Disturbance, Intermediate, IntermediateReceived, Runtime;
+        public event BibTimeNumberEventHandler BibFinishedWithTimeNumber;
+
+        internal void OnBibFinished_2(int bib, Time time) => RaiseBibTime(BibFinished_2, bib, time);
+        internal void OnBibFinished_3(int bib, Time time) => RaiseBibTime(BibFinished_3, bib, time);
+        internal void OnBibFinished_4(int bib, Time time) => RaiseBibTime(BibFinished_4, bib, time);
+        internal void OnChannel_2_Start(int bib, Time time) => RaiseBibTime(Channel_2_Start, bib, time);
+        internal void OnChannel_2_Finish(int bib, Time time) => RaiseBibTime(Channel_2_Finish, bib, time);
+        internal void OnX1(int bib, Time time) => RaiseBibTime(X1, bib, time);
+        internal void OnXn(int bib, Time time) => RaiseBibTime(Xn, bib, time);
+        internal void OnH2(int bib, Time time) => RaiseBibTime(H2, bib, time);
+        internal void OnSonderKanal2(int bib, Time time) => RaiseBibTime(SonderKanal2, bib, time);
+        internal void OnManually(int bib, Time time) => RaiseBibTime(Manually, bib, time);
+        internal void OnDisturbance(int bib, Time time) => RaiseBibTime(Disturbance, bib, time);
+        internal void OnIntermediate(int bib, Time time) => RaiseBibTime(Intermediate, bib, time);
+        internal void OnIntermediateReceived(int bib, Time time) => RaiseBibTime(IntermediateReceived, bib, time);
+        internal void OnRuntime(int bib, Time time) => RaiseBibTime(Runtime, bib, time);
+
+        internal void OnBibFinishedWithTimeNumber(int bib, int timeNumber, Time time)
+        {
+            BibTimeNumberEventHandler handler = BibFinishedWithTimeNumber;
+            if (handler == null)
+                return;
+            if (SynchronizationObject != null && SynchronizationObject.InvokeRequired)
+                SynchronizationObject.Invoke(handler, new object[] { sender, bib, timeNumber, time });
+            else
+                handler(sender, bib, timeNumber, time);
+        }
+
+        /// <summary>
+        /// Raises a bib and time notice the same way as OnClassement.
+        /// </summary>
+        void RaiseBibTime(BibTimeEventHandler handler, int bib, Time time)
+        {
+            if (handler == null)
+                return;
+            if (SynchronizationObject != null && SynchronizationObject.InvokeRequired)
+                SynchronizationObject.Invoke(handler, new object[] { sender, bib, time });
+            else
+                handler(sender, bib, time);
+        }
     }
+
+    /// <summary>
+    /// timeNumber is the device's running number of the time.
+    /// </summary>
+    public delegate void BibTimeNumberEventHandler(object sender, int bib, int timeNumber, Time time);
 
     public class HeartbeatEventArgs : EventArgs
     {

@@ -132,26 +132,26 @@ namespace evdaro.Communication.Timing.Daldemex
                     switch (line.Substring(5, 1))
                     {
                         case "I":
-                            timing.OnChannel(bib, Courses.Red, StageTypes.Finish);
+                            timing.OnBibCourseSelected(bib, Courses.Red, StageTypes.Finish);
                             break;
                         case "Ä":
-                            timing.OnChannel(bib, Courses.Blue, StageTypes.Finish);
+                            timing.OnBibCourseSelected(bib, Courses.Blue, StageTypes.Finish);
                             break;
                         case "a":
-                            timing.OnChannel(bib, Courses.Left, StageTypes.Finish);
+                            timing.OnBibCourseSelected(bib, Courses.Left, StageTypes.Finish);
                             break;
                         default:
-                            timing.OnChannel(bib, StageTypes.Finish);
+                            timing.OnBibStaged(bib, StageTypes.Finish);
                             break;
                     }
                 }
                 else
-                    timing.OnChannel(bib, StageTypes.Finish);
+                    timing.OnBibStaged(bib, StageTypes.Finish);
                 return true;
             }
             if (line.Substring(0, 1) == "S")
             {
-                timing.OnChannel(bib, StageTypes.Start);
+                timing.OnBibStaged(bib, StageTypes.Start);
                 return true;
             }
             // Memory, deleted and blocked records do not carry a valid bib, so it is forced to 0.

@@ -16,7 +16,7 @@ namespace evdaro.Communication.Timing.Daldemex
         {
             line = line.Replace("\x00", "");
             // NULs are stripped from both lines so the repeat check compares the visible text.
-            lastLineReceived = lastLineReceived.Replace("\x00", "");
+            lastLineReceived = (lastLineReceived ?? "").Replace("\x00", "");
 
             if (lastLineReceived == line)
                 return false;

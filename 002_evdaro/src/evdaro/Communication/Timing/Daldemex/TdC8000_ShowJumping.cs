@@ -26,17 +26,17 @@ namespace evdaro.Communication.Timing.Daldemex
                     switch (line.Substring(5, 1))
                     {
                         case "R":
-                            timing.OnBibReadyOnCourse(bib, Courses.Red, StageTypes.Finish); break;
+                            timing.OnBibCourseSelected(bib, Courses.Red, StageTypes.Finish); break;
                         case "B":
                         // "L" is reported as the blue course here, unlike the other TDC parsers.
                         case "L":
-                            timing.OnBibReadyOnCourse(bib, Courses.Blue, StageTypes.Finish); break;
+                            timing.OnBibCourseSelected(bib, Courses.Blue, StageTypes.Finish); break;
                         default:
-                            timing.OnBibReady(bib, StageTypes.Finish); break;
+                            timing.OnBibStaged(bib, StageTypes.Finish); break;
                     }
                 }
                 else
-                    timing.OnBibReady(bib, StageTypes.Finish);
+                    timing.OnBibStaged(bib, StageTypes.Finish);
 
                 return true;
             }
@@ -110,7 +110,7 @@ namespace evdaro.Communication.Timing.Daldemex
                     evarg.Time = new Time(str, false);
                     break;
             }
-            timing.OnSecondsOrPoints(evarg);
+            timing.OnSecondsOrPointsReceived(evarg);
 
             return true;
         }

@@ -31,24 +31,24 @@ namespace evdaro.Communication.Timing.Daldemex
                     switch (line.Substring(5, 1))
                     {
                         case "R":
-                            timing.OnBibReadyOnCourse(bib, Courses.Red, StageTypes.Finish); break;
+                            timing.OnBibCourseSelected(bib, Courses.Red, StageTypes.Finish); break;
                         case "B":
-                            timing.OnBibReadyOnCourse(bib, Courses.Blue, StageTypes.Finish); break;
+                            timing.OnBibCourseSelected(bib, Courses.Blue, StageTypes.Finish); break;
                         case "L":
-                            timing.OnBibReadyOnCourse(bib, Courses.Left, StageTypes.Finish); break;
+                            timing.OnBibCourseSelected(bib, Courses.Left, StageTypes.Finish); break;
                         default:
-                            timing.OnBibReady(bib, StageTypes.Finish); break;
+                            timing.OnBibStaged(bib, StageTypes.Finish); break;
                     }
                 }
                 else
-                    timing.OnBibReady(bib, StageTypes.Finish);
+                    timing.OnBibStaged(bib, StageTypes.Finish);
 
                 return true;    
             }
 
             if (line.Substring(0, 1) == "G")
             {
-                timing.OnBibReady(bib, StageTypes.Start);
+                timing.OnBibStaged(bib, StageTypes.Start);
                 return true;
             }
 
@@ -184,24 +184,24 @@ namespace evdaro.Communication.Timing.Daldemex
                     switch (line.Substring(5, 1))
                     {
                         case "R":
-                            timing.OnBibReadyOnCourse(bib, Courses.Red, StageTypes.Finish); break;
+                            timing.OnBibCourseSelected(bib, Courses.Red, StageTypes.Finish); break;
                         case "B":
-                            timing.OnBibReadyOnCourse(bib, Courses.Blue, StageTypes.Finish); break;
+                            timing.OnBibCourseSelected(bib, Courses.Blue, StageTypes.Finish); break;
                         case "L":
-                            timing.OnBibReadyOnCourse(bib, Courses.Left, StageTypes.Finish); break;
+                            timing.OnBibCourseSelected(bib, Courses.Left, StageTypes.Finish); break;
                         default:
-                            timing.OnBibReady(bib, StageTypes.Finish); break;
+                            timing.OnBibStaged(bib, StageTypes.Finish); break;
                     }
                 }
                 else
-                    timing.OnBibReady(bib, StageTypes.Finish);
+                    timing.OnBibStaged(bib, StageTypes.Finish);
 
                 return true;
             }
 
             if (line.Substring(0, 1) == "G")
             {
-                timing.OnBibReady(bib, StageTypes.Start);
+                timing.OnBibStaged(bib, StageTypes.Start);
                 return true;
             }
 

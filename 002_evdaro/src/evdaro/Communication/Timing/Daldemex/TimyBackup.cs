@@ -26,7 +26,7 @@ namespace evdaro.Communication.Timing.Daldemex
                         bib = 0;
                     }
                     // The "s" case calls OnFinish as well, but with StageTypes.Start.
-                    timing.OnFinish(bib, StageTypes.Finish);
+                    timing.OnBibStaged(bib, StageTypes.Finish);
                     return true;
                 case "s":
                     if (line.Length > 5)
@@ -37,7 +37,7 @@ namespace evdaro.Communication.Timing.Daldemex
                     {
                         bib = 0;
                     }
-                    timing.OnFinish(bib, StageTypes.Start);
+                    timing.OnBibStaged(bib, StageTypes.Start);
                     return true;
                 case " ":
                 case "*":

@@ -57,7 +57,7 @@ namespace evdaro.Communication.Timing.Daldemex
                         {
                             bib = 0;
                         }
-                        timing.OnFinish(bib, StageTypes.Finish);
+                        timing.OnBibStaged(bib, StageTypes.Finish);
                         return true;
                     case " ":   // normal authorized measurement
                     case "*":

@@ -18,13 +18,13 @@ namespace evdaro.Communication.Timing.Daldemex
             }
             if (line.StartsWith("n"))
             {
-                timing.OnFinish(bib, StageTypes.Finish);
+                timing.OnBibStaged(bib, StageTypes.Finish);
                 return true;
             }
 
             if (line.StartsWith("s"))
             {
-                timing.OnFinish(bib, StageTypes.Start);
+                timing.OnBibStaged(bib, StageTypes.Start);
                 return true;
             }
 

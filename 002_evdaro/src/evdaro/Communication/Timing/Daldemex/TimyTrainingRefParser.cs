@@ -100,7 +100,7 @@ namespace evdaro.Communication.Timing.Daldemex
                     ti.Runtime = Timy.ParseTimeOfDay(line.Substring(10, 13), false);
                     break;
             }
-            timing.OnTrainingRef(ti);
+            timing.OnTrainingRefReceived(ti);
             return false;
         }
 

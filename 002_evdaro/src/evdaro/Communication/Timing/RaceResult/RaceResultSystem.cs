@@ -93,7 +93,7 @@ namespace evdaro.Communication.Timing.RaceResult
                         e.Time = time;
                         e.IsStoredDetection = isStoredDetection;
 
-                        timing.TimingEvents.OnPassingReceived(e);
+                        timing.TimingEvents.OnPassing(e);
                     }
 
                     return true;

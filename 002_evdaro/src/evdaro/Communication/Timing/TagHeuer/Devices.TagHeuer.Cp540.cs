@@ -73,7 +73,7 @@ namespace evdaro.Communication.Timing.TagHeuer
                 var tm = line.Substring(16, 13).Trim();
                 var time = new Competition.Time(tm, false);
 
-                timing.OnBibStaged(bibOrCode, time);
+                timing.OnBibStaged(bibOrCode, StageTypes.Start);
 
                 return true;
             }

@@ -1,0 +1,48 @@
+using System;
+using evdaro.Competition;
+
+namespace evdaro.Communication.Timing.MyLaps
+{
+    /// <summary>
+    /// The exporter sends records "name@Store@key=value|key=value...@number@" ended by "$"; a stored
+    /// passing (c = chip code, t = time of day) is acknowledged with "name@AckStore@number@$".
+    /// </summary>
+    public class ToolkitTcpIpExporter
+    {
+        internal static bool ParseLine(Timing timing, string line)
+        {
+            string[] parts = line.Trim().Split('@');
+            if (parts.Length < 4 || (parts[1] != "Store" && parts[1] != "Passing"))
+                return false;
+
+            string code = null, time = null;
+            foreach (string field in parts[2].Split('|'))
+            {
+                if (field.StartsWith("c="))
+                    code = field.Substring(2);
+                else if (field.StartsWith("t="))
+                    time = field.Substring(2);
+            }
+            if (code == null || time == null)
+                return false;
+
+            timing.TimingEvents.OnPassing(new PassingEventArgs(code) { Channel = parts[0], Time = new Time(time, true) });
+            if (parts[1] == "Store")
+                timing.SendPlain(parts[0] + "@AckStore@" + parts[3] + "@$");
+            return true;
+        }
+
+        public static TimingSettings DefaultTimingSettings
+        {
+            get
+            {
+                TimingSettings settings = new TimingSettings();
+                settings.Device = Devices.MyLaps_ToolkitTcpIpExporter;
+                settings.Layer = CommunicationSettings.enumLayer.TcpClient;
+                settings.TcpClientSettings.RemotePort = 3097;
+                settings.LineEndDelimiter = new[] { (int)'$' };
+                return settings;
+            }
+        }
+    }
+}
