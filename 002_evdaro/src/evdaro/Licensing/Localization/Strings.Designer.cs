@@ -181,5 +181,83 @@ namespace evdaro.Licensing.Localization {
                 return ResourceManager.GetString("DateTimeFormat", resourceCulture);
             }
         }
+        
+        public static string NoLicenseState {
+            get {
+                return ResourceManager.GetString("NoLicenseState", resourceCulture);
+            }
+        }
+        
+        public static string IssuedOn {
+            get {
+                return ResourceManager.GetString("IssuedOn", resourceCulture);
+            }
+        }
+        
+        public static string IssuedTo {
+            get {
+                return ResourceManager.GetString("IssuedTo", resourceCulture);
+            }
+        }
+        
+        public static string ExpiresOn {
+            get {
+                return ResourceManager.GetString("ExpiresOn", resourceCulture);
+            }
+        }
+        
+        public static string ExpiresOnRestart {
+            get {
+                return ResourceManager.GetString("ExpiresOnRestart", resourceCulture);
+            }
+        }
+        
+        public static string NoRestrictions {
+            get {
+                return ResourceManager.GetString("NoRestrictions", resourceCulture);
+            }
+        }
+        
+        public static string RestrictionsHeader {
+            get {
+                return ResourceManager.GetString("RestrictionsHeader", resourceCulture);
+            }
+        }
+        
+        public static string FeaturesHeader {
+            get {
+                return ResourceManager.GetString("FeaturesHeader", resourceCulture);
+            }
+        }
+        
+        public static string NoFeatures {
+            get {
+                return ResourceManager.GetString("NoFeatures", resourceCulture);
+            }
+        }
+        
+        public static string ExtraInfoHeader {
+            get {
+                return ResourceManager.GetString("ExtraInfoHeader", resourceCulture);
+            }
+        }
+        
+        public static string NoExtraInfo {
+            get {
+                return ResourceManager.GetString("NoExtraInfo", resourceCulture);
+            }
+        }
+        
+        public static string NoLicenseInstalled {
+            get {
+                return ResourceManager.GetString("NoLicenseInstalled", resourceCulture);
+            }
+        }
+        
+        public static string LicenseLoadError {
+            get {
+                return ResourceManager.GetString("LicenseLoadError", resourceCulture);
+            }
+        }
     }
 }
