@@ -23,9 +23,11 @@ namespace Tests
 	public class DisplayTests
 	{
 		/// <summary>
-		/// WinForms on Mono needs an X display: without one an Xvfb is started and ended with this process.
+		/// WinForms on Mono needs an X display before any test touches it: without one an Xvfb is started and
+		/// ended with this process.
 		/// </summary>
-		static void EnsureDisplay()
+		[AssemblyInitialize]
+		public static void EnsureDisplay(TestContext context)
 		{
 			if (!string.IsNullOrEmpty(Environment.GetEnvironmentVariable("DISPLAY")))
 				return;
@@ -152,7 +154,6 @@ namespace Tests
 		[TestMethod]
 		public void CommunicationSettingsForm_ShowsTheSettingsItEdits()
 		{
-			EnsureDisplay();
 			using (var form = new evdaro.UserInterfaces.CommunicationSettings(CommunicationSettings.CreateTcpClient("127.0.0.1", 8758, true)))
 			{
 				var texts = new List<string>();

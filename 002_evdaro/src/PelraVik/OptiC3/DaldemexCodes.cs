@@ -45,7 +45,7 @@ namespace PelraVik.OptiC3
 	}
 
 	/// <summary>
-	/// Linescan formats are 0 and 1, and area formats are 2 to 4.
+	/// Linescan formats are 0, 1, 5 and 6, and area formats are 2 to 4.
 	/// </summary>
 	public enum OutputFormats
 	{
@@ -55,6 +55,8 @@ namespace PelraVik.OptiC3
 		Area_1024x768_Highspeed = 2,
 		Area_1920x1080 = 3,
 		Area_2016x360_Highspeed = 4,
+		Linescan_4176 = 5,
+		Linescan_HiRes_3616 = 6,
 	}
 
 	public enum Rotations

@@ -138,6 +138,8 @@ namespace PelraVik.OptiC3
 				{
 					case OutputFormats.Linescan_1920:
 					case OutputFormats.Linescan_2016:
+					case OutputFormats.Linescan_4176:
+					case OutputFormats.Linescan_HiRes_3616:
 						fps = 10;
 						break;
 					case OutputFormats.Area_1920x1080:
@@ -230,7 +232,7 @@ namespace PelraVik.OptiC3
 
 		private void OnImageBytesReceived(byte[] bytes)
 		{
-			ImageAndDataReceivedEventArgs e = _opti._BytesToImageAndJsonData(bytes);
+			ImageAndDataReceivedEventArgs e = _opti.funcForGeneratingEventArgs(bytes);
 			e.ComputerTimestamp = Clock.CurrentTime;
 			e.FramesPerSecond = this.FramesPerSecond;
 

@@ -42,6 +42,8 @@ namespace PelraVik.OptiC3
 
         public int LinescanRate { get; set; } = 100;
 
+        public int PreviewImagePort { get; set; } = WebSocketLibrary.Def.c_DefZMQReadPort;
+
         public OutputFormats OutputFormat { get; set; } = OutputFormats.Linescan_2016;
 
         /// <summary>
@@ -54,11 +56,13 @@ namespace PelraVik.OptiC3
             {
                 switch (this.OutputFormat)
                 {
+                    case OutputFormats.Linescan_1920: return true;
                     case OutputFormats.Linescan_2016: return true;
                     case OutputFormats.Linescan_4176: return true;
                     case OutputFormats.Linescan_HiRes_3616: return false;
                     case OutputFormats.Area_1024x768_Highspeed: return false;
                     case OutputFormats.Area_2016x360_Highspeed: return false;
+                    case OutputFormats.Area_1920x1080: return false;
                     default:
                         throw new ArgumentOutOfRangeException();
                 }
@@ -118,7 +122,7 @@ namespace PelraVik.OptiC3
 
         #endregion
         #region Wireless timing network settings
-        public RadioChannel WtnChannel { get; set; } = RadioChannel.E;
+        public RadioChannel WtnChannel { get; set; } = RadioChannel.ChannelE;
 
         public Team WtnTeam { get; set; } = Team.Team1;
 

@@ -172,6 +172,8 @@ namespace PelraVik.OptiC3
 
                             break;
                         case OutputFormats.Linescan_2016:
+                        case OutputFormats.Linescan_4176:
+                        case OutputFormats.Linescan_HiRes_3616:
                             if ( type == default( SoftwareTypes ) )
                             {
                                 continue;
@@ -802,7 +804,7 @@ namespace PelraVik.OptiC3
             // so channels are only reset on user edits.
             if ( comboBox.IsLoaded )
             {
-                opti.Timing.ResetChannel( channelSettings );
+                opti.Timing.SendChannelSettings( channelSettings );
             }
         }
 
@@ -817,7 +819,7 @@ namespace PelraVik.OptiC3
                 // commit.
                 textBox.GetBindingExpression( TextBox.TextProperty ).UpdateSource();
 
-                opti.Timing.ResetChannel( channelSettings );
+                opti.Timing.SendChannelSettings( channelSettings );
             }
         }
 
@@ -827,7 +829,7 @@ namespace PelraVik.OptiC3
             {
                 ( sender as TextBox ).GetBindingExpression( TextBox.TextProperty ).UpdateSource();
                 ChannelSettings channelSettings = ( sender as FrameworkElement ).DataContext as ChannelSettings;
-                opti.Timing.ResetChannel( channelSettings );
+                opti.Timing.SendChannelSettings( channelSettings );
             }
         }
 

@@ -66,6 +66,11 @@ namespace PelraVik.OptiC3
             SendEncapsulated("ST1");
 		}
 
+		public void QueryDeviceInfo()
+		{
+			RequestStatusInfo();
+		}
+
 		#endregion
 
         #region Settings

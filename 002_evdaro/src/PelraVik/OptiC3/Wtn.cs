@@ -123,6 +123,25 @@ namespace PelraVik.OptiC3
             }
         }
 
+        /// <summary>
+        /// True while the timer module's line is switched to the radio (RS485 mode); text commands are then dropped.
+        /// </summary>
+        public bool IsPersistentConnectionInitializing => m_inRs485Mode;
+
+        /// <summary>
+        /// The basic state answer carries the radio's firmware version, link quality and signal strength (BasicStateInfo).
+        /// </summary>
+        public Task ReceiveFirmwareVersion() => SendRequestBasicState();
+
+        public Task ReceiveSignalQuaity() => SendRequestBasicState();
+
+        public Task ReadStatus() => SendRequestBasicState();
+
+        /// <summary>
+        /// The supply voltage comes with the timer module's status (ST1, answered by an ITA line).
+        /// </summary>
+        public Task ReceiveBattery() => Task.Run(() => m_timing.RequestStatusInfo());
+
         internal async Task SendEnterRs485Mode()
         {
             await Task.Factory.StartNew(() =>

@@ -87,6 +87,18 @@ namespace evdaro.AdditionalTimingLibrary
         }
 
         /// <summary>
+        /// Gives the WPF window the icon of the host's main form, if a form is open.
+        /// </summary>
+        internal static void ApplyWindowIcon(System.Windows.Window window)
+        {
+            var icon = GetOwnerForm()?.Icon;
+            if (icon != null)
+            {
+                window.Icon = Imaging.CreateBitmapSourceFromHIcon(icon.Handle, System.Windows.Int32Rect.Empty, System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+            }
+        }
+
+        /// <summary>
         ///     Shows the communication settings dialog.
         /// </summary>
         public void ShowSettings()

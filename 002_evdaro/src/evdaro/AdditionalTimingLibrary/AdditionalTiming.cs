@@ -21,6 +21,7 @@ namespace evdaro.AdditionalTimingLibrary
     using evdaro.Communication.Wpf;
     using evdaro.Competition;
     using Microsoft.Win32;
+    using Newtonsoft.Json.Linq;
     #endregion
 
     /// <summary>
@@ -65,6 +66,8 @@ namespace evdaro.AdditionalTimingLibrary
         internal TimyWindspeed timyWindspeed;
 
         internal TimetronicWindspeed timetronicWindspeed;
+
+        internal MyLapsX2 MyLapsModule;
 
         #endregion
 
@@ -162,6 +165,8 @@ namespace evdaro.AdditionalTimingLibrary
             // fails and no instance is returned.
             InitOptiCVariable();
 
+            MyLapsModule = new MyLapsX2(this);
+
             // Restores the Timing connection if it was open last time.
             // OnTimingPortConnectionStateChanged keeps LastTimingPortConnectionState up to date.
             if (Settings.LastTimingPortConnectionState == ConnectionStates.Open)
@@ -193,7 +198,7 @@ namespace evdaro.AdditionalTimingLibrary
         /// manager is carried over, so a rebuild does not lose cameras already reported. Any value
         /// other than OptiC2 or OptiC3 throws NotSupportedException.
         /// </summary>
-        private void InitOptiCVariable() {
+        internal void InitOptiCVariable() {
             string registryRoot = "";
             string dataKeyName;
             switch (OptiVersion)
@@ -211,7 +216,7 @@ namespace evdaro.AdditionalTimingLibrary
             }
             // Reads from HKEY_LOCAL_MACHINE under the Wow6432Node path. A missing key or value
             // gives null, and that is turned into the exception below.
-            var installationDir = Registry.GetValue(registryRoot, "InstallDir", null) as string;
+            var installationDir = Registry.GetValue(@"HKEY_LOCAL_MACHINE\" + registryRoot, "InstallDir", null) as string;
             if (installationDir == null)
             {
                 throw new Exception("Please start the application ONCE from ATL as an administrator (even if the win function is disabled) to install the iDDongle Software");
@@ -223,12 +228,12 @@ namespace evdaro.AdditionalTimingLibrary
             List<UsbDongleOrCameraMac> connectedOptiC3Cameras = null;
             if (Dongle != null)
             {
-                connectedOptiC3Cameras = Dongle.ConnectedOptiC3Cameras;
+                connectedOptiC3Cameras = Dongle.AdditionalDongles;
             }
             Dongle = new DongleManager(_optiCInstallationDir, dataKeyName);
             if (connectedOptiC3Cameras != null)
             {
-                Dongle.ConnectedOptiC3Cameras = connectedOptiC3Cameras;
+                Dongle.AdditionalDongles = connectedOptiC3Cameras;
             }
 
         }
@@ -238,11 +243,11 @@ namespace evdaro.AdditionalTimingLibrary
         /// </summary>
         public void OnOptiC3CameraConnectionStateChanged(UsbDongleOrCameraMac connectedOptiC3Camera)
         {
-            Dongle.ConnectedOptiC3Cameras = new List<UsbDongleOrCameraMac> { connectedOptiC3Camera };
+            Dongle.AdditionalDongles = new List<UsbDongleOrCameraMac> { connectedOptiC3Camera };
         }
         public void OnOptiC3CameraConnectionStateChanged(List<UsbDongleOrCameraMac> connectedOptiC3Cameras)
         {
-            Dongle.ConnectedOptiC3Cameras = connectedOptiC3Cameras;
+            Dongle.AdditionalDongles = connectedOptiC3Cameras;
         }
 
 
@@ -381,6 +386,20 @@ namespace evdaro.AdditionalTimingLibrary
         public void SendToIdCam(object packet)
         {
             IdCamPort.Send(packet);
+        }
+
+        /// <summary>
+        /// Handles a block "/COMMAND|{json}" from the exchange: each list in the data is logged
+        /// with its command and entry count.
+        /// </summary>
+        internal void OptiExchange_BlockReceived(object sender, string block)
+        {
+            var parts = block.Split(new[] { '|' }, 2);
+            var data = parts.Length > 1 ? JObject.Parse(parts[1]) : new JObject();
+            foreach (var list in data.Properties())
+            {
+                OptiExchange.RaiseLogEvent(LogLevels.Information, $"{parts[0]} {list.Name}: {(list.Value as JArray)?.Count ?? 1}", null);
+            }
         }
 
         #region Events

@@ -28,7 +28,7 @@ namespace evdaro.AdditionalTimingLibrary
             new System.Threading.Thread((() =>
             {
                 // A null sender stands for a timing-device impulse on a regular channel.
-                _additionalTiming.TimingEvents_Channel(null,new ChannelEventArgs(bib)
+                _additionalTiming.OnChannel(null,new ChannelEventArgs("", bib)
                 {
                     Time = time, Channel = channel, ChannelType = ChannelTypes.Regular
                 });

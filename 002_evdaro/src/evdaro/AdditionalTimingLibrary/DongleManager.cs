@@ -6,7 +6,7 @@ using System.Windows;
 
 namespace evdaro.AdditionalTimingLibrary
 {
-    public class DongleManager : UsbDongle<UsbDongleOrCameraMac>
+    public class DongleManager : DongleReader<UsbDongleOrCameraMac>
     {
         public DongleManager(string filename, string key) : base(filename, key)
         {
@@ -21,7 +21,7 @@ namespace evdaro.AdditionalTimingLibrary
         {
             // Colons are removed on both sides, so "AA:BB" matches "AABB"; a null macAddress
             // throws.
-            var dongleCamera = GetConnectedUsbDonglesAndAttachedCameras()
+            var dongleCamera = GetDongles()
                 .FirstOrDefault(p=>p.SerialNumber.Replace(@":","") == macAddress.Replace(@":",""));
             // The first match wins; when no camera matches, None is returned.
             if (dongleCamera != null) return dongleCamera.OptiKey;
@@ -30,7 +30,7 @@ namespace evdaro.AdditionalTimingLibrary
 
         public bool IsDongleWithKeyAttached(OptiKeys key)
         {
-            return IsDongleWithKeyAttached((int)key);
+            return HasKey((int)key);
         }
 
         public OptiKeys GetAllLicensesForAttachedUsbDonglesOrConnectedCameras()
@@ -47,7 +47,7 @@ namespace evdaro.AdditionalTimingLibrary
 
         public bool IsUsbDongleWithKeyAttached(OptiKeys key)
         {
-            return IsUsbDongleWithKeyAttached((int)key);
+            return HasUsbKey((int)key);
         }
 
         public OptiKeys GetAllLicensesForAttachedUsbDongles()

@@ -24,9 +24,9 @@ namespace evdaro.AdditionalTimingLibrary
         {
             // The timing port has to be cast to Communication before it can be shown in the status
             // bar.
-            new StatusBarItem((Communication.Communication) _atl.TimingPort, TimingportElement);
-            new StatusBarItem(_atl.IDCamPort, IDCamPortElement);            
-            new StatusBarItem(_atl.TimetronicsWindspeed.Port, TimetronicsWindspeed);
+            new StatusBarItem((Communication.Communication) _atl.Timing, TimingportElement);
+            new StatusBarItem(_atl.IdCamPort, IDCamPortElement);            
+            new StatusBarItem(_atl.timetronicWindspeed.Port, TimetronicsWindspeed);
             new StatusBarItem(_atl.MyLapsModule, MyLaps);
             
             
@@ -37,7 +37,7 @@ namespace evdaro.AdditionalTimingLibrary
 
             // The dongle list is read once, when the window loads; clicking the text reads it
             // again.
-            var donglesAndCams = _atl.Dongle.GetConnectedUsbDonglesAndAttachedCameras();
+            var donglesAndCams = _atl.Dongle.GetDongles();
             
             if (donglesAndCams.Count == 0)
             {
@@ -60,14 +60,14 @@ namespace evdaro.AdditionalTimingLibrary
             // Logged at error level, so the message is seen even when the log is filtered.
             _atl.OptiExchange.RaiseLogEvent(OptiExchange.LogLevels.Error,
                 "Dongle numbers were copied to Clipboard",null);
-            var donglesAndCams = _atl.Dongle.GetConnectedUsbDonglesAndAttachedCameras();
+            var donglesAndCams = _atl.Dongle.GetDongles();
             // Clipboard.SetText throws on an empty string, which can happen when no dongle is
             // connected.
             Clipboard.SetText(string.Join(Environment.NewLine,
                 donglesAndCams
                     .Select(p => p.SerialNumber )));
             // Dongles are reloaded after copying, so the list is refreshed.
-            _atl.OptiExchange_ReloadDongles();
+            _atl.InitOptiCVariable();
         }
     }
 }

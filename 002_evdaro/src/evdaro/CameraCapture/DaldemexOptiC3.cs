@@ -51,7 +51,7 @@ namespace evdaro.CameraCapture
 
         private void TimingEvents_Channel(object sender, ChannelEventArgs e)
         {
-            RaiseTimingEvent(e.Channel, e.Time, e.Flanke);
+            OnTimeReceived(e.Channel, e.Time, e.Flanke);
         }
 
         private void Opti_ImageAndDataReceived(object sender, PelraVik.OptiC3.ImageAndDataReceivedEventArgs e)

@@ -490,5 +490,89 @@ namespace PelraVik.OptiC3.Localization {
                 return ResourceManager.GetString("ZoomOut", resourceCulture);
             }
         }
+        
+        internal static string hjh {
+            get {
+                return ResourceManager.GetString("hjh", resourceCulture);
+            }
+        }
+        
+        internal static string hjn {
+            get {
+                return ResourceManager.GetString("hjn", resourceCulture);
+            }
+        }
+        
+        internal static string hjo {
+            get {
+                return ResourceManager.GetString("hjo", resourceCulture);
+            }
+        }
+        
+        internal static string hjp {
+            get {
+                return ResourceManager.GetString("hjp", resourceCulture);
+            }
+        }
+        
+        internal static string AlreadySyncedToImpulseAt {
+            get {
+                return ResourceManager.GetString("AlreadySyncedToImpulseAt", resourceCulture);
+            }
+        }
+        
+        internal static string EnterTimeOfImpulse {
+            get {
+                return ResourceManager.GetString("EnterTimeOfImpulse", resourceCulture);
+            }
+        }
+        
+        internal static string NotSynced {
+            get {
+                return ResourceManager.GetString("NotSynced", resourceCulture);
+            }
+        }
+        
+        internal static string SetBlackreferenceWhileLinescanIsActiveMessage {
+            get {
+                return ResourceManager.GetString("SetBlackreferenceWhileLinescanIsActiveMessage", resourceCulture);
+            }
+        }
+        
+        internal static string SyncedManually {
+            get {
+                return ResourceManager.GetString("SyncedManually", resourceCulture);
+            }
+        }
+        
+        internal static string SyncedTo {
+            get {
+                return ResourceManager.GetString("SyncedTo", resourceCulture);
+            }
+        }
+        
+        internal static string SyncedToAnImpulse {
+            get {
+                return ResourceManager.GetString("SyncedToAnImpulse", resourceCulture);
+            }
+        }
+        
+        internal static string SyncedToImpulse {
+            get {
+                return ResourceManager.GetString("SyncedToImpulse", resourceCulture);
+            }
+        }
+        
+        internal static string SyncedToTime {
+            get {
+                return ResourceManager.GetString("SyncedToTime", resourceCulture);
+            }
+        }
+        
+        internal static string Unsynced {
+            get {
+                return ResourceManager.GetString("Unsynced", resourceCulture);
+            }
+        }
     }
 }

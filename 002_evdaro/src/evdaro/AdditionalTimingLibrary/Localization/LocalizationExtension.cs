@@ -54,6 +54,10 @@ namespace evdaro.AdditionalTimingLibrary.Localization
 
         internal static string ConnectToTimy => ResourceManager.GetString("ConnectToTimy", resourceCulture);
 
+        internal static string Disabled => ResourceManager.GetString("Disabled", resourceCulture);
+
+        internal static string DisabledOverlay => ResourceManager.GetString("DisabledOverlay", resourceCulture);
+
         internal static string Enabled => ResourceManager.GetString("Enabled", resourceCulture);
 
         internal static string Host => ResourceManager.GetString("Host", resourceCulture);
@@ -63,6 +67,8 @@ namespace evdaro.AdditionalTimingLibrary.Localization
         internal static string Port => ResourceManager.GetString("Port", resourceCulture);
 
         internal static string Prefix => ResourceManager.GetString("Prefix", resourceCulture);
+
+        internal static string SendClock => ResourceManager.GetString("SendClock", resourceCulture);
 
         internal static string Settings => ResourceManager.GetString("Settings", resourceCulture);
 

@@ -47,7 +47,7 @@ namespace evdaro.AdditionalTimingLibrary.OptiExchange
                 var dlg = new OpenFileDialog();
                 dlg.Title = "Select template for result publishing. Export is set to DALDEMEX Timy compatible xml file.";
                 dlg.Filter = "xls files (*.xls)|*.xls";
-                dlg.InitialDirectory = FinishLynxExport.getRootFolder(this.settings.MostRecentDirectory);
+                dlg.InitialDirectory = FinishLynxExport.GetDirectory(this.settings.MostRecentDirectory);
                 if (dlg.ShowDialog() == true)
                     templatePath = dlg.FileName;
             }

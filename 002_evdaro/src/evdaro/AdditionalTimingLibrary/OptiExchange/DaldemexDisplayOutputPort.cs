@@ -84,7 +84,7 @@ namespace evdaro.AdditionalTimingLibrary.OptiExchange
                                     _competitorResult = null;
                                     _intermediate = null;
                                     _intermediateWaitUntil = null;
-                                    value = GazDLine.GetGazOrDLineString(new Time(), _daldemexDisplayOutputs._optiExchange.HeatFinish?.RuntimePrecision ?? Precision.p0_001);
+                                    value = GazDLine.GetGazOrDLineString(new Time(), _daldemexDisplayOutputs._optiExchange.HeatFinish?.RuntimePrecision ?? Precision.p1_1000);
                                     break;
                                 case OptiExchange.HeatRuntimeModes.InProgress:
                                     _competitorResult = null;
@@ -106,16 +106,16 @@ namespace evdaro.AdditionalTimingLibrary.OptiExchange
                                     }
                                     if (_intermediateWaitUntil == null)
                                     {
-                                        if (_daldemexDisplayOutputs._optiExchange._currentEvent != null)
+                                        if (_daldemexDisplayOutputs._optiExchange.currentHeat != null)
                                         {
                                             // Runtime is the clock minus the event start. A
                                             // negative value, where the clock is behind the start,
                                             // is clamped to zero.
-                                            Time runtime = Clock.CurrentTime.Subtract(_daldemexDisplayOutputs._optiExchange._currentEvent.Starttime);
+                                            Time runtime = Clock.CurrentTime.Subtract(_daldemexDisplayOutputs._optiExchange.currentHeat.Starttime);
                                             if (runtime.Value < 0) runtime.Value = 0;
                                             // The device type chooses the running precision. Type
                                             // 0 shows tenths, any other type shows hundredths.
-                                            value = GazDLine.GetGazOrDLineString(runtime, GazDLineSettings.DeviceType == 0 ? Precision.p0_1 : Precision.p0_01);
+                                            value = GazDLine.GetGazOrDLineString(runtime, GazDLineSettings.DeviceType == 0 ? Precision.p1_10 : Precision.p1_100);
                                             value = value.Substring(0, 3) + "hcw(44956)" + value.Substring(4);
                                         }
                                         else
@@ -179,7 +179,7 @@ namespace evdaro.AdditionalTimingLibrary.OptiExchange
                         {
                             // Event id and heat id are each fitted into 3 right-aligned characters
                             // and joined into a 6-character field.
-                            string heatAndEventId = _daldemexDisplayOutputs._optiExchange._currentEvent != null ? _daldemexDisplayOutputs._optiExchange._currentEvent.EventId.ToString().Trim(3, StringExtensions.enumAlignment.Right, "hcw(44403)", culture: false) + _daldemexDisplayOutputs._optiExchange._currentEvent.Id.ToString().Trim(3, StringExtensions.enumAlignment.Right, "hcw(44403)", culture: false) : "hcw(44942)";
+                            string heatAndEventId = _daldemexDisplayOutputs._optiExchange.currentHeat != null ? _daldemexDisplayOutputs._optiExchange.currentHeat.EventId.ToString().Trim(3, StringExtensions.enumAlignment.Right, "hcw(44403)", culture: false) + _daldemexDisplayOutputs._optiExchange.currentHeat.Id.ToString().Trim(3, StringExtensions.enumAlignment.Right, "hcw(44403)", culture: false) : "hcw(44942)";
                             string data = "hcw(44952)" + GazDLine.GetGazStringForDLine(0, 0, heatAndEventId);
                             newData += Settings.lineEndParsed + data;
                         }

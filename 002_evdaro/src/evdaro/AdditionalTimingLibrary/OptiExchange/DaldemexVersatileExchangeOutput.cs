@@ -24,6 +24,16 @@ namespace evdaro.AdditionalTimingLibrary.OptiExchange
         internal readonly OptiExchange _optiExchange;
 
         /// <summary>
+        /// One port per entry of the exchange's versatile-exchange settings; each port gets its
+        /// protocol from the exchange once the ports are built.
+        /// </summary>
+        public DaldemexVersatileExchangeOutput(OptiExchange optiExchange) : base(optiExchange.Settings.DaldemexVersatileExchangeProtocolOutput.Ports)
+        {
+            _optiExchange = optiExchange;
+            Ports.ForEach(port => port.Initialize(optiExchange));
+        }
+
+        /// <summary>
         /// Lines containing "MeetSync" are passed to the meet reader and then still go through
         /// normal base handling.
         /// </summary>
@@ -39,7 +49,7 @@ namespace evdaro.AdditionalTimingLibrary.OptiExchange
 
         private void ReadSyncMessage(string line)
         {
-            _optiExchange.MeetReader.ProcessMeetFile(line);
+            _optiExchange.OptiXmlImport.ProcessMeetInOneLine(line);
         }
 
         /// <summary>
@@ -48,32 +58,32 @@ namespace evdaro.AdditionalTimingLibrary.OptiExchange
         /// </summary>
         public void SendFalseStart(HeatStart falseStart)
         {
-            Ports.ForEach(p => p.ProcessHeatFalseStart(falseStart));
+            Ports.ForEach(p => p.SendHeatStart(falseStart));
         }
 
         public void SendStart(HeatStart start)
         {
-            Ports.ForEach(p => p.ProcessHeatStart(start));
+            Ports.ForEach(p => p.SendHeatStart(start));
         }
 
         internal void SendTimeSplit(HeatIntermediate split)
         {
-            Ports.ForEach(p => p.SendInterval(split));
+            Ports.ForEach(p => p.SendHeatIntermediate(split));
         }
 
         public void SendFinish(HeatFinish finish)
         {
-            Ports.ForEach(p => p.SendFinish(finish));
+            Ports.ForEach(p => p.SendHeatFinish(finish));
         }
 
         public void SendWind(HeatWind wind)
         {
-            Ports.ForEach(p => p.SendWind(wind));
+            Ports.ForEach(p => p.SendHeatWind(wind));
         }
 
         public void SendResults(OptiHeat heat)
         {
-            Ports.ForEach(p => p.SendResults(heat));
+            Ports.ForEach(p => p.SendHeat(heat));
         }
 
         public void SendResults(OptiCompetitorResults competitor, OptiHeat heat)

@@ -38,7 +38,7 @@ namespace evdaro.AdditionalTimingLibrary.OptiExchange
         public void Initialize(OptiExchange optiExchange)
         {
             _optiExchange = optiExchange;
-            string version = optiExchange.optiConnection.OptiVersion.ToString();
+            string version = optiExchange.additionalTiming.OptiExchangeConnection.OptiVersion.ToString();
 
             protocol = new VersatileExchangeProtocol(version, OptiExchange.StaticCompetitionManagementSystemDescription);
         }
@@ -102,8 +102,7 @@ namespace evdaro.AdditionalTimingLibrary.OptiExchange
                 result.Add(new XAttribute(VersatileExchangeProtocol.RESULT_DIFFERENCE_TO_PREVIOUS, comp.DifferenceToPrevious));
             if (!string.IsNullOrEmpty(comp.Reserved4))
                 result.Add(new XAttribute(VersatileExchangeProtocol.RESULT_RESERVED_4, comp.Reserved4));
-            if (comp.State != OptiCompetitorResults.enumState.Unknown)
-                result.Add(new XAttribute(VersatileExchangeProtocol.RESULT_STATE, comp.State.ToString()));
+            result.Add(new XAttribute(VersatileExchangeProtocol.RESULT_STATE, comp.State.ToString()));
         }
 
         /// <summary>

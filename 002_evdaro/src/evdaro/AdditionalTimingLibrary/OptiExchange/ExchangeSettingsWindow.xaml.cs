@@ -34,24 +34,24 @@ namespace evdaro.AdditionalTimingLibrary.OptiExchange
 
             // Each status bar label is bound to a live port object and each settings tab to its
             // settings object, so a new output needs both lines and a matching label in the XAML.
-            new Communication.Wpf.StatusBarItem(this.exchange.DaldemexOutputPort, this.DaldemexOutPortElement);
+            new Communication.Wpf.StatusBarItem(this.exchange.DaldemexOutput, this.DaldemexOutPortElement);
             addSettingsTab(this.exchange.Settings.DaldemexOutputPort, "Daldemex Output Port");
 
             // Outputs with several ports are cast to the common base and passed as a list, so one
             // label reflects all of their ports.
-            new Communication.Wpf.StatusBarItem(this.exchange.VersatileExchangeProtocolOutput.Ports.Cast<Communication.Communication>().ToList(), this.DaldemexVersatileOutputPortElement);
+            new Communication.Wpf.StatusBarItem(this.exchange.DaldemexVersatileExchangeOutput.Ports.Cast<Communication.Communication>().ToList(), this.DaldemexVersatileOutputPortElement);
             addSettingsTab(this.exchange.Settings.DaldemexVersatileExchangeProtocolOutput, "Daldemex Versatile Output Port");
 
-            new Communication.Wpf.StatusBarItem(this.exchange.DisplayOutput.Ports.Cast<Communication.Communication>().ToList(), this.DisplayPortElement);
+            new Communication.Wpf.StatusBarItem(this.exchange.DaldemexDisplayOutput.Ports.Cast<Communication.Communication>().ToList(), this.DisplayPortElement);
             addSettingsTab(this.exchange.Settings.DaldemexDisplayOutput, "Daldemex Display Port");
 
             new Communication.Wpf.StatusBarItem(this.exchange.LegacyColumnsOutput, this.ColumnsOutputElement);
             addSettingsTab(this.exchange.Settings.LegacyColumnsOutput, "Daldemex Columns Protocol Output");
 
-            new Communication.Wpf.StatusBarItem(this.exchange.NSWHarnessScoreboard, this.NSWHarnessScoreboard);
+            new Communication.Wpf.StatusBarItem(this.exchange.NSWHarnessScoreboardOutput, this.NSWHarnessScoreboard);
             addSettingsTab(this.exchange.Settings.NSWHarnessScoreboardOutput, "NSW Harness Scoreboard");
 
-            new Communication.Wpf.StatusBarItem(this.exchange.NSWHarnessStartlistScoreboard, this.NSWHarnessStartlistScoreboard);
+            new Communication.Wpf.StatusBarItem(this.exchange.NSWHarnessStartlistcoreboardOutput, this.NSWHarnessStartlistScoreboard);
             addSettingsTab(this.exchange.Settings.NSWHarnessStartlistScoreboardOutput, "NSW Harness Startlist Scoreboard");
 
             new Communication.Wpf.StatusBarItem(this.exchange.ScreensClient, this.ScreensClientPort);
@@ -97,7 +97,7 @@ namespace evdaro.AdditionalTimingLibrary.OptiExchange
             // current heat the heat id falls back to 0.
             this.exchange.ProcessHeatWind(new HeatWind()
             {
-                HeatId = this.exchange.CurrentHeat?.Id ?? 0,
+                HeatId = this.exchange.currentHeat?.Id ?? 0,
                 Wind = (decimal)Assorted.Random.Next(-5d, 5d, 1),
                 WindUnit = WindUnits.MetersPerSecond
             });
@@ -107,10 +107,10 @@ namespace evdaro.AdditionalTimingLibrary.OptiExchange
         {
             // Runtime is measured from the current heat's start, or from a default Time when no
             // heat is current.
-            Time runtime = Clock.CurrentTime.Subtract(this.exchange.CurrentHeat?.Starttime ?? new Time());
+            Time runtime = Clock.CurrentTime.Subtract(this.exchange.currentHeat?.Starttime ?? new Time());
             this.exchange.ProcessHeatIntermediate(new HeatIntermediate()
             {
-                HeatId = this.exchange.CurrentHeat?.Id ?? 0,
+                HeatId = this.exchange.currentHeat?.Id ?? 0,
                 HoldTime = TimeSpan.FromSeconds(5),
                 Runtime = runtime,
                 RuntimePrecision = Precision.p1_100
@@ -119,7 +119,7 @@ namespace evdaro.AdditionalTimingLibrary.OptiExchange
 
         private void debug_showdebugwindow(object sender, RoutedEventArgs e)
         {
-            this.exchange.DisplayController.ShowDebugWindow();
+            this.exchange.additionalTiming.ShowDebugWindow();
         }
     }
 }

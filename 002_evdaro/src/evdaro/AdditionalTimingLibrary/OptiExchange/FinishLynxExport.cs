@@ -49,11 +49,10 @@ namespace evdaro.AdditionalTimingLibrary.OptiExchange
             dlg.InitialDirectory = GetDirectory(settings.MostRecentDirectory);
 
             // The extension is appended after dlg.FileName has been set, so only the
-            // automatic-folder path uses the extended name. EndsWith("rtf") has no dot, so a name
-            // such as "x" becomes "xrtf".
+            // automatic-folder path uses the extended name, e.g. "x" becomes "x.rtf".
             if (!defaultFilename.EndsWith(fileExtension, StringComparison.InvariantCultureIgnoreCase))
             {
-                defaultFilename += fileExtension;
+                defaultFilename += "." + fileExtension;
             }
 
             if (!optiExchange.Settings.FinishLynxExport.AutomaticExportDirectory.IsNullOrEmpty())

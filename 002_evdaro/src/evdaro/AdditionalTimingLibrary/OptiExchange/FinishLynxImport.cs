@@ -7,6 +7,7 @@ using evdaro.Competition;
 using Microsoft.Win32;
 using System.Xml.Linq;
 using evdaro.AdditionalTimingLibrary.OptiExchange.Misc;
+using evdaro.AdditionalTimingLibrary.OptiExchange.Localization;
 
 namespace evdaro.AdditionalTimingLibrary.OptiExchange
 {
@@ -318,7 +319,7 @@ namespace evdaro.AdditionalTimingLibrary.OptiExchange
         {
             if (line.StartsWith("OptiTrack")
                 || line[0] == '\t')
-                line = "OptiSelect" + line.Substring(1);
+                line = "OptiSelect" + line.Substring(line.IndexOf('\t'));
             string[] tokens = line.Split(St, System.StringSplitOptions.None);
             UnescapeFinishLynxColumns(tokens);
             if (tokens.Length >= 3)

@@ -12,7 +12,7 @@ namespace evdaro.AdditionalTimingLibrary.OptiExchange
 	/// <summary>
 	/// Manages the sending of race results in the format of the 1998 IDM of FSA
 	/// </summary>
-	public class LegacyColumnsOutput : Communication
+	public class LegacyColumnsOutput : Communication.Communication
 	{
 		/// <summary>
 		/// The opti exchange.

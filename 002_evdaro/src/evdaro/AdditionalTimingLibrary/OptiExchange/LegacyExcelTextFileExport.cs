@@ -58,7 +58,7 @@ namespace evdaro.AdditionalTimingLibrary.OptiExchange
 			dialog.FileName = heat.HeatName + ".txt";
 			// CheckDirectory guards the remembered directory before it is used as the dialog's
 			// start folder.
-			dialog.InitialDirectory = FinishLynxExport.CheckDirectory(settings.MostRecentDirectory);
+			dialog.InitialDirectory = FinishLynxExport.GetDirectory(settings.MostRecentDirectory);
 			var result = dialog.ShowDialog();
 
 			if (result == true)

@@ -264,6 +264,31 @@ namespace evdaro.AdditionalTimingLibrary.OptiExchange
         /// according to parameters, and a twenty-second code becomes ten seconds after a ten-second
         /// delay. Any other value throws ArgumentOutOfRangeException.
         /// </summary>
+        /// <summary>
+        /// Reads a legacy result file (.ddf): its lines have the layout of the .txt beside a
+        /// .RACE file. The heat header comes from a .RACE file of the same name when there is one;
+        /// otherwise the heat is named after the file.
+        /// </summary>
+        internal OptiHeat ReadLegacyDataFile(string filename, bool queryForNewHeat)
+        {
+            string raceFilename = Path.ChangeExtension(filename, ".RACE");
+            if (File.Exists(raceFilename))
+            {
+                return GetHeatFromRaceFile(raceFilename, filename);
+            }
+
+            OptiHeat heat = new OptiHeat { HeatName = Path.GetFileNameWithoutExtension(filename), Tag = filename };
+            foreach (string line in File.ReadAllLines(filename, Encoding.GetEncoding("iso-8859-1")))
+            {
+                string[] parts = line.Split(';');
+                if (parts.Length >= 7)
+                {
+                    heat.Competitors.Add(new OptiCompetitorResults { Bib = parts[1].ToBib(), Lane = parts[2].ToBib(), Lastname = parts[3], Firstname = parts[4], Club = parts[5], YearOrBirthday = parts[6], Nation = parts.Length > 19 ? parts[19] : "" });
+                }
+            }
+            return heat;
+        }
+
         private static WindMeasurements ConvertLegacyWindMeasurementToOptiExchangeWindMeasurement(LegacyWindMeasurements windMeasurement)
         {
             switch (windMeasurement)

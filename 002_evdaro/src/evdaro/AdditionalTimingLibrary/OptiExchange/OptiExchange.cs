@@ -124,7 +124,7 @@ namespace evdaro.AdditionalTimingLibrary.OptiExchange
         internal OptiHeat currentHeat;
         public void ProcessVideowallHeat(OptiHeat heat)
         {
-            this.ScreensClient.SendResultlisteShowResults(heat);
+            this.ScreensClient.ShowResultlist(heat);
             this.Infosystem.SendData(heat);
         }
 
@@ -133,22 +133,22 @@ namespace evdaro.AdditionalTimingLibrary.OptiExchange
             currentDisplayboardHeat = heat;
             // In Time mode the wall shows the time of the competitor ranked 1. FirstOrDefault
             // yields null when nobody has rank 1 yet. In any other mode the clock is shown.
-            if (currentDisplayboardMode == DisplayOutputModes.Time)
+            if (currentDisplayboardMode == DisplayOutputModes.Runtime)
             {
-                this.ScreensClient.SendTimeShowTime(heat, heat.Competitors.FirstOrDefault(c => c.Rank == 1));
+                this.ScreensClient.ShowLiveLayout(heat, heat.Competitors.FirstOrDefault(c => c.Rank == 1));
             }
             else
             {
-                this.ScreensClient.SendShowClock(); 
+                this.ScreensClient.ShowClockOnAir(); 
             }
         }
         public void ShowVideowallSponsors()
         {
-            this.ScreensClient.SendShowSponsors();
+            this.ScreensClient.ShowSponsors();
         }
         public void ShowVideowallClock()
         {
-            this.ScreensClient.SendShowClock();
+            this.ScreensClient.ShowClockOnAir();
         }
         /// <summary>
         /// Routes a heat change to outputs according to the reason. The reason checks are separate
@@ -159,15 +159,15 @@ namespace evdaro.AdditionalTimingLibrary.OptiExchange
         {
             this.RaiseLogEvent(LogLevels.Information, "HeatChanged: "+(heat?.Id.ToString() ?? "none") + " Reason:" + reason + " Competitor: " + (competitor?.ToString() ?? "none"));
 
-            // Clear pushes the final results to every result output, file export and the web
-            // endpoint at once.
-            if (reason == ChangeReasons.Clear)
+            // A push from the user sends the final results to every result output, file export and
+            // the web endpoint at once.
+            if (reason == ChangeReasons.PushFromUser)
             {
                 this.LegacyColumnsOutput.SendResults(heat);
                 this.DaldemexVersatileExchangeOutput.SendResults(heat);
-                if (this.ScreensClient.Settings.ShowResultlistOnSendResults)
+                if (this.ScreensClient._optiSettings.ShowResultlistOnSendResults)
                 {
-                    this.ScreensClient.SendResultlisteShowResults(heat);
+                    this.ScreensClient.ShowResultlist(heat);
                 }
                 this.Infosystem.SendData(heat);
                 this.OptiXmlSockets.SendXmlMessage(heat);
@@ -217,7 +217,7 @@ namespace evdaro.AdditionalTimingLibrary.OptiExchange
             {
                 if (this.ScreensClient.IsResultlistOnAir && this.Settings.ScreensClient.UpdateResultlistWhenHeatChanges)
                 {
-                    this.ScreensClient.SendResultlisteShowResults(heat);
+                    this.ScreensClient.ShowResultlist(heat);
                 }
             }
             // A startlist pushed by the user goes to the NSW startlist board and the socket
@@ -225,7 +225,7 @@ namespace evdaro.AdditionalTimingLibrary.OptiExchange
             if (reason == ChangeReasons.PushStartlistFromUser)
             {
                 this.NSWHarnessStartlistcoreboardOutput.SendStartlist(heat);
-                if (this.ScreensClient.Settings.ShowStartlistOnHeatChange)
+                if (this.ScreensClient._optiSettings.ShowStartlistOnHeatChange)
                 {
                     this.ScreensClient.ShowStartlist(heat);
                 }
@@ -253,7 +253,7 @@ namespace evdaro.AdditionalTimingLibrary.OptiExchange
             }
             else if (portSettings == this.Settings.DaldemexOutputPort)
             {
-                this.DaldemexOutput.SendResults(heat);
+                this.DaldemexOutput.SendHeat(heat);
                 endpointName = "Daldemex Legacy";
             }
             else if (portSettings == this.Settings.DaldemexVersatileExchangeProtocolOutput)
@@ -301,6 +301,16 @@ namespace evdaro.AdditionalTimingLibrary.OptiExchange
         /// </summary>
         internal static CultureInfo myCulture = new CultureInfo("en-GB");
 
+        internal static CultureInfo en_US = new CultureInfo("en-US");
+        internal static CultureInfo en_us = en_US;
+        internal static CultureInfo InvariantCulture = CultureInfo.InvariantCulture;
+        internal static CultureInfo CultureInfoNumberSep = CultureInfo.InvariantCulture;
+
+        /// <summary>
+        /// Describes this side in the versatile-exchange fragments (their version attribute).
+        /// </summary>
+        internal const string StaticCompetitionManagementSystemDescription = "OptiExchange";
+
         /// <summary>
         /// Cursor placement pushes a single competitor's time to the live outputs only. No file
         /// export or web endpoint is involved.
@@ -312,7 +322,7 @@ namespace evdaro.AdditionalTimingLibrary.OptiExchange
             this.DaldemexOutput.SendResults(competitor, heat);
             this.DaldemexDisplayOutput.ShowResult(competitor, heat);
             this.DaldemexVersatileExchangeOutput.SendResults(competitor, heat);
-            this.ScreensClient.SendTimeShowTime(heat, competitor);
+            this.ScreensClient.ShowWinner(competitor, heat);
         }
 
 
@@ -350,7 +360,7 @@ namespace evdaro.AdditionalTimingLibrary.OptiExchange
                 HeatRuntimeMode = HeatRuntimeModes.Clear;
                 HeatFinish = null;
             }
-            this.ScreensClient.SendCurrentHeat(); 
+            this.ScreensClient.UpdateResultlist(); 
         }
 
 
@@ -394,7 +404,7 @@ namespace evdaro.AdditionalTimingLibrary.OptiExchange
                         HeatRuntimeMode = HeatRuntimeModes.InProgress;
                         HeatFinish = null;
                         DaldemexVersatileExchangeOutput.SendStart(start);
-                        ScreensClient.SendCurrentHeat();
+                        ScreensClient.UpdateResultlist();
                         HttpExchange.OnHeatStart(start);
                     }
                     else
@@ -402,7 +412,7 @@ namespace evdaro.AdditionalTimingLibrary.OptiExchange
                         currentHeat.Starttime = null;
                         HeatRuntimeMode = HeatRuntimeModes.WaitingForStart;
                         DaldemexVersatileExchangeOutput.SendFalseStart(start);
-                        ScreensClient.SendCurrentHeat();
+                        ScreensClient.UpdateResultlist();
                     }
                     // The legacy Daldemex output gets the raw time in both cases, including a null or
                     // negative one.
@@ -421,9 +431,9 @@ namespace evdaro.AdditionalTimingLibrary.OptiExchange
                     // output still receives the time of day regardless.
                     if (intermediate.Runtime != null && intermediate.Runtime.Value > 0)
                     {
-                        DaldemexVersatileExchangeOutput.ProcessHeatIntermediate(intermediate);
-                        ScreensClient.ProcessHeatIntermediate(intermediate);
-                        DaldemexDisplayOutput.ProcessHeatIntermediate(intermediate);
+                        DaldemexVersatileExchangeOutput.SendTimeSplit(intermediate);
+                        ScreensClient.UpdateRuntime(intermediate);
+                        DaldemexDisplayOutput.ShowIntermediate(intermediate);
                     }
                     DaldemexOutput.SendIntermediate(intermediate.TimeOfDay);
                 }
@@ -444,7 +454,7 @@ namespace evdaro.AdditionalTimingLibrary.OptiExchange
                         HeatFinish = finish;
                         HeatRuntimeMode = HeatRuntimeModes.Finished;
                         DaldemexVersatileExchangeOutput.SendFinish(finish);
-                        ScreensClient.SendCurrentHeat();
+                        ScreensClient.UpdateResultlist();
                     }
                     else if (currentHeat.Starttime == null || currentHeat.Starttime.Value <= 0)//There was an end, but no start, so falsestart
                     {
@@ -469,7 +479,7 @@ namespace evdaro.AdditionalTimingLibrary.OptiExchange
                         currentHeat.Wind = heat.Wind;
                         currentHeat.WindUnit = heat.WindUnit;
                         HeatWind = heat;
-                        ScreensClient.SendCurrentWind();
+                        ScreensClient.UpdateLiveWind();
                         DaldemexVersatileExchangeOutput.SendWind(heat);
                     }
                 }
@@ -577,7 +587,7 @@ namespace evdaro.AdditionalTimingLibrary.OptiExchange
                             var meetFromHL = this.FinishLynxImport.ProcessEventFile(filename);
                             // meetFromHL is dereferenced unguarded. When the option is off, heats
                             // stays empty and the selection dialog always opens.
-                            if (this.Settings.FinishLynxImport.ImportAllHeatsIfContainsSingleRoundOnly) heats = meetFromHL.GetHeatsWithoutSelectionDialog();
+                            if (this.Settings.FinishLynxImport.ImportAllHeatsIfContainsSingleRoundOnly) heats = meetFromHL.GetSingleEventHeats();
 
                             if (heats == null || heats.Count == 0)
                             {
@@ -767,7 +777,7 @@ namespace evdaro.AdditionalTimingLibrary.OptiExchange
         public void SetDisplayBoardContinue()
         {
             this.HeatRuntimeMode = HeatRuntimeModes.InProgress;
-            ScreensClient.SendCurrentHeat();
+            ScreensClient.UpdateResultlist();
         }
 
 

@@ -205,7 +205,7 @@ namespace evdaro.AdditionalTimingLibrary.OptiExchange
                 res.Rank = competitor.Rank.ToString();
             }
             // The state is written only when it differs from OK.
-            if (competitor.State != OptiCx.Exchange.CompetitorState.OK)
+            if (competitor.State != Exchange.States.OK)
             {
                 res.State = competitor.State.ToString();
             }

@@ -72,8 +72,8 @@ namespace evdaro.AdditionalTimingLibrary.OptiExchange
             {
                 switch (_displayOutputMode)
                 {
-                    case DisplayOutputModes.Timing:
-                        ShowLiveLayout(_optiExchange.CurrentHeat, null);
+                    case DisplayOutputModes.Runtime:
+                        ShowLiveLayout(_optiExchange.currentHeat, null);
                         break;
                 }
             }
@@ -84,13 +84,13 @@ namespace evdaro.AdditionalTimingLibrary.OptiExchange
             // The heat's start time is subtracted before it is checked for null or zero; the
             // result is only shown once the check below passes. Negative values are clamped to
             // zero, so a clock a little behind the start never shows a negative time.
-            var runtime = Clock.CurrentTime.Subtract(_optiExchange.CurrentHeat.Starttime);
+            var runtime = Clock.CurrentTime.Subtract(_optiExchange.currentHeat.Starttime);
             if (runtime.Value < 0)
                 runtime.Value = 0;
 
             // A missing or non-positive start time means the heat has not started, so the running
             // time is blanked.
-            if (_optiExchange.CurrentHeat.Starttime == null || _optiExchange.CurrentHeat.Starttime.Value <= 0)
+            if (_optiExchange.currentHeat.Starttime == null || _optiExchange.currentHeat.Starttime.Value <= 0)
             {
                 _liveLayout.CallMethod("Runtime", "UpdateRuntime", "");
                 _liveLayout.CallMethod("Runtime", "UpdateHoldtime", "");
@@ -114,13 +114,13 @@ namespace evdaro.AdditionalTimingLibrary.OptiExchange
 
             // Shows a zero time formatted with the heat's precision. The heat is dereferenced here
             // before the null check below.
-            _liveLayout.CallMethod("RuntimeGCT", "UpdateRuntime", new Time().ToString(_optiExchange.CurrentHeat.RuntimePrecision, false, RoundingMode.Trim));
+            _liveLayout.CallMethod("RuntimeGCT", "UpdateRuntime", new Time().ToString(_optiExchange.currentHeat.RuntimePrecision, false, RoundingMode.Trim));
             _liveLayout.CallMethod("RuntimeFinish", "UpdateRuntime", "");
 
-            if (_optiExchange.CurrentHeat != null)
+            if (_optiExchange.currentHeat != null)
             {
-                _optiExchange.CurrentHeat.ClearWind();
-                SetLiveWind(_liveLayout, _optiExchange.CurrentHeat);
+                _optiExchange.currentHeat.ClearWind();
+                SetLiveWind(_liveLayout, _optiExchange.currentHeat);
             }
         }
         /// <summary>
@@ -149,7 +149,7 @@ namespace evdaro.AdditionalTimingLibrary.OptiExchange
             if (_optiExchange.HeatFinish == null)
                 return;
 
-            _liveLayout.CallMethod("RuntimeGCT", "UpdateRuntime", _optiExchange.HeatFinish.Runtime.ToString(_optiExchange.CurrentHeat.RuntimePrecision, false, RoundingMode.Trim));
+            _liveLayout.CallMethod("RuntimeGCT", "UpdateRuntime", _optiExchange.HeatFinish.Runtime.ToString(_optiExchange.currentHeat.RuntimePrecision, false, RoundingMode.Trim));
             _liveLayout.CallMethod("RuntimeFinish", "UpdateRuntime", _optiExchange.HeatFinish.Runtime);
         }
 
@@ -164,7 +164,7 @@ namespace evdaro.AdditionalTimingLibrary.OptiExchange
 
             _liveLayout.BeginSetProperties(false);
 
-            SetLiveWind(_liveLayout, _optiExchange.CurrentHeat);
+            SetLiveWind(_liveLayout, _optiExchange.currentHeat);
 
             _liveLayout.EndSetProperties();
         }
@@ -200,19 +200,19 @@ namespace evdaro.AdditionalTimingLibrary.OptiExchange
 
             _liveLayout.BeginSetProperties(false);
 
-            SetLiveInfo(_liveLayout, _optiExchange.CurrentHeat);
+            SetLiveInfo(_liveLayout, _optiExchange.currentHeat);
 
-            if (_optiExchange.CurrentHeat != null)
+            if (_optiExchange.currentHeat != null)
             {
                 if (_liveLayout != null)
                 {
                     // The return value is discarded; whether the long-distance layout is used is
                     // decided only in ShowLiveLayout.
-                    IsLongDistance(_optiExchange.CurrentHeat);
+                    IsLongDistance(_optiExchange.currentHeat);
 
                     // A heat marked InProgress with a negative start time is treated as cleared,
                     // so a reset start is not shown as a running clock.
-                    if (_optiExchange.HeatRuntimeMode == OptiExchange.HeatRuntimeModes.InProgress && _optiExchange.CurrentHeat.Starttime.Value < 0)
+                    if (_optiExchange.HeatRuntimeMode == OptiExchange.HeatRuntimeModes.InProgress && _optiExchange.currentHeat.Starttime.Value < 0)
                         _optiExchange.HeatRuntimeMode = OptiExchange.HeatRuntimeModes.Clear;
 
                     switch (_optiExchange.HeatRuntimeMode)
@@ -222,11 +222,11 @@ namespace evdaro.AdditionalTimingLibrary.OptiExchange
                             _liveLayout.CallMethod("RuntimeFinish", "UpdateRuntime", "");
                             break;
                         case OptiExchange.HeatRuntimeModes.WaitingForStart:
-                            _liveLayout.CallMethod("Runtime", "UpdateRuntime", new Time().ToString(_optiExchange.CurrentHeat.RuntimePrecision, false, RoundingMode.Trim));
+                            _liveLayout.CallMethod("Runtime", "UpdateRuntime", new Time().ToString(_optiExchange.currentHeat.RuntimePrecision, false, RoundingMode.Trim));
                             _liveLayout.CallMethod("RuntimeFinish", "UpdateRuntime", "");
                             break;
                         case OptiExchange.HeatRuntimeModes.InProgress:
-                            var runTime = Clock.CurrentTime.Subtract(_optiExchange.CurrentHeat.Starttime);
+                            var runTime = Clock.CurrentTime.Subtract(_optiExchange.currentHeat.Starttime);
                             if (runTime.Value < 0)
                                 runTime.Value = 0;
                             _liveLayout.CallMethod("Runtime", "UpdateRuntime", runTime);
@@ -235,7 +235,7 @@ namespace evdaro.AdditionalTimingLibrary.OptiExchange
                         // Reads HeatFinish without a null check, so the Finished mode is only safe
                         // once a finish has been stored.
                         case OptiExchange.HeatRuntimeModes.Finished:
-                            _liveLayout.CallMethod("Runtime", "UpdateRuntime", _optiExchange.HeatFinish.Runtime.ToString(_optiExchange.CurrentHeat.RuntimePrecision, false, RoundingMode.Trim));
+                            _liveLayout.CallMethod("Runtime", "UpdateRuntime", _optiExchange.HeatFinish.Runtime.ToString(_optiExchange.currentHeat.RuntimePrecision, false, RoundingMode.Trim));
                             _liveLayout.CallMethod("RuntimeFinish", "UpdateRuntime", _optiExchange.HeatFinish.Runtime);
                             break;
                     }
@@ -311,7 +311,7 @@ namespace evdaro.AdditionalTimingLibrary.OptiExchange
 
                     UpdateResultlist();
                     // Wind is taken from the exchange's current heat, not from the heat argument.
-                    SetLiveWind(_liveLayout, _optiExchange.CurrentHeat);
+                    SetLiveWind(_liveLayout, _optiExchange.currentHeat);
                     UpdateLiveCompetitor(_liveLayout, null);
 
                     ShowWinner(leader, heat);
@@ -534,7 +534,7 @@ namespace evdaro.AdditionalTimingLibrary.OptiExchange
         {
             switch(mode)
             {
-                case DisplayOutputModes.Timing:
+                case DisplayOutputModes.Runtime:
                     ShowLiveLayout(heat, null);
                     break;
                 case DisplayOutputModes.Daytime:

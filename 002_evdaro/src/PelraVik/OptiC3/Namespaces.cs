@@ -1,0 +1,7 @@
+// Namespaces that the OptiC3 files import but use nothing from; declared empty so those using directives resolve.
+namespace PelraVik.OptiC3.Analysis { }
+namespace PelraVik.OptiC3.Cameras { }
+namespace PelraVik.OptiC3.Rendita { }
+namespace PelraVik.OptiC3.Shared { }
+namespace Screens.Assorted { }
+namespace Screens.Visuals.Exchange { }
