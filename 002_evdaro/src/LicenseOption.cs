@@ -53,8 +53,8 @@ internal class LicenseOption {
 
       catch (Exception e)
       {
-        MessageBox.Show(IDCam.Library.Localization.Strings.ErrorLicenseFile,
-          IDCam.Library.Localization.Strings.Error,
+        MessageBox.Show(IDCam.Localization.Strings.ErrorLicenseFile,
+          IDCam.Localization.Strings.Error,
           MessageBoxButton.OK,
           MessageBoxImage.Exclamation
         ); 

@@ -185,6 +185,6 @@ class PhotofinishImageLoader
 
     private void RefreshRenderers()
     {
-        this.Renderers.ForEach(delegate(IDCam.PhotofinishFramesRenderer x) { x.InvalidateRenderer(); });
+        this.Renderers.ForEach(delegate(IDCam.PhotofinishFramesRenderer x) { x.InvalidateVisual(); });
     }
 }

@@ -23,6 +23,13 @@ namespace IDCam
 
 		internal string DataFolder { get; set; }
 
+		/// <summary>
+		/// The settings file, the layout and the window placement live in the data folder.
+		/// </summary>
+		internal string SettingsDirectory => DataFolder;
+
+		internal string WindowPlacementFilename => Path.Combine(SettingsDirectory, "WindowPlacement.xml");
+
 		internal Settings Settings { get; set; }
 
 		internal WindowLayout Layout { get; set; }

@@ -910,7 +910,7 @@ namespace IDCam
             cameraManager.dispatcher.Invoke(new Action(() =>
             {
                 AddFrame(cameraIndex, databaseFrame, false);
-            }));
+            }), null);
         }
         public void GoToFirstEvaluationMarker(string bib)
         {

@@ -24,7 +24,7 @@ namespace IDCam
     /// Geprüft werden USB-Dongle, die Lizenzen der OptiC3-Kameras (über deren MAC-Adresse)
     /// sowie die in den Lizenzdateien eingetragenen Seriennummern der Axis-Kameras.
     /// </summary>
-    public class LicenseManager : INotifyPropertyChanged
+    public class ApplicationVersion : INotifyPropertyChanged
     {
         #region Setup variables
 
@@ -41,7 +41,7 @@ namespace IDCam
         /// <summary>
         /// Überwacht, ob ein USB-Dongle angeschlossen ist.
         /// </summary>
-        private readonly UsbDongleWatcher DongleWatcher;
+        private readonly evdaro.Dongle.LicenseValidator DongleWatcher;
 
         /// <summary>
         /// 
@@ -81,12 +81,12 @@ namespace IDCam
         /// <summary>
         /// Kameras, die in der DALDEMEX-Lizenzdatei eingetragen sind.
         /// </summary>
-        private readonly List<LicensedCamera> SerialCandidatesKameras;
+        private readonly List<LicenseOption> SerialCandidatesKameras;
 
         /// <summary>
         /// Kameras, die in der Professional-Lizenzdatei eingetragen sind.
         /// </summary>
-        private readonly List<LicensedCamera> SerialCandidatesKamerasHighSpeed;
+        private readonly List<LicenseOption> SerialCandidatesKamerasHighSpeed;
 
         #endregion
 
@@ -134,21 +134,21 @@ namespace IDCam
         private string _professionalLizenzenXMLName = "ProfessionalLicenses.xml";
         #endregion
 
-        public LicenseManager(CameraManager parent)
+        public ApplicationVersion(CameraManager parent)
         {
             Parent = parent;
             parent.RecordStateChanged += Parent_RecordStateChanged;
 
-            SerialCandidatesKameras = LicensedCamera.Load(LizenzenXML_File);
-            SerialCandidatesKamerasHighSpeed = LicensedCamera.Load(ProfessionalLizenzenXML_File);
+            SerialCandidatesKameras = LicenseOption.LoadFromFile(LizenzenXML_File);
+            SerialCandidatesKamerasHighSpeed = LicenseOption.LoadFromFile(ProfessionalLizenzenXML_File);
 
             DemoShutdownTimer = new DispatcherTimer();
             DemoShutdownTimer.Interval = TimeSpan.FromMinutes(1);
             DemoShutdownTimer.Tick += DemoShutdownTimer_Tick;
 
-            DongleWatcher = new UsbDongleWatcher(2, 131072, false);
-            DongleWatcher.DongleStateChanged += DongleWatcher_DongleStateChanged;
-            DongleWatcher_DongleStateChanged(DongleWatcher.IsDongleAttached);
+            DongleWatcher = new evdaro.Dongle.LicenseValidator(2, 131072, false);
+            DongleWatcher.LicenseText += DongleWatcher_DongleStateChanged;
+            DongleWatcher_DongleStateChanged(DongleWatcher.hasLicense);
 
             CreateDongleManager();
 
@@ -191,7 +191,8 @@ namespace IDCam
         /// </summary>
         private void StartSerialNumberQueryThread()
         {
-            new Thread(SerialNumberQueryLoop) { IsBackground = true }.Start();
+            serialNumberQueryThread = new Thread(SerialNumberQueryLoop) { IsBackground = true };
+            serialNumberQueryThread.Start();
         }
 
         /// <summary>
@@ -290,14 +291,14 @@ namespace IDCam
             List<UsbDongleOrCameraMac> knownDongles = null;
             if (OptiDongleManager != null)
             {
-                knownDongles = OptiDongleManager.Dongles;
+                knownDongles = OptiDongleManager.AdditionalDongles;
             }
 
             OptiDongleManager = new DongleManager(OptiDongleManagerPath, dongleKey);
 
             if (knownDongles != null)
             {
-                OptiDongleManager.Dongles = knownDongles;
+                OptiDongleManager.AdditionalDongles = knownDongles;
             }
         }
 
@@ -488,7 +489,7 @@ namespace IDCam
             if (ApplicationMode == ApplicationVersions.Professional_Dongle)
                 return;
 
-            if (e.ConnectionState == ConnectionStates.Connected)
+            if (e.ConnectionState == ConnectionStateChangedEventArgs.ConnectionStates.Connected)
             {
                 AxisMjpegCameraCapture camera = sender as AxisMjpegCameraCapture;
                 QuerySerialNumbers(camera);
@@ -515,8 +516,8 @@ namespace IDCam
                 return;
 
             AxisMjpegCameraCapture camera = sender as AxisMjpegCameraCapture;
-            PossibleHighSpeedCapturers[camera] = LicensedCamera.IsLicensed(camera.SerialNumber, SerialCandidatesKameras);
-            CamerasDongleChecked[camera] = LicensedCamera.IsLicensed(camera.SerialNumber, SerialCandidatesKamerasHighSpeed);
+            PossibleHighSpeedCapturers[camera] = LicenseOption.Contains(camera.SerialNumber, SerialCandidatesKameras);
+            CamerasDongleChecked[camera] = LicenseOption.Contains(camera.SerialNumber, SerialCandidatesKamerasHighSpeed);
             ProbeCountableFunctions();
         }
 
@@ -744,13 +745,13 @@ namespace IDCam
             LicencesLinksString += "DALDEMEX:\n";
             foreach (var item in SerialCandidatesKameras)
             {
-                LicencesLinksString += item.Serial + ": " + item.Description + " \n";
+                LicencesLinksString += item.Name + ": " + item.Description + " \n";
             }
             LicencesLinksString += "\n\n";
 
             foreach (var item in SerialCandidatesKamerasHighSpeed)
             {
-                LicencesLinksString += item.Serial + ": " + item.Description + " \n";
+                LicencesLinksString += item.Name + ": " + item.Description + " \n";
             }
             return LicencesLinksString;
         }
@@ -768,6 +769,104 @@ namespace IDCam
             DemoShutdownTimer.Stop();
             Processing = true;
             Application.Current.Shutdown();
+        }
+
+
+        private Thread serialNumberQueryThread;
+
+        public bool IsDemo => ApplicationMode == ApplicationVersions.Demo;
+
+        /// <summary>
+        /// Only the dongle version is the full one; the others may use at most two cameras and only Daldemex timing devices.
+        /// </summary>
+        public bool IsMain => ApplicationMode == ApplicationVersions.Professional_Dongle;
+
+        public int MaxCameras => IsMain ? int.MaxValue : 2;
+
+        public bool FreekeyActivated => IsMain;
+
+        /// <summary>
+        /// Why the program runs in its current mode: the lines of the last licence check.
+        /// </summary>
+        public string InvalidReason => ApplicationVersionInfo;
+
+        public List<string> IpPrestsAxisCamera => SerialCandidatesKameraBezüge;
+
+        public List<PelraVik.OptiC3.CameraDiscoveredEventArgs> IpPresetsDaldemexOptiC3 => DiscoveredCameras;
+
+        /// <summary>
+        /// The mode and the lines of the last licence check.
+        /// </summary>
+        public string ToCombinedString()
+        {
+            return ApplicationMode + System.Environment.NewLine + ApplicationVersionInfo;
+        }
+
+        /// <summary>
+        /// ToCombinedString with the licensed cameras of the licence files, for support.
+        /// </summary>
+        public string ToSupportString()
+        {
+            return ToCombinedString() + System.Environment.NewLine + System.Environment.NewLine + ReadoutVersion();
+        }
+
+        /// <summary>
+        /// Camera settings changed: the licence check runs again.
+        /// </summary>
+        public void bdf()
+        {
+            ProbeCountableFunctions();
+        }
+
+        /// <summary>
+        /// Stops the background query of the Axis serial numbers.
+        /// </summary>
+        public void StopVersionDetection()
+        {
+            serialNumberQueryThread?.Abort();
+        }
+
+        /// <summary>
+        /// Deletes the licence files downloaded by UpdateLicenses.
+        /// </summary>
+        public void DeleteUpdatedFile()
+        {
+            foreach (var file in new[] { OptiDongleManagerPath, LizenzenXML_File, ProfessionalLizenzenXML_File })
+            {
+                if (File.Exists(file))
+                    File.Delete(file);
+            }
+        }
+
+        /// <summary>
+        /// Forgets the discovered cameras and the licences found for them, so the next check finds them anew.
+        /// </summary>
+        public void LogoutAllDevices()
+        {
+            DiscoveredCameras.Clear();
+            foreach (var camera in PossibleHighSpeedCapturers.Keys.ToList())
+            {
+                PossibleHighSpeedCapturers[camera] = false;
+                CamerasDongleChecked[camera] = false;
+            }
+        }
+
+        /// <summary>
+        /// Downloads the licence files, reads them and checks the licences again.
+        /// </summary>
+        public void UpdateLicenses()
+        {
+            DownloadDongleFile();
+            DownloadNewFileDaldemexCamsBackend();
+            DownloadProfessionalLicenseFile();
+            SerialCandidatesKameras.Clear();
+            SerialCandidatesKameras.AddRange(LicenseOption.LoadFromFile(LizenzenXML_File));
+            SerialCandidatesKamerasHighSpeed.Clear();
+            SerialCandidatesKamerasHighSpeed.AddRange(LicenseOption.LoadFromFile(ProfessionalLizenzenXML_File));
+            CreateDongleManager();
+            DiscoverCameras();
+            QuerySerialNumbers();
+            Application.Current.Dispatcher.Invoke(new Action(ProbeCountableFunctions));
         }
 
         #endregion

@@ -114,7 +114,7 @@ namespace IDCam
             }
 
             WindowsFirewall.CheckUPnPFirewallRules(null);
-            m_Application.ProgessWindow.Close(TimeSpan.Zero);
+            m_Application.splashScreen.Close(TimeSpan.Zero);
 
             // The automatic update check runs off the UI thread and swallows every error, so a
             // missing network never blocks or breaks startup.
@@ -215,12 +215,12 @@ namespace IDCam
         {
             if (packet is IDCam.Packets.ResetZoom)
             {
-                foreach (var frame in m_Application.Layout.RecordsWindow.StartRecordRecordedFrames)
+                foreach (var frame in m_Application.Layout.RecordsWindow.SelectedFrameControls)
                     frame.ResetZoom();
             }
             else if (packet is IDCam.Packets.SetZoom)
             {
-                foreach (var frame in m_Application.Layout.RecordsWindow.StartRecordRecordedFrames)
+                foreach (var frame in m_Application.Layout.RecordsWindow.SelectedFrameControls)
                 {
                     if ((packet as IDCam.Packets.SetZoom).ZoomIn)
                     {
@@ -236,8 +236,8 @@ namespace IDCam
             {
                 var vcd = packet as IDCam.Packets.MoveVisibleCameraDisplay;
 
-                foreach (var frame in m_Application.Layout.RecordsWindow.StartRecordRecordedFrames)
-                    frame.ChangeCenterPosition(vcd.Offset);
+                foreach (var frame in m_Application.Layout.RecordsWindow.SelectedFrameControls)
+                    frame.OffsetScreen(vcd.Offset);
             }
         }
 
@@ -473,22 +473,22 @@ namespace IDCam
             }
             else if (key == KeyboardMeanings.ZoomIn)
             {
-                foreach (var frame in m_Application.Layout.RecordsWindow.StartRecordRecordedFrames)
+                foreach (var frame in m_Application.Layout.RecordsWindow.SelectedFrameControls)
                     frame.ZoomIn();
             }
             else if (key == KeyboardMeanings.ZoomOut)
             {
-                foreach (var frame in m_Application.Layout.RecordsWindow.StartRecordRecordedFrames)
+                foreach (var frame in m_Application.Layout.RecordsWindow.SelectedFrameControls)
                     frame.ZoomOut();
             }
             else if (key == KeyboardMeanings.ResetZoom)
             {
-                foreach (var frame in m_Application.Layout.RecordsWindow.StartRecordRecordedFrames)
+                foreach (var frame in m_Application.Layout.RecordsWindow.SelectedFrameControls)
                     frame.ResetZoom();
             }
             else if (key == KeyboardMeanings.Zoom2 || key == KeyboardMeanings.Zoom3 || key == KeyboardMeanings.Zoom4 || key == KeyboardMeanings.Zoom5)
             {
-                foreach (var frame in m_Application.Layout.RecordsWindow.StartRecordRecordedFrames)
+                foreach (var frame in m_Application.Layout.RecordsWindow.SelectedFrameControls)
                     frame.Zoom(key);
             }
             else if (key == KeyboardMeanings.Record)
@@ -521,7 +521,7 @@ namespace IDCam
             }
             else if (key == KeyboardMeanings.AddEvaluationMarker)
             {
-                m_Application.AddManualEvaluationMarker(m_Application.Settings.UseSingleMatchingRecordMarkerForAddNewEvaluationMarker || (Keyboard.IsKeyDown(Key.LeftShift)));
+                m_Application.CreateEvaluationMarker(m_Application.Settings.UseSingleMatchingRecordMarkerForAddNewEvaluationMarker || (Keyboard.IsKeyDown(Key.LeftShift)));
             }
             else if (key == KeyboardMeanings.PlayPause)
             {
@@ -812,7 +812,7 @@ namespace IDCam
                                     var wnd = new SelectedFrameExportWindow();
                                     m_Application.CameraManager.Competition.SelectedFrameMarker.LoadImage();
                                     wnd.DataContext = m_Application.CameraManager.Competition.SelectedFrameMarker;
-                                    wnd.ExportFrame(stagePath);
+                                    wnd.ExportToJpeg(stagePath);
                                 }
                                 else
                                 {
@@ -917,7 +917,7 @@ namespace IDCam
         {
             try
             {
-                System.IO.File.Delete(m_Application.Layout.Datei);
+                System.IO.File.Delete(m_Application.Layout.panesConfigFile);
             }
             catch (Exception)
             {

@@ -1,7 +1,7 @@
 using evdaro.Assorted;
 using evdaro.Competition;
 using IDCam.Library;
-using IDCam.Library.Localization;
+using IDCam.Localization;
 using LiteDB;
 using System;
 using System.Collections.Generic;

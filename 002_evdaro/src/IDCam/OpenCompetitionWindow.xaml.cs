@@ -126,7 +126,7 @@ namespace IDCam
 		private void Label_MouseDown(object sender, MouseButtonEventArgs e)
 		{
 			var openFileDialog = new Microsoft.Win32.OpenFileDialog();
-			openFileDialog.Filter = "LiteDB (*.data)|*.data";
+			openFileDialog.Filter = "Competition (*" + Globals.CompetitionFilenameExtension + ")|*" + Globals.CompetitionFilenameExtension;
 			var result = openFileDialog.ShowDialog();
 			if (result == true)
 			{

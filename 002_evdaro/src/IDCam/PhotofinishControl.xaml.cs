@@ -27,7 +27,7 @@ namespace IDCam
         private void PhotofinishControl_Initialized(object sender, EventArgs e)
         {
             // Hooked on Initialized, once InitializeComponent has created Renderer.
-            this.Renderer.Updated += Renderer_Updated;
+            this.Renderer.RenderingCompleted += Renderer_Updated;
         }
 
         private void Renderer_Updated(object sender, EventArgs e)
@@ -74,7 +74,7 @@ namespace IDCam
             {
                 // A left press jumps the competition to the frame at the clicked time; the press
                 // is handled, so no drag starts from it.
-                evdaro.Competition.Time time = this.Renderer.ScreenPositionToTime(e.GetPosition(this.Renderer));
+                evdaro.Competition.Time time = this.Renderer.TimeFromPhotofinishFramesPosition(e.GetPosition(this.Renderer));
                 this.application.CameraManager.Competition.GoToNextFrame(time);
                 e.Handled = true;
             }
@@ -107,7 +107,7 @@ namespace IDCam
 
             if (e.RightButton == MouseButtonState.Pressed)
             {
-                this.Renderer.UpdateTimepoint(e.GetPosition(this.Renderer));
+                this.Renderer.SetPhotofinishCursorPosition(e.GetPosition(this.Renderer), false);
             }
         }
         
@@ -116,7 +116,7 @@ namespace IDCam
         private void OnMouseMiddleDown(MouseEventArgs eventArgs)
         {
             Point point = eventArgs.GetPosition(this.Renderer);
-            this.Renderer.UpdateTimepoint(point, true);
+            this.Renderer.SetPhotofinishCursorPosition(point, true);
         }
 
         private void StartDrag(MouseButtonEventArgs eventArgs)
@@ -139,7 +139,7 @@ namespace IDCam
                 int num = Keyboard.IsKeyDown(Key.LeftShift) ? 3 : 1;
                 // The offsets change under the renderer's semaphore, guarding against a render
                 // taking place at the same moment.
-                this.Renderer.ExecuteInSemaphore(renderer =>
+                this.Renderer.ProcessRenderingBatch(renderer =>
                 {
                     renderer.OffsetX += num * vector.X;
                     renderer.OffsetY += num * vector.Y;
@@ -181,12 +181,12 @@ namespace IDCam
         {
             if (e.Key == Key.Right)
             {
-                this.Renderer.NextFrame(true);
+                this.Renderer.MoveRight(true);
             }
 
             if (e.Key == Key.Left)
             {
-                this.Renderer.NextFrame(false);
+                this.Renderer.MoveRight(false);
             }
 
             if (e.Key == Key.Enter)

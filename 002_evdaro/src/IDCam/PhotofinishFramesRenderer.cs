@@ -18,7 +18,7 @@ namespace IDCam
     {
         private App app;
         private CameraManager cameraManager;
-        private PhotofinishFramesCollector photofinishFramesCollector;
+        private PhotofinishImageLoader photofinishFramesCollector;
         private bool onlyRedrawCursor = false;
         private Rectangle photofinishCursor;
         private Rectangle selectedFrameMarkerPhotofinishCursor;
@@ -56,10 +56,10 @@ namespace IDCam
             base.OnInitialized(e);
 
             cameraManager = app.CameraManager;
-            photofinishFramesCollector = new PhotofinishFramesCollector();
+            photofinishFramesCollector = PhotofinishImageLoader.Instance ?? new PhotofinishImageLoader();
             // The collector is given this renderer so it can be told which frames are needed or
             // not during rendering.
-            photofinishFramesCollector.SetRenderer(this);
+            photofinishFramesCollector.AddRenderer(this);
 
             renderLinearGradientBrush();
             // The cursors are created before the static events are subscribed, because the
@@ -114,7 +114,7 @@ namespace IDCam
             };
 
             // The cursor always spans the canvas height.
-            photofinishCursor.SetBinding(HeightProperty, new System.Windows.Data.Binding(nameof(ActualHeight)) { ElementName = nameof(PhotofinishFramesRenderer) });
+            photofinishCursor.SetBinding(HeightProperty, new System.Windows.Data.Binding(nameof(ActualHeight)) { Source = this });
             Children.Add(photofinishCursor);
             photofinishCursor.Visibility = Visibility.Collapsed;
             // Starts hidden at x 200, so MoveRight has a defined starting position before the
@@ -137,7 +137,7 @@ namespace IDCam
                 Width = 1
             };
 
-            selectedFrameMarkerPhotofinishCursor.SetBinding(HeightProperty, new System.Windows.Data.Binding(nameof(ActualHeight)) { ElementName = nameof(PhotofinishFramesRenderer) });
+            selectedFrameMarkerPhotofinishCursor.SetBinding(HeightProperty, new System.Windows.Data.Binding(nameof(ActualHeight)) { Source = this });
             Children.Add(selectedFrameMarkerPhotofinishCursor);
         }
 
@@ -306,7 +306,7 @@ namespace IDCam
                     {
                         this.renderedImagesCount++;
 
-                        photofinishFramesCollector.NotifyDidLoadFrame(this, frame);
+                        photofinishFramesCollector.Register(this, frame);
 
                         if (frame.Image != null)
                         {
@@ -429,7 +429,7 @@ namespace IDCam
                     } else
                     {
                         dc.DrawRectangle(new SolidColorBrush(Colors.Red), null, new Rect(x, 0, frame.Lines, frame.Height));
-                        photofinishFramesCollector.NotifyDidntLoadFrame(this, frame);
+                        photofinishFramesCollector.Unregister(this, frame);
                     }
 
                     // Advances by the frame width in lines, whether the frame was drawn or not.
@@ -1022,6 +1022,43 @@ namespace IDCam
             Zoom = 1;
         }
 
+        /// <summary>
+        /// The cursor's time in milliseconds of the day (0 before the cursor is placed).
+        /// </summary>
+        public double ActualMilliseconds
+        {
+            get { return currentTime == null ? 0 : currentTime.ToTimeSpan().TotalMilliseconds; }
+        }
+
+        /// <summary>
+        /// Shown in the info line of the photofinish pane.
+        /// </summary>
+        public bool LiveMode { get; set; }
+
+        /// <summary>
+        /// Doubles the zoom, up to the wheel's limit of 20.
+        /// </summary>
+        internal void ZoomIn()
+        {
+            Zoom = Math.Min(20, Zoom * 2);
+        }
+
+        /// <summary>
+        /// Halves the zoom, down to the wheel's lowest 0.05.
+        /// </summary>
+        internal void ZoomOut()
+        {
+            Zoom = Math.Max(0.05, Zoom / 2);
+        }
+
+        /// <summary>
+        /// Selects the competition's frame at the given time of day (milliseconds).
+        /// </summary>
+        internal void UpdateCompetition(double milliseconds)
+        {
+            app.CameraManager.Competition?.GoToNextFrame(Time.FromTimeSpan(TimeSpan.FromMilliseconds(milliseconds)));
+        }
+
         public static readonly DependencyProperty ZoomProperty = DependencyProperty.Register(nameof(Zoom), typeof(double), typeof(PhotofinishFramesRenderer), new FrameworkPropertyMetadata(1d, new PropertyChangedCallback(ZoomOrOffsetPropertyHasChanged)));
         public static readonly DependencyProperty OffsetXProperty = DependencyProperty.Register(nameof(OffsetX), typeof(double), typeof(PhotofinishFramesRenderer), new FrameworkPropertyMetadata(0d, new PropertyChangedCallback(ZoomOrOffsetPropertyHasChanged)));
         public static readonly DependencyProperty OffsetYProperty = DependencyProperty.Register(nameof(OffsetY), typeof(double), typeof(PhotofinishFramesRenderer), new FrameworkPropertyMetadata(0d, new PropertyChangedCallback(ZoomOrOffsetPropertyHasChanged)));
@@ -1097,5 +1134,56 @@ namespace IDCam
         }
 
         #endregion
+    }
+
+    internal class GoToPointEventArgs : EventArgs
+    {
+        public GoToPointEventArgs(Time time, double offsetY)
+        {
+            Time = time;
+            OffsetY = offsetY;
+        }
+
+        public Time Time { get; }
+
+        public double OffsetY { get; }
+    }
+
+    internal class CursorChangedEventArgs : EventArgs
+    {
+        public CursorChangedEventArgs(Time time)
+        {
+            Time = time;
+        }
+
+        public Time Time { get; }
+    }
+
+    /// <summary>
+    /// A marked instant drawn as a vertical line over the renderer (its label as tooltip); the renderer finds it
+    /// through the line's Tag and moves it with SetX on every render.
+    /// </summary>
+    internal class PhotofinishLineOverlay
+    {
+        readonly Rectangle line;
+
+        public PhotofinishLineOverlay(PhotofinishFramesRenderer renderer, string text)
+        {
+            line = new Rectangle { Fill = Brushes.Red, Width = 1, ToolTip = text, Tag = this };
+            line.SetBinding(FrameworkElement.HeightProperty, new System.Windows.Data.Binding(nameof(FrameworkElement.ActualHeight)) { Source = renderer });
+            renderer.Children.Add(line);
+        }
+
+        public Time Time { get; set; }
+
+        /// <summary>
+        /// NaN (the time is outside the frames drawn now) hides the line.
+        /// </summary>
+        public void SetX(double x)
+        {
+            line.Visibility = double.IsNaN(x) ? Visibility.Collapsed : Visibility.Visible;
+            if (!double.IsNaN(x))
+                Canvas.SetLeft(line, x);
+        }
     }
 }

@@ -161,7 +161,7 @@ namespace IDCam
 
 		void AddEvaulationMarkerButton_Click(object sender,RoutedEventArgs e){
 			// Holding left Shift forces single-match mode even when the setting is off.
-			Application.AddAutomaticEvaluatonMarker( Application.Settings.UseSingleMatchingRecordMarkerForAddNewEvaluationMarker || Keyboard.IsKeyDown( Key.LeftShift ) );
+			Application.CreateEvaluationMarker( Application.Settings.UseSingleMatchingRecordMarkerForAddNewEvaluationMarker || Keyboard.IsKeyDown( Key.LeftShift ) );
 		}
 
 		void EditEvaluationMarkerButton_Click(object sender,RoutedEventArgs e){
@@ -289,7 +289,7 @@ namespace IDCam
 				amount += frasmes.Count;
 			}
 			// Nothing is deleted unless the user confirms with OK.
-			var result = MessageBox.Show(Strings.GetText("RecordsWindow_DeleteBetween", Time1.ToString(), Time2.ToString(), amount.ToString()),
+			var result = MessageBox.Show(LanguageManager.GetText("RecordsWindow_DeleteBetween", Time1.ToString(), Time2.ToString(), amount.ToString()),
 							 Strings.Warning,
 							 MessageBoxButton.OKCancel,
 							 MessageBoxImage.Exclamation);

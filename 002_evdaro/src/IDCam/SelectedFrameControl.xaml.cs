@@ -378,7 +378,7 @@ namespace IDCam
             {
                 SelectedFrameExportWindow window = new SelectedFrameExportWindow();
                 window.DataContext = frame;
-                window.ExportAndSaveImageToFile(saveFileDialog.FileName);
+                window.ExportToJpeg(saveFileDialog.FileName);
             }
             else if (Competition.CurrentCompetition.UsesDatabaseForImages)
             {
@@ -591,7 +591,7 @@ namespace IDCam
             // GetPosition is taken relative to the transformed element.
             var point = new System.Windows.Point(bitmapSource.Width / RecordedImage.ActualWidth * position.X, bitmapSource.Height / RecordedImage.ActualHeight * position.Y);
                 
-            (Application.Current as App).SendClickedPoint(null, _cameraIndex, point); 
+            (Application.Current as App).SendFrameWithEvaluationMarker(null, _cameraIndex, point); 
         }
 
         /// <summary>

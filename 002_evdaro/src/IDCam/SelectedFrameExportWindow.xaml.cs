@@ -19,7 +19,7 @@ namespace IDCam
       var app = Application.Current as App;
       if (app.Settings.ExportFramesWithLogo)
       {
-        SelectedFrameControl.SetLogoPositionAndSize(LogoBorder, LogoImage, this);
+        SelectedFrameControl.SetupLogo(LogoBorder, LogoImage, this);
       }
       if (!app.Settings.ExportFramesWithMarkers)
       {

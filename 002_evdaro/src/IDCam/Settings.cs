@@ -216,7 +216,7 @@ namespace IDCam
         public bool ShowSlideshow { get; set; }
         public bool ExportFramesWithLogo { get; set; }
         public bool ExportFramesWithMarkers { get; set; }
-        public XKeysSettings XKeysKeyboard { get; set; } = new XKeysSettings();
+        public evdaro.XKeys.XKeysManagerSettings XKeysKeyboard { get; set; } = new evdaro.XKeys.XKeysManagerSettings();
 
         public Time CheckDiskspaceInterval { get; set; }
         public int CheckDiskspaceWarningBelowMegabytes { get; set; }

@@ -1,4 +1,5 @@
 using System;
+using System.Data;
 using System.IO;
 using System.Windows;
 using Microsoft.Win32;
@@ -45,38 +46,49 @@ namespace IDCam
 			}
 			try
 			{
-				foreach (var line in File.ReadAllLines(openFileDialog.FileName))
-				{
-					// Any run of semicolons, commas, spaces or tabs separates fields, so
-					// "17;;Smith" yields two fields. Lines with fewer than two fields are skipped.
-					var splitLine = line.Split(new[] { ";", ",", " ", "\t" }, StringSplitOptions.RemoveEmptyEntries);
-					if (splitLine.Length < 2)
-					{
-						continue;
-					}
-
-					// The second field is the name and every other field is a code for it: "17
-					// Smith 18" maps both 17 and 18 to Smith.
-					var name = splitLine[1];
-					AddTransponder(splitLine[0], name);
-					if (splitLine.Length > 2)
-					{
-						for (var i = 2; i < splitLine.Length; ++i)
-						{
-							AddTransponder(splitLine[i], name);
-						}
-					}
-				}
+				TransponderMappingFile.Load(App.CameraManager.Settings.TransponderMapping, File.ReadAllLines(openFileDialog.FileName));
 			}
 			catch (Exception) { }
 		}
+	}
 
-		private void AddTransponder(string code, string name)
+	/// <summary>
+	/// The transponder file's rows ("code;bib[;code...]"), appended to Settings.TransponderMapping (Code, Bib).
+	/// </summary>
+	internal static class TransponderMappingFile
+	{
+		internal static void Load(DataTable mapping, string[] lines)
 		{
-			var newRow = App.CameraManager.Settings.TransponderMapping.NewRow();
+			foreach (var line in lines)
+			{
+				// Any run of semicolons, commas, spaces or tabs separates fields, so
+				// "17;;Smith" yields two fields. Lines with fewer than two fields are skipped.
+				var splitLine = line.Split(new[] { ";", ",", " ", "\t" }, StringSplitOptions.RemoveEmptyEntries);
+				if (splitLine.Length < 2)
+				{
+					continue;
+				}
+
+				// The second field is the name and every other field is a code for it: "17
+				// Smith 18" maps both 17 and 18 to Smith.
+				var name = splitLine[1];
+				AddTransponder(mapping, splitLine[0], name);
+				if (splitLine.Length > 2)
+				{
+					for (var i = 2; i < splitLine.Length; ++i)
+					{
+						AddTransponder(mapping, splitLine[i], name);
+					}
+				}
+			}
+		}
+
+		static void AddTransponder(DataTable mapping, string code, string name)
+		{
+			var newRow = mapping.NewRow();
 			newRow["Code"] = code;
-			newRow["Name"] = name;
-			App.CameraManager.Settings.TransponderMapping.Rows.Add(newRow);
+			newRow["Bib"] = name;
+			mapping.Rows.Add(newRow);
 		}
 	}
 }

@@ -1,5 +1,5 @@
 using System;
- 
+using ul = IDCam.ApplicationVersion;
 using System.Windows;
 
 namespace IDCam.Library

@@ -39,7 +39,7 @@ public partial class IDCamSettingsWindow
 
     foreach(var arrivalSensMode in Enum.GetNames(typeof(Settings.ArrivalDirections)))
     {
-      ArrivalDirectionsComboBox.Items.Add(arrivalSensMode.GetText());
+      ArrivalDirectionsComboBox.Items.Add(Translation.GetText(arrivalSensMode));
     }
 
     foreach(var camera in cameraManager.Cameras)
@@ -78,7 +78,7 @@ public partial class IDCamSettingsWindow
 
     if(showRestartRequired)
     {
-      MessageBox.Show("Programmen måste startas om för att ändingar i Camera Settings ska tas i bruk.".GetText(), "Information".GetText(), 
+      MessageBox.Show(Translation.GetText("Programmen måste startas om för att ändingar i Camera Settings ska tas i bruk."), Translation.GetText("Information"), 
                  MessageBoxButton.OK, MessageBoxImage.Asterisk);
     }
 
@@ -149,14 +149,14 @@ public partial class IDCamSettingsWindow
     // is reached.
     if(!cameraManager.ApplicationVersion.IsMain)
     {
-      MessageBox.Show("Med obegränsad licens kan du endast använda en DirectShow-kamera.".GetText(), "Informatiom".GetText(), MessageBoxButton.OK, MessageBoxImage.Exclamation);
+      MessageBox.Show(Translation.GetText("Med obegränsad licens kan du endast använda en DirectShow-kamera."), Translation.GetText("Informatiom"), MessageBoxButton.OK, MessageBoxImage.Exclamation);
     }
 
     // With MaxCameras of 2 and two cameras configured, the add is refused. Only the DirectShow and
     // static JPEG items check this limit.
     if(cameraManager.Settings.Cameras.Length >= cameraManager.ApplicationVersion.MaxCameras)
     {
-      MessageBox.Show("Du kan inte lägga till fler kameror. Kontakta Galvotra AB om du vill komma i kontakt med vår säljavdelning.".GetText(), "Informatiom".GetText(), MessageBoxButton.OK, MessageBoxImage.Exclamation);
+      MessageBox.Show(Translation.GetText("Du kan inte lägga till fler kameror. Kontakta Galvotra AB om du vill komma i kontakt med vår säljavdelning."), Translation.GetText("Informatiom"), MessageBoxButton.OK, MessageBoxImage.Exclamation);
       return;
     }
     
@@ -170,12 +170,12 @@ public partial class IDCamSettingsWindow
 
     if(!cameraManager.ApplicationVersion.IsMain)
     {
-      MessageBox.Show("Med obegränsad licens kan du använda upp till två kameror.".GetText(), "Information".GetText(), MessageBoxButton.OK, MessageBoxImage.Exclamation);
+      MessageBox.Show(Translation.GetText("Med obegränsad licens kan du använda upp till två kameror."), Translation.GetText("Information"), MessageBoxButton.OK, MessageBoxImage.Exclamation);
     }
 
     if(cameraManager.Settings.Cameras.Length >= cameraManager.ApplicationVersion.MaxCameras)
     {
-      MessageBox.Show("Du kan inte lägga till fler kameror. Kontakta galderia.se support om du vill komma i kontakt med vår säljavdelning.".GetText(), "Information".GetText(), MessageBoxButton.OK, MessageBoxImage.Exclamation);
+      MessageBox.Show(Translation.GetText("Du kan inte lägga till fler kameror. Kontakta galderia.se support om du vill komma i kontakt med vår säljavdelning."), Translation.GetText("Information"), MessageBoxButton.OK, MessageBoxImage.Exclamation);
       return;
     }
     

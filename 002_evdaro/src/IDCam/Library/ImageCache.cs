@@ -118,7 +118,7 @@ namespace IDCam.Library
             {
                 // Entries still without an image are never removed, so the list holds every
                 // filename ever requested but not yet loaded.
-                var list = ImageCacheEntries.Where(e => DateTime.Now.Subtract(e.LastAccessTime).TotalSeconds >= cameraManager.Settings.CacheTimeoutSeconds && e.BitmapImage != null).ToList();
+                var list = ImageCacheEntries.Where(e => DateTime.Now.Subtract(e.LastAccessTime).TotalSeconds >= cameraManager.Settings.CacheTimeoutSeconds && e.CachedImage != null).ToList();
                 if (list.Any())
                 {
                     foreach (var entry in list)
@@ -126,7 +126,7 @@ namespace IDCam.Library
                         ImageCacheEntries.Remove(entry);
                         // Clearing the reference also affects callers still holding this entry,
                         // which will see a null image.
-                        entry.BitmapImage = null;
+                        entry.CachedImage = null;
                     }
                 }
             }
@@ -144,7 +144,7 @@ namespace IDCam.Library
                 entry = ImageCacheEntries.FirstOrDefault(e => e.CameraIndex == cameraIndex && e.Filename == filename);
                 if (entry == null)
                 {
-                    entry = new ImageCacheEntry() { CameraIndex = cameraIndex, Filename = filename, BitmapImage = null };
+                    entry = new ImageCacheEntry() { CameraIndex = cameraIndex, Filename = filename, CachedImage = null };
                     ImageCacheEntries.Add(entry);
                 }
                 entry.LastAccessTime = DateTime.Now;
@@ -159,7 +159,7 @@ namespace IDCam.Library
         internal int CameraIndex { get; set; }
         internal string Filename { get; set; }
         internal DateTime LastAccessTime { get; set; }
-        internal BitmapImage BitmapImage { get; set; }
+        internal BitmapImage CachedImage { get; set; }
     }
 
     public class ImageLoadedEventArgs : EventArgs

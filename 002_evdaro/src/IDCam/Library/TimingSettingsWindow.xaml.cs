@@ -7,7 +7,8 @@ using evdaro.Settings;
 using evdaro.Communication.Timing.Usb;
 using System.Windows.Input;
 
-using Strings = IDCam.Library.Localization.Strings;
+using Strings = IDCam.Localization.Strings;
+using ul = IDCam.ApplicationVersion;
 
 namespace IDCam.Library
 {

@@ -281,6 +281,12 @@ namespace IDCam.Localization {
             }
         }
         
+        public static string ErrorLicenseFile {
+            get {
+                return ResourceManager.GetString("ErrorLicenseFile", resourceCulture);
+            }
+        }
+        
         public static string Evaluation {
             get {
                 return ResourceManager.GetString("Evaluation", resourceCulture);
@@ -782,6 +788,60 @@ namespace IDCam.Localization {
         public static string Warning {
             get {
                 return ResourceManager.GetString("Warning", resourceCulture);
+            }
+        }
+        
+        public static string FrameMarkerString {
+            get {
+                return ResourceManager.GetString("FrameMarkerString", resourceCulture);
+            }
+        }
+        
+        public static string FrameMarkerSummary {
+            get {
+                return ResourceManager.GetString("FrameMarkerSummary", resourceCulture);
+            }
+        }
+        
+        public static string EvaluationMarkerString {
+            get {
+                return ResourceManager.GetString("EvaluationMarkerString", resourceCulture);
+            }
+        }
+        
+        public static string EvaluationMarkerSummary {
+            get {
+                return ResourceManager.GetString("EvaluationMarkerSummary", resourceCulture);
+            }
+        }
+        
+        public static string RecordingMarkerString {
+            get {
+                return ResourceManager.GetString("RecordingMarkerString", resourceCulture);
+            }
+        }
+        
+        public static string TimingNotPossibleInNamelessVersion {
+            get {
+                return ResourceManager.GetString("TimingNotPossibleInNamelessVersion", resourceCulture);
+            }
+        }
+        
+        public static string Timing_Title {
+            get {
+                return ResourceManager.GetString("Timing_Title", resourceCulture);
+            }
+        }
+        
+        public static string TimingChangeHint {
+            get {
+                return ResourceManager.GetString("TimingChangeHint", resourceCulture);
+            }
+        }
+        
+        public static string Hint {
+            get {
+                return ResourceManager.GetString("Hint", resourceCulture);
             }
         }
     }
