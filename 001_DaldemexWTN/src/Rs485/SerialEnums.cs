@@ -151,7 +151,7 @@ namespace Daldemex.WTN.Rs485
         OneEdgeMode = (byte)'1',
         TwoEdgesMode = (byte)'2',
         /// <summary>
-        /// The device follows the edge mode set for the whole network.
+        /// The default edge mode of the OptiC3 settings; its byte continues the digit series above.
         /// </summary>
         Global = (byte)'0',
         /// <summary>

@@ -671,8 +671,8 @@ namespace Daldemex.WTN.Rs485
         public EventMaskCommand(byte[] cmdData = null)
             : base(cmdData)
         {
-            // The class is named EventMask, but the identifier is EventFlagConfigCommand. Keep
-            // this identifier, since the receiving side matches on it.
+            // The class is named EventMask; its identifier is EVENT_MASK, which the receiving
+            // side matches on.
             Cmd = (byte)CommandId.EVENT_MASK;
         }
 

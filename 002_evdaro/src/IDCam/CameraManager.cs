@@ -59,7 +59,8 @@ namespace IDCam
                 port.LineReceived += TimingPort_LineReceived;
 
             // The packets cross as whole objects.
-            settings.CommunicationPort.SerializationMode = StreamSerializationModes.Binary;
+            if (settings.CommunicationPort.SerializationMode == StreamSerializationModes.None)
+                settings.CommunicationPort.SerializationMode = StreamSerializationModes.Binary;
             CommunicationPort = new Communication(dispatcher, settings.CommunicationPort);
             CommunicationPort.ObjectReceived += CommunicationPort_ObjectReceived;
             DaldemexOutputPort = new Communication(dispatcher, settings.TimingOutputPort);
@@ -155,6 +156,9 @@ namespace IDCam
             Timing.Disconnect();
             CommunicationPort.Disconnect();
             DaldemexOutputPort.Disconnect();
+            // The writer gets a few seconds to store the frames still queued.
+            for (int i = 0; i < 100 && FrameRecord.Records.Count > 0; i++)
+                System.Threading.Thread.Sleep(50);
             FrameRecord.Stop();
             Competition?.Save();
             Competition?.Close();
@@ -250,8 +254,9 @@ namespace IDCam
             bool record;
             lock (recordLock)
             {
-                openRecords.RemoveAll(r => r.End < frame.Timestamp);
-                record = Competition != null && (manualRecord != null || openRecords.Any(r => r.Begin <= frame.Timestamp));
+                // A recording stays open a little past its end, so late frames of a slower camera still fall into it.
+                openRecords.RemoveAll(r => r.End < Clock.CurrentTime - Settings.PreImpulseRecordTime);
+                record = Competition != null && (manualRecord != null || openRecords.Any(r => r.Begin <= frame.Timestamp && frame.Timestamp <= r.End));
                 if (!record)
                     FrameBuffer.Add(frame, Settings.PreImpulseRecordTime + Settings.PostImpulseRecordTime);
             }

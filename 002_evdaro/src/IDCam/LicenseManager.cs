@@ -182,6 +182,9 @@ namespace IDCam
             }
 
             ProbeCountableFunctions();
+            // The mode starts as Demo, so a first check that stays in Demo raises no change: the shutdown timer starts here.
+            if (ApplicationMode == ApplicationVersions.Demo)
+                DemoShutdownTimer.Start();
         }
 
         #region Seriennummern der Axis-Kameras
@@ -843,12 +846,15 @@ namespace IDCam
         /// </summary>
         public void LogoutAllDevices()
         {
-            DiscoveredCameras.Clear();
-            foreach (var camera in PossibleHighSpeedCapturers.Keys.ToList())
+            Application.Current.Dispatcher.Invoke(new Action(() =>
             {
-                PossibleHighSpeedCapturers[camera] = false;
-                CamerasDongleChecked[camera] = false;
-            }
+                DiscoveredCameras.Clear();
+                foreach (var camera in PossibleHighSpeedCapturers.Keys.ToList())
+                {
+                    PossibleHighSpeedCapturers[camera] = false;
+                    CamerasDongleChecked[camera] = false;
+                }
+            }));
         }
 
         /// <summary>
@@ -859,14 +865,20 @@ namespace IDCam
             DownloadDongleFile();
             DownloadNewFileDaldemexCamsBackend();
             DownloadProfessionalLicenseFile();
-            SerialCandidatesKameras.Clear();
-            SerialCandidatesKameras.AddRange(LicenseOption.LoadFromFile(LizenzenXML_File));
-            SerialCandidatesKamerasHighSpeed.Clear();
-            SerialCandidatesKamerasHighSpeed.AddRange(LicenseOption.LoadFromFile(ProfessionalLizenzenXML_File));
-            CreateDongleManager();
+            Application.Current.Dispatcher.Invoke(new Action(() =>
+            {
+                SerialCandidatesKameras.Clear();
+                SerialCandidatesKameras.AddRange(LicenseOption.LoadFromFile(LizenzenXML_File));
+                SerialCandidatesKamerasHighSpeed.Clear();
+                SerialCandidatesKamerasHighSpeed.AddRange(LicenseOption.LoadFromFile(ProfessionalLizenzenXML_File));
+                CreateDongleManager();
+                // Cameras whose serial number is known are checked against the new files at once.
+                foreach (var camera in PossibleHighSpeedCapturers.Keys.Where(c => !StringExtensions.IsNullOrEmpty(c.SerialNumber)).ToList())
+                    Camera_SerialNumberQueried(camera, EventArgs.Empty);
+                ProbeCountableFunctions();
+            }));
             DiscoverCameras();
             QuerySerialNumbers();
-            Application.Current.Dispatcher.Invoke(new Action(ProbeCountableFunctions));
         }
 
         #endregion

@@ -179,7 +179,7 @@ namespace PelraVik.OptiC3
                                 continue;
                             }
 
-                            // The 2016 linescan format additionally needs the hi-res license.
+                            // The 2016 and the higher-resolution linescan formats additionally need the hi-res license.
                             if ( !opti.IsHiResLicensed )
                             {
                                 continue;

@@ -194,7 +194,7 @@ namespace evdaro.AdditionalTimingLibrary
 
         /// <summary>
         /// Resolves the dongle data file from the registry and rebuilds the DongleManager. It is
-        /// also called again after a download. The ConnectedOptiC3Cameras list from the previous
+        /// also called again after a download. The AdditionalDongles list from the previous
         /// manager is carried over, so a rebuild does not lose cameras already reported. Any value
         /// other than OptiC2 or OptiC3 throws NotSupportedException.
         /// </summary>

@@ -102,7 +102,8 @@ namespace evdaro.AdditionalTimingLibrary.OptiExchange
                 result.Add(new XAttribute(VersatileExchangeProtocol.RESULT_DIFFERENCE_TO_PREVIOUS, comp.DifferenceToPrevious));
             if (!string.IsNullOrEmpty(comp.Reserved4))
                 result.Add(new XAttribute(VersatileExchangeProtocol.RESULT_RESERVED_4, comp.Reserved4));
-            result.Add(new XAttribute(VersatileExchangeProtocol.RESULT_STATE, comp.State.ToString()));
+            if (comp.State != Exchange.States.OK)
+                result.Add(new XAttribute(VersatileExchangeProtocol.RESULT_STATE, comp.State.ToString()));
         }
 
         /// <summary>

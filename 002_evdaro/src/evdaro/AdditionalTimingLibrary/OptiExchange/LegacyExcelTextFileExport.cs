@@ -56,7 +56,7 @@ namespace evdaro.AdditionalTimingLibrary.OptiExchange
 			dialog.Title = Strings.Exporting_Results;
 			dialog.Filter = Strings.ExportResultsFilter;
 			dialog.FileName = heat.HeatName + ".txt";
-			// CheckDirectory guards the remembered directory before it is used as the dialog's
+			// GetDirectory guards the remembered directory before it is used as the dialog's
 			// start folder.
 			dialog.InitialDirectory = FinishLynxExport.GetDirectory(settings.MostRecentDirectory);
 			var result = dialog.ShowDialog();

@@ -260,11 +260,6 @@ namespace evdaro.AdditionalTimingLibrary.OptiExchange
         }
 
         /// <summary>
-        /// Maps the legacy wind codes; the "no measurement" style codes all fall back to measuring
-        /// according to parameters, and a twenty-second code becomes ten seconds after a ten-second
-        /// delay. Any other value throws ArgumentOutOfRangeException.
-        /// </summary>
-        /// <summary>
         /// Reads a legacy result file (.ddf): its lines have the layout of the .txt beside a
         /// .RACE file. The heat header comes from a .RACE file of the same name when there is one;
         /// otherwise the heat is named after the file.
@@ -289,6 +284,11 @@ namespace evdaro.AdditionalTimingLibrary.OptiExchange
             return heat;
         }
 
+        /// <summary>
+        /// Maps the legacy wind codes; the "no measurement" style codes all fall back to measuring
+        /// according to parameters, and a twenty-second code becomes ten seconds after a ten-second
+        /// delay. Any other value throws ArgumentOutOfRangeException.
+        /// </summary>
         private static WindMeasurements ConvertLegacyWindMeasurementToOptiExchangeWindMeasurement(LegacyWindMeasurements windMeasurement)
         {
             switch (windMeasurement)

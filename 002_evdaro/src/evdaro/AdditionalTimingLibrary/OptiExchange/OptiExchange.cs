@@ -131,7 +131,7 @@ namespace evdaro.AdditionalTimingLibrary.OptiExchange
         public void ProcessVideowallLive(OptiHeat heat)
         {
             currentDisplayboardHeat = heat;
-            // In Time mode the wall shows the time of the competitor ranked 1. FirstOrDefault
+            // In Runtime mode the wall shows the time of the competitor ranked 1. FirstOrDefault
             // yields null when nobody has rank 1 yet. In any other mode the clock is shown.
             if (currentDisplayboardMode == DisplayOutputModes.Runtime)
             {

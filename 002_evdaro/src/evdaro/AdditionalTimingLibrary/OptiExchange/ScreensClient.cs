@@ -64,7 +64,7 @@ namespace evdaro.AdditionalTimingLibrary.OptiExchange
 
         /// <summary>
         /// Called repeatedly to refresh the running time. If no live layout is open and the
-        /// settings ask for it, one is opened first, but only while the display mode is Timing.
+        /// settings ask for it, one is opened first, but only while the display mode is Runtime.
         /// </summary>
         internal void RunTimeUpdate()
         {

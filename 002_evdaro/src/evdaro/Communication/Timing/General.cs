@@ -46,4 +46,3 @@ namespace evdaro.Communication.Timing
         Flanke
     }
 }
-namespace evdaro.Shared.General { }

@@ -25,7 +25,7 @@ namespace evdaro.Communication.Timing.Daldemex
                     {
                         bib = 0;
                     }
-                    // The "s" case calls OnFinish as well, but with StageTypes.Start.
+                    // The "s" case calls OnBibStaged as well, but with StageTypes.Start.
                     timing.OnBibStaged(bib, StageTypes.Finish);
                     return true;
                 case "s":
