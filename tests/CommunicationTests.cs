@@ -18,7 +18,7 @@ namespace Tests
 	{
 		const int Timeout = 5000;
 
-		static int FreePort()
+		internal static int FreePort()
 		{
 			var listener = new TcpListener(IPAddress.Loopback, 0);
 			listener.Start();
@@ -27,7 +27,7 @@ namespace Tests
 			return port;
 		}
 
-		static T Take<T>(BlockingCollection<T> queue)
+		internal static T Take<T>(BlockingCollection<T> queue)
 		{
 			Assert.IsTrue(queue.TryTake(out T item, Timeout), "nothing arrived");
 			return item;

@@ -38,12 +38,6 @@ namespace Tests
 			Directory.Delete(folder, true);
 		}
 
-		static T Take<T>(BlockingCollection<T> queue)
-		{
-			Assert.IsTrue(queue.TryTake(out T item, Timeout), "nothing arrived");
-			return item;
-		}
-
 		[TestMethod]
 		public void RemotePort_StartRecordingIn_RecordingStateAndFrameOut()
 		{
@@ -70,12 +64,12 @@ namespace Tests
 					System.Threading.Thread.Sleep(20);
 
 				client.Send(new StartRecording { Timestamp = TimeSpan.FromSeconds(3725.5) });
-				Assert.AreEqual(TimeSpan.FromSeconds(3725.5), ((StartRecording)Take(atServer)).Timestamp);
+				Assert.AreEqual(TimeSpan.FromSeconds(3725.5), ((StartRecording)CommunicationTests.Take(atServer)).Timestamp);
 
 				server.Send(new RecordingState { IsRecording = true });
 				server.Send(new FrameWithEvaluationMarker { Bib = "17", Source = EvaluationSources.Impulse, Bytes = { new byte[] { 0xFF, 0xD8 } }, ClickedPoint = new System.Windows.Point(12.5, 40), ClickedCameraIndex = 1 });
-				Assert.IsTrue(((RecordingState)Take(atClient)).IsRecording);
-				var frame = (FrameWithEvaluationMarker)Take(atClient);
+				Assert.IsTrue(((RecordingState)CommunicationTests.Take(atClient)).IsRecording);
+				var frame = (FrameWithEvaluationMarker)CommunicationTests.Take(atClient);
 				Assert.AreEqual("17", frame.Bib);
 				Assert.AreEqual(EvaluationSources.Impulse, frame.Source);
 				CollectionAssert.AreEqual(new byte[] { 0xFF, 0xD8 }, frame.Bytes.Single());

@@ -135,15 +135,6 @@ namespace Tests
 			CollectionAssert.Contains(Timing.GetTimingDevices("MyLaps"), "MyLaps_P3Protocol");
 		}
 
-		static int FreePort()
-		{
-			var listener = new TcpListener(IPAddress.Loopback, 0);
-			listener.Start();
-			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-			listener.Stop();
-			return port;
-		}
-
 		static TimingSettings TcpDevice(Devices device, int port)
 		{
 			var settings = new TimingSettings { Device = device, Layer = CommunicationSettings.enumLayer.TcpClient, LineEndDelimiter = new[] { 13 } };
@@ -164,7 +155,7 @@ namespace Tests
 		[TestMethod]
 		public void TimingOnTcp_RaisesChannelForADeviceLine_AndSendsFramedCommands()
 		{
-			int port = FreePort();
+			int port = CommunicationTests.FreePort();
 			var device = new TcpListener(IPAddress.Loopback, port);
 			device.Start();
 			var timing = new Timing(TcpDevice(Devices.Daldemex_Tdc_8000, port));
@@ -201,7 +192,7 @@ namespace Tests
 		[TestMethod]
 		public void MultipleTiming_MergesTwoPortsIntoOneStream()
 		{
-			int port1 = FreePort(), port2 = FreePort();
+			int port1 = CommunicationTests.FreePort(), port2 = CommunicationTests.FreePort();
 			var device1 = new TcpListener(IPAddress.Loopback, port1);
 			var device2 = new TcpListener(IPAddress.Loopback, port2);
 			device1.Start();

@@ -1,15 +1,13 @@
-using IDCam.Localization;
-
 namespace IDCam
 {
 	/// <summary>
-	/// Texts of the program by key, formatted with their arguments; a missing key gives the key itself.
+	/// The licence texts' name for Translation: the entry of that key in Strings, with its values filled in.
 	/// </summary>
 	internal static class LanguageManager
 	{
-		internal static string GetText(string key, params object[] args)
+		internal static string GetText(string key, object[] args)
 		{
-			return string.Format(Strings.ResourceManager.GetString(key) ?? key, args);
+			return Translation.GetText(key, args);
 		}
 	}
 }

@@ -289,7 +289,7 @@ namespace IDCam
 				amount += frasmes.Count;
 			}
 			// Nothing is deleted unless the user confirms with OK.
-			var result = MessageBox.Show(LanguageManager.GetText("RecordsWindow_DeleteBetween", Time1.ToString(), Time2.ToString(), amount.ToString()),
+			var result = MessageBox.Show(Translation.GetText("RecordsWindow_DeleteBetween", Time1.ToString(), Time2.ToString(), amount.ToString()),
 							 Strings.Warning,
 							 MessageBoxButton.OKCancel,
 							 MessageBoxImage.Exclamation);
