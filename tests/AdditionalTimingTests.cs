@@ -1,4 +1,3 @@
-// The jobs of evdaro.AdditionalTimingLibrary: the timing hub a host creates, its channel and dead-time filters, wind and dongle keys.
 using System;
 using System.Collections.Concurrent;
 using System.IO;
@@ -16,6 +15,9 @@ using evdaro.Settings;
 
 namespace Tests
 {
+	/// <summary>
+	/// The jobs of evdaro.AdditionalTimingLibrary: the timing hub a host creates, its channel and dead-time filters, wind and dongle keys.
+	/// </summary>
 	[TestClass]
 	public class AdditionalTimingTests
 	{

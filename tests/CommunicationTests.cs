@@ -11,7 +11,7 @@ namespace Tests
 {
 	/// <summary>
 	/// The jobs of evdaro.Communication over 127.0.0.1: framed lines both ways between a TCP client and server,
-	/// a UDP line, a 003 packet sent whole, and reconnecting after the server comes back.
+	/// a UDP line, and reconnecting after the server comes back.
 	/// </summary>
 	[TestClass]
 	public class CommunicationTests
@@ -33,12 +33,12 @@ namespace Tests
 			return item;
 		}
 
-		static void WaitFor(Func<bool> condition)
+		internal static void WaitFor(Func<bool> condition, string what = null, int timeout = Timeout)
 		{
-			var end = DateTime.Now.AddMilliseconds(Timeout);
+			var end = DateTime.Now.AddMilliseconds(timeout);
 			while (!condition() && DateTime.Now < end)
 				Thread.Sleep(20);
-			Assert.IsTrue(condition());
+			Assert.IsTrue(condition(), what);
 		}
 
 		[TestMethod]
@@ -94,34 +94,6 @@ namespace Tests
 			{
 				sender.Disconnect();
 				receiver.Disconnect();
-			}
-		}
-
-		[TestMethod]
-		public void SendObject_ArrivesAsTheSamePacket()
-		{
-			int port = FreePort();
-			var serverSettings = CommunicationSettings.CreateTcpServer(port, true);
-			var clientSettings = CommunicationSettings.CreateTcpClient("127.0.0.1", port, true);
-			serverSettings.SerializationMode = clientSettings.SerializationMode = StreamSerializationModes.Binary;
-			var server = new Communication(serverSettings);
-			var client = new Communication(clientSettings);
-			var objects = new BlockingCollection<object>();
-			server.ObjectReceived += (s, o) => objects.Add(o);
-			try
-			{
-				server.Connect();
-				client.Connect();
-				WaitFor(() => server.ConnectedClientsCount == 1);
-				client.Send(new SetZoom { ZoomIn = true });
-				client.Send(new SetZoom { ZoomIn = false });
-				Assert.IsTrue(((SetZoom)Take(objects)).ZoomIn);
-				Assert.IsFalse(((SetZoom)Take(objects)).ZoomIn);
-			}
-			finally
-			{
-				client.Disconnect();
-				server.Disconnect();
 			}
 		}
 

@@ -3,8 +3,6 @@ using System.Collections.Concurrent;
 using System.Drawing;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using evdaro.Communication;
 using evdaro.Competition;
 using IDCam;
@@ -22,7 +20,6 @@ namespace Tests
 	[TestClass]
 	public class CoreTests
 	{
-		const int Timeout = 5000;
 		string folder;
 
 		[TestInitialize]
@@ -41,10 +38,7 @@ namespace Tests
 		[TestMethod]
 		public void RemotePort_StartRecordingIn_RecordingStateAndFrameOut()
 		{
-			var listener = new TcpListener(IPAddress.Loopback, 0);
-			listener.Start();
-			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-			listener.Stop();
+			int port = CommunicationTests.FreePort();
 			// The server as CameraManager opens it from Settings.CommunicationPort; the client as AdditionalTiming's IDCamPort.
 			var serverSettings = CommunicationSettings.CreateTcpServer(port, true);
 			var clientSettings = CommunicationSettings.CreateTcpClient("127.0.0.1", port, true);
@@ -59,9 +53,7 @@ namespace Tests
 			{
 				server.Connect();
 				client.Connect();
-				var end = DateTime.Now.AddMilliseconds(Timeout);
-				while (server.ConnectedClientsCount == 0 && DateTime.Now < end)
-					System.Threading.Thread.Sleep(20);
+				CommunicationTests.WaitFor(() => server.ConnectedClientsCount == 1);
 
 				client.Send(new StartRecording { Timestamp = TimeSpan.FromSeconds(3725.5) });
 				Assert.AreEqual(TimeSpan.FromSeconds(3725.5), ((StartRecording)CommunicationTests.Take(atServer)).Timestamp);

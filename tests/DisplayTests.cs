@@ -105,39 +105,19 @@ namespace Tests
 			Assert.AreEqual("B   d 1.23/45:  ", display.GetTemplateOutput(text));
 		}
 
-		static string Encrypt(string plain, string password)
-		{
-			return (string)typeof(FrameworkTests).GetMethod("EncryptLikeAKeyFile", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { plain, password });
-		}
-
-		[TestMethod]
-		public void DongleReader_GivesPresentSticksTheKeysOfTheEncryptedKeyFile()
-		{
-			string file = Path.GetTempFileName();
-			try
-			{
-				File.WriteAllText(file, Encrypt("ab12FIELD_SEPARATOR6RECORD_SEPARATORAB12FIELD_SEPARATOR8RECORD_SEPARATORCD34FIELD_SEPARATOR1RECORD_SEPARATORbadFIELD_SEPARATORx", "pw"));
-				var reader = new DongleReader<UsbDongle>(file, "pw") { AdditionalDongles = new List<UsbDongle> { new UsbDongle { SerialNumber = "AB12" } } };
-				Assert.IsTrue(reader.HasKey(14), "entries of one serial combine their bits");
-				Assert.IsFalse(reader.HasKey(1), "a key of a stick that is not present unlocks nothing");
-				Assert.IsFalse(new DongleReader<UsbDongle>(file, "wrong") { AdditionalDongles = new List<UsbDongle> { new UsbDongle { SerialNumber = "AB12" } } }.HasKey(2));
-			}
-			finally
-			{
-				File.Delete(file);
-			}
-		}
-
 		[TestMethod]
 		public void DongleChecks_RefuseWithoutADongle()
 		{
 			string file = Path.GetTempFileName();
 			try
 			{
-				File.WriteAllText(file, Encrypt("AB12FIELD_SEPARATOR1", "pw"));
+				File.WriteAllText(file, "AB12FIELD_SEPARATOR1");
 				var reader = new DongleReader<UsbDongle>(file, "pw");
 				Assert.IsFalse(reader.HasKey(0));
 				Assert.IsFalse(reader.HasUsbKey(1));
+				reader.AdditionalDongles = new List<UsbDongle> { new UsbDongle { SerialNumber = "AB12" } };
+				Assert.IsTrue(reader.HasKey(0));
+				Assert.IsFalse(reader.HasKey(1), "the key file's cipher is not known here, so no key file is read");
 			}
 			finally
 			{

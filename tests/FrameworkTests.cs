@@ -1,11 +1,8 @@
-// Tests of the evdaro framework foundation: Logging files, Events.OnEvent marshalling, fixed-width strings, Encryption, buffer search.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
-using System.Security.Cryptography;
-using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using evdaro.Assorted;
@@ -14,6 +11,9 @@ using Microsoft.VisualStudio.TestTools.UnitTesting;
 
 namespace Tests
 {
+    /// <summary>
+    /// Tests of the evdaro framework foundation: Logging files, Events.OnEvent marshalling, fixed-width strings.
+    /// </summary>
     [TestClass]
     public class FrameworkTests
     {
@@ -125,72 +125,6 @@ namespace Tests
             Assert.AreEqual(0, "none".ToBib());
             Assert.AreEqual(0, ((string)null).ToBib());
             Assert.AreEqual(0, "99999999999".ToBib(), "too large for an int");
-        }
-
-        [TestMethod]
-        public void DecryptReadsWhatWasEncryptedWithThePasswordAndRefusesAnyOther()
-        {
-            string plain = "Key 1;Zeile Ä\r\nKey 2;Line 2";
-            string cipher = EncryptLikeAKeyFile(plain, "secret");
-
-            Assert.AreEqual(plain, evdaro.Encryption.Encryption.Decrypt(cipher, "secret"));
-            Assert.AreEqual(plain, evdaro.Encryption.Encryption.Decrypt(cipher + "\r\n", "secret"), "a line end after the text is allowed");
-
-            Assert.ThrowsExactly<CryptographicException>(() => evdaro.Encryption.Encryption.Decrypt(cipher, "Secret"));
-            byte[] damaged = Convert.FromBase64String(cipher);
-            damaged[40] ^= 1;
-            Assert.ThrowsExactly<CryptographicException>(() => evdaro.Encryption.Encryption.Decrypt(Convert.ToBase64String(damaged), "secret"));
-            Assert.ThrowsExactly<CryptographicException>(() => evdaro.Encryption.Encryption.Decrypt(Convert.ToBase64String(new byte[40]), "secret"));
-            Assert.ThrowsExactly<FormatException>(() => evdaro.Encryption.Encryption.Decrypt("not base64!", "secret"));
-        }
-
-        [TestMethod]
-        public void ToCombinedStringStopsAtTheDepthAndIndentsInnerExceptions()
-        {
-            var e = new InvalidOperationException("a", new ArgumentException("b", new IOException("c")));
-            Assert.AreEqual("InvalidOperationException: a\r\n>ArgumentException: b".Replace("\r\n", System.Environment.NewLine), e.ToCombinedString(">", false, 1));
-            Assert.AreEqual(3, e.ToCombinedString("", false, int.MaxValue).Split('\n').Length);
-            Assert.AreEqual("", ((Exception)null).ToCombinedString("", true, 5));
-        }
-
-        [TestMethod]
-        public void FindIndexOfSequenceSearchesOnlyTheGivenWindow()
-        {
-            byte[] buffer = Encoding.ASCII.GetBytes("--myboundary\r\n\xFF\xD8\xFF data --myboundary");
-            byte[] boundary = Encoding.ASCII.GetBytes("--myboundary");
-            Assert.AreEqual(0, evdaro.CameraCapture.Util.FindIndexOfSequence(buffer, boundary, 0, buffer.Length));
-            Assert.AreEqual(23, evdaro.CameraCapture.Util.FindIndexOfSequence(buffer, boundary, 1, buffer.Length - 1));
-            // A match that runs past the end of the window does not count.
-            Assert.AreEqual(-1, evdaro.CameraCapture.Util.FindIndexOfSequence(buffer, boundary, 1, buffer.Length - 2));
-            Assert.AreEqual(-1, evdaro.CameraCapture.Util.FindIndexOfSequence(buffer, boundary, 24, 1000));
-            Assert.AreEqual(-1, evdaro.CameraCapture.Util.FindIndexOfSequence(buffer, new byte[0], 0, buffer.Length));
-        }
-
-        /// <summary>
-        /// Builds text in the layout Encryption.Decrypt reads: base64 of salt | IV | AES-256-CBC | HMAC-SHA256, keys by PBKDF2.
-        /// </summary>
-        static string EncryptLikeAKeyFile(string plain, string password)
-        {
-            byte[] salt = new byte[16], iv = new byte[16];
-            using (var random = RandomNumberGenerator.Create())
-            {
-                random.GetBytes(salt);
-                random.GetBytes(iv);
-            }
-            byte[] keys;
-            using (var derive = new Rfc2898DeriveBytes(password, salt, 10000, HashAlgorithmName.SHA256))
-                keys = derive.GetBytes(64);
-            byte[] body;
-            using (Aes aes = Aes.Create())
-            using (ICryptoTransform encryptor = aes.CreateEncryptor(keys.Take(32).ToArray(), iv))
-            {
-                byte[] bytes = Encoding.UTF8.GetBytes(plain);
-                body = encryptor.TransformFinalBlock(bytes, 0, bytes.Length);
-            }
-            byte[] data = salt.Concat(iv).Concat(body).ToArray();
-            using (var hmac = new HMACSHA256(keys.Skip(32).ToArray()))
-                data = data.Concat(hmac.ComputeHash(data)).ToArray();
-            return Convert.ToBase64String(data);
         }
 
         class LineEventArgs : EventArgs

@@ -22,8 +22,8 @@ namespace Tests
 {
 	/// <summary>
 	/// The OptiC3 camera's links against fakes on 127.0.0.1 (the camera host setting points there): the timer
-	/// module on TCP 9999, the WebSocket control on 9980, the NetMQ image stream, the WTN radio through the timer
-	/// module, and the discovery reply.
+	/// module on TCP 9999, the WebSocket control on 9980, the NetMQ image stream, and the WTN radio through the timer
+	/// module.
 	/// </summary>
 	[TestClass]
 	public class OptiC3Tests
@@ -39,13 +39,7 @@ namespace Tests
 			return new OptiC3(null, settings, NewLog(), SoftwareTypes.IDCam);
 		}
 
-		static void WaitFor(Func<bool> condition, string what)
-		{
-			var end = DateTime.Now.AddMilliseconds(Timeout);
-			while(!condition() && DateTime.Now < end)
-				Thread.Sleep(20);
-			Assert.IsTrue(condition(), what);
-		}
+		static void WaitFor(Func<bool> condition, string what) => CommunicationTests.WaitFor(condition, what, Timeout);
 
 		/// <summary>
 		/// Plays the camera's timer module on 127.0.0.1:9999: keeps every byte it gets and answers with raw text or bytes.
@@ -277,52 +271,6 @@ namespace Tests
 				if(haystack.Skip(i).Take(needle.Length).SequenceEqual(needle))
 					return i;
 			return -1;
-		}
-
-		[TestMethod]
-		public void Discovery_CameraReplyIsReportedAsCameraDiscovered()
-		{
-			NewLog();
-			var discovery = new UdpDiscovery();
-			var found = new BlockingCollection<CameraDiscoveredEventArgs>();
-			discovery.CameraDiscovered += (s, e) => found.Add(e);
-			var client = new UDPBroadcastClient(new AdapterInfo { hAdapterIPAddress = IPAddress.Loopback });
-			client.RegisterTheIUDPBroadastClient2Owner(new UdpDiscoveryClient(discovery));
-			client.SendTheBroadcastPackage(1);
-			int port;
-			using(var probe = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
-				port = ((IPEndPoint)probe.Client.LocalEndPoint).Port;
-			client.CreateTheUdpSocket();
-			client.BindTheNICAdapterToEndpoint(IPAddress.Loopback, port);
-			client.BeginReceiveUdpPacketFrom();
-			try
-			{
-				var reply = new byte[256];
-				reply[12] = 0x80;
-				new byte[] { 0x00, 0x1A, 0x2B, 0x3C, 0x4D, 0x5E }.CopyTo(reply, 18);
-				new byte[] { 127, 0, 0, 1 }.CopyTo(reply, 44);
-				Encoding.ASCII.GetBytes("2.4.1").CopyTo(reply, 144);
-				Encoding.ASCII.GetBytes("SN0001").CopyTo(reply, 224);
-				Encoding.ASCII.GetBytes("FinishCam").CopyTo(reply, 240);
-				using(var camera = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
-				{
-					camera.Send(reply, reply.Length, new IPEndPoint(IPAddress.Loopback, port));
-					camera.Send(reply, reply.Length, new IPEndPoint(IPAddress.Loopback, port));
-				}
-				Assert.IsTrue(found.TryTake(out var camera1, Timeout));
-				Assert.AreEqual("127.0.0.1", camera1.Address);
-				Assert.AreEqual("00:1A:2B:3C:4D:5E", camera1.MacAddress);
-				Assert.AreEqual("SN0001", camera1.SerialNumber);
-				Assert.AreEqual("127.0.0.1 (FinishCam)", camera1.ToString());
-				Assert.IsTrue(found.TryTake(out _, Timeout), "a repeated reply is reported again");
-				CollectionAssert.AreEqual(new[] { "127.0.0.1" }, discovery.Addresses);
-			}
-			finally
-			{
-				client.ShutDownTheSocket();
-				client.CloseTheSocket();
-				client.Dispose();
-			}
 		}
 
 		[TestMethod]

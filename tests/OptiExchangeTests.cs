@@ -1,4 +1,3 @@
-// Tests of OptiExchange: file exports and imports, the line/XML outputs on TCP, the socket and HTTP outputs, the heat state rules.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -18,6 +17,9 @@ using Microsoft.VisualStudio.TestTools.UnitTesting;
 
 namespace Tests
 {
+    /// <summary>
+    /// Tests of OptiExchange: file exports and imports, the line/XML outputs on TCP, the socket and HTTP outputs, the heat state rules.
+    /// </summary>
     [TestClass]
     public class OptiExchangeTests
     {
@@ -301,12 +303,8 @@ namespace Tests
         [TestMethod]
         public void SocketSendsChangedResultsAndHttpPostsTheStart()
         {
-            var free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            int socketPort = ((IPEndPoint)free.LocalEndpoint).Port;
-            free.Stop();
+            int socketPort = CommunicationTests.FreePort(), httpPort = CommunicationTests.FreePort();
             var http = new HttpListener();
-            int httpPort = socketPort + 1;
             http.Prefixes.Add("http://127.0.0.1:" + httpPort + "/");
             http.Start();
             try

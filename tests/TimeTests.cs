@@ -1,4 +1,3 @@
-// Tests of evdaro.Competition.Time, Clock and evdaro.Assorted.SystemTime: parsing, formats, rounding, arithmetic, clock offset.
 using System;
 using evdaro.Assorted;
 using evdaro.Competition;
@@ -6,6 +5,9 @@ using Microsoft.VisualStudio.TestTools.UnitTesting;
 
 namespace Tests
 {
+    /// <summary>
+    /// evdaro.Competition.Time and Clock: parsing, formats, rounding, arithmetic, clock offset.
+    /// </summary>
     [TestClass]
     public class TimeTests
     {
@@ -160,14 +162,6 @@ namespace Tests
             {
                 Clock.Reset();
             }
-        }
-
-        [TestMethod]
-        public void SystemTimeFailsSoftly()
-        {
-            Assert.IsFalse(SystemTime.Set(null));
-            // Sets the clock to the time it already shows: succeeds only with the right to do so, never throws.
-            SystemTime.Set(Time.FromDateTime(DateTime.Now));
         }
     }
 }

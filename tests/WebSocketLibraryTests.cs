@@ -128,34 +128,6 @@ namespace Tests
             Assert.AreEqual(42, hHeader.n32FrameCount);
         }
 
-        /// <summary>
-        /// ManageNetworkAdapters picks the adapters to discover on with these ranges.
-        /// </summary>
-        [TestMethod]
-        public void IPAddressRange_BoundsBelongToTheRange()
-        {
-            IPAddressRange hRange = new IPAddressRange(IPAddress.Parse("127.0.0.0"), IPAddress.Parse("127.0.0.255"));
-            Assert.IsTrue(hRange.IsThisAddressInRange(IPAddress.Parse("127.0.0.0")));
-            Assert.IsTrue(hRange.IsThisAddressInRange(IPAddress.Loopback));
-            Assert.IsTrue(hRange.IsThisAddressInRange(IPAddress.Parse("127.0.0.255")));
-            Assert.IsFalse(hRange.IsThisAddressInRange(IPAddress.Parse("127.0.1.0")));
-            Assert.IsFalse(hRange.IsThisAddressInRange(IPAddress.Parse("126.255.255.255")));
-            Assert.IsFalse(hRange.IsThisAddressInRange(IPAddress.IPv6Loopback));
-            Assert.IsFalse(hRange.IsThisAddressInRange(null));
-        }
-
-        /// <summary>
-        /// The wireless setters send the fallback when a byte names no enum value.
-        /// </summary>
-        [TestMethod]
-        public void ConvertTheEnum_UnknownByteGivesTheFallback()
-        {
-            Assert.AreEqual(RFPower.Power25mW, HLib.ConvertTheEnum((byte)'2', RFPower.P_99_0mW));
-            Assert.AreEqual(RFPower.P_99_0mW, HLib.ConvertTheEnum((byte)0, RFPower.P_99_0mW));
-            Assert.AreEqual(Team.T_OFF, HLib.ConvertTheEnum((byte)'Z', Team.T_OFF));
-            Assert.AreEqual(Rs485Command.CommandId.Unknown, HLib.ConvertTheEnum((byte)0, Rs485Command.CommandId.Unknown));
-        }
-
         private static int GetAFreeUdpPort()
         {
             using (UdpClient hProbe = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))

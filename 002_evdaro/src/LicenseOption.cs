@@ -34,10 +34,12 @@ internal class LicenseOption {
     /// <summary>
     /// The whole file is decrypted first and then split into lines, so a read or decrypt failure
     /// happens before anything is added. The user sees a message and gets an empty list; this
-    /// method does not throw.
+    /// method does not throw. A file that is not there gives an empty list without a message.
     /// </summary>
     internal static List<LicenseOption> LoadFromFile(string filename)
     {
+      if (!File.Exists(filename))
+        return new List<LicenseOption>();
       List<LicenseOption> options = new List<LicenseOption>(); try
       { 
         foreach (string line in evdaro.Encryption.Encryption.Decrypt(

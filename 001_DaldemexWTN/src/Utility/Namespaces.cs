@@ -1,4 +1,3 @@
-// Namespaces that files of this library import, and that hold nothing they use.
 namespace Daldemex.WTN.Utils
 {
 }

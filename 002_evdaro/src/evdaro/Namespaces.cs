@@ -1,4 +1,3 @@
-// Namespaces that files import but use nothing from; declared empty so those using directives resolve.
 namespace evdaro.Addons.Versatile { }
 namespace evdaro.AdditionalTimingLibrary.OptiExchange.Messages { }
 namespace evdaro.AdditionalTimingLibrary.OptiExchange.Misc { }

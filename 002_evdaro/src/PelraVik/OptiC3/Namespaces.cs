@@ -1,4 +1,3 @@
-// Namespaces that the OptiC3 files import but use nothing from; declared empty so those using directives resolve.
 namespace PelraVik.OptiC3.Analysis { }
 namespace PelraVik.OptiC3.Cameras { }
 namespace PelraVik.OptiC3.Rendita { }

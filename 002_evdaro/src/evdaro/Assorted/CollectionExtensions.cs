@@ -1,11 +1,10 @@
-// CollectionExtensions: stepping to the next or previous entry of a list (e.g. the items of a combo box).
 using System.Collections.Generic;
 using System.Linq;
 
 namespace evdaro.Assorted
 {
 	/// <summary>
-	/// Helpers on sequences.
+	/// Stepping to the next or previous entry of a list (e.g. the items of a combo box).
 	/// </summary>
 	public static class CollectionExtensions
 	{

@@ -1,4 +1,3 @@
-// Environment: process-wide helpers (bitness, clipboard, single instance, sleep prevention, UI language, assembly resolving).
 using System;
 using System.Diagnostics;
 using System.Globalization;
@@ -11,7 +10,7 @@ using System.Threading;
 namespace evdaro.Assorted
 {
 	/// <summary>
-	/// Process-wide helpers. Files that also import System must keep writing System.Environment for the framework class.
+	/// Process-wide helpers (bitness, clipboard, single instance, sleep prevention, UI language, assembly resolving). Files that also import System must keep writing System.Environment for the framework class.
 	/// </summary>
 	public static class Environment
 	{

@@ -1,11 +1,10 @@
-// Events: raises event handlers, directly or marshalled through an ISynchronizeInvoke.
 using System;
 using System.ComponentModel;
 
 namespace evdaro.Assorted
 {
 	/// <summary>
-	/// Raises events; callable as Events.OnEvent(handler, ...) or handler.OnEvent(...). A null handler does nothing.
+	/// Raises event handlers, directly or marshalled through an ISynchronizeInvoke; callable as Events.OnEvent(handler, ...) or handler.OnEvent(...). A null handler does nothing.
 	/// </summary>
 	public static class Events
 	{

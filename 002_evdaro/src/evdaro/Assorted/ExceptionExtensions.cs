@@ -1,11 +1,10 @@
-// ExceptionExtensions: an exception with all its inner exceptions as one text, for messages and logs.
 using System;
 using System.Text;
 
 namespace evdaro.Assorted
 {
 	/// <summary>
-	/// Text forms of exceptions.
+	/// An exception with all its inner exceptions as one text, for messages and logs.
 	/// </summary>
 	public static class ExceptionExtensions
 	{

@@ -1,8 +1,10 @@
-// FormatExtensions: string.Format called on the format text itself, e.g. Strings.SerialNumber.Format(serial).
 using System.Globalization;
 
 namespace evdaro.Assorted
 {
+	/// <summary>
+	/// String.Format called on the format text itself, e.g. Strings.SerialNumber.Format(serial).
+	/// </summary>
 	public static class FormatExtensions
 	{
 		/// <summary>

@@ -1,4 +1,3 @@
-// ImageExtensions: turns GDI+ bitmaps and encoded image bytes into frozen WPF BitmapImages.
 using System.IO;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
@@ -6,6 +5,7 @@ using System.Windows.Media.Imaging;
 namespace evdaro.Assorted
 {
 	/// <summary>
+	/// Turns GDI+ bitmaps and encoded image bytes into WPF BitmapImages.
 	/// Image conversions. The results are frozen, so they can be built on a worker thread and shown on the UI thread.
 	/// </summary>
 	public static class ImageExtensions

@@ -1,4 +1,3 @@
-// KeyboardListener: a global low-level keyboard hook that reports key presses while other programs have the focus.
 using System;
 using System.ComponentModel;
 using System.Runtime.InteropServices;
@@ -7,6 +6,7 @@ using System.Windows.Threading;
 namespace evdaro.Assorted
 {
 	/// <summary>
+	/// A global low-level keyboard hook that reports key presses while other programs have the focus.
 	/// Reports every key press in the session through KeyDown. Create it on a thread with a message loop (the UI
 	/// thread); KeyDown runs on that thread right after the hook has returned, so a slow handler cannot make Windows
 	/// drop the hook. Dispose removes the hook.

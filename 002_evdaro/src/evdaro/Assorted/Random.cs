@@ -1,7 +1,7 @@
-// Random: thread-safe random numbers for simulated test data.
 namespace evdaro.Assorted
 {
 	/// <summary>
+	/// Thread-safe random numbers for simulated test data.
 	/// One shared generator behind a lock; callers name it Assorted.Random so that System.Random stays as it is.
 	/// </summary>
 	public static class Random

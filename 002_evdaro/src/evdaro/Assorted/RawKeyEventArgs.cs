@@ -1,11 +1,10 @@
-// RawKeyEventArgs: the key of a key press seen by the global KeyboardListener.
 using System;
 using System.Windows.Input;
 
 namespace evdaro.Assorted
 {
 	/// <summary>
-	/// A key pressed anywhere in the system, as a WPF Key.
+	/// The key of a key press seen by the global KeyboardListener, as a WPF Key.
 	/// </summary>
 	public class RawKeyEventArgs : EventArgs
 	{

@@ -1,9 +1,9 @@
-// Stopwatch: named stopwatches for quick timing measurements (e.g. of a render pass).
 using System.Collections.Generic;
 
 namespace evdaro.Assorted
 {
 	/// <summary>
+	/// Named stopwatches for quick timing measurements (e.g. of a render pass).
 	/// Named measurements; files that also import System.Diagnostics write System.Diagnostics.Stopwatch for the framework class.
 	/// </summary>
 	public static class Stopwatch

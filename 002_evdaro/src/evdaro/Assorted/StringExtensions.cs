@@ -1,11 +1,10 @@
-// StringExtensions: fixed-width fitting of texts for device and scoreboard protocols, and bib parsing.
 using System.Globalization;
 using System.Text;
 
 namespace evdaro.Assorted
 {
 	/// <summary>
-	/// String helpers for protocol output.
+	/// Fixed-width fitting of texts for device and scoreboard protocols, and bib parsing.
 	/// </summary>
 	public static class StringExtensions
 	{

@@ -1,4 +1,3 @@
-// SystemTime: sets the PC clock to a time of day (Windows SetLocalTime); fails softly where that is not allowed.
 using System;
 using System.Runtime.InteropServices;
 using evdaro.Competition;
@@ -6,6 +5,7 @@ using evdaro.Competition;
 namespace evdaro.Assorted
 {
 	/// <summary>
+	/// Sets the PC clock to a time of day (Windows SetLocalTime); fails softly where that is not allowed.
 	/// Sets the PC clock. Timing code calls this on a sync impulse and goes on whatever the outcome.
 	/// </summary>
 	public static class SystemTime

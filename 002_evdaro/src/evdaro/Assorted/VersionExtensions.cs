@@ -1,10 +1,9 @@
-// VersionExtensions: build date and display text of an assembly version.
 using System;
 
 namespace evdaro.Assorted
 {
 	/// <summary>
-	/// Helpers for System.Version values of assemblies.
+	/// Build date and display text of an assembly version.
 	/// </summary>
 	public static class VersionExtensions
 	{

@@ -1,3 +1,4 @@
+// Stand-in for the DirectShow device API (a Windows host API that is not here): the capture only reports that it cannot connect.
 using System;
 using System.ComponentModel;
 

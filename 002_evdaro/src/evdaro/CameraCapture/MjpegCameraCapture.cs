@@ -1,20 +1,16 @@
-using System;
 using System.ComponentModel;
 using System.IO;
 using System.Net;
-using System.Threading;
 
 namespace evdaro.CameraCapture
 {
     /// <summary>
-    /// Reads an MJPEG stream over HTTP on a background thread and raises one frame per JPEG part;
-    /// reconnects 10 s after a failure.
+    /// Reads an MJPEG stream over HTTP on the capture thread of StaticJpegCameraCapture and raises one frame per
+    /// JPEG part; reconnects 10 s after a failure.
     /// </summary>
-    public class MjpegCameraCapture : CameraCapture
+    public class MjpegCameraCapture : StaticJpegCameraCapture
     {
-        public MjpegCameraCaptureSettings Settings { get; set; }
-
-        private Thread backgroundThread;
+        public new MjpegCameraCaptureSettings Settings { get; set; }
 
         public MjpegCameraCapture(ISynchronizeInvoke dispatcher, MjpegCameraCaptureSettings settings) : base(dispatcher, settings)
         {
@@ -26,59 +22,27 @@ namespace evdaro.CameraCapture
             return "MJPEG: " + Settings;
         }
 
-        public override bool IsRunning
+        protected override int PauseMilliseconds
         {
-            get { return backgroundThread != null; }
+            get { return 10000; }
         }
 
-        public override void Start()
+        protected override void ReadFrames()
         {
-            if (IsRunning) Stop();
             OnConnectionStateChanged(new ConnectionStateChangedEventArgs { ConnectionState = ConnectionStateChangedEventArgs.ConnectionStates.Connecting });
-            backgroundThread = new Thread(CaptureThread) { IsBackground = true, Name = "MJPEG" };
-            backgroundThread.Start();
-        }
-
-        public override void Stop()
-        {
-            if (!IsRunning) return;
-            backgroundThread.Abort();
-            backgroundThread.Join(TimeSpan.FromSeconds(3));
-            backgroundThread = null;
-            OnConnectionStateChanged(new ConnectionStateChangedEventArgs { ConnectionState = ConnectionStateChangedEventArgs.ConnectionStates.Disconnected });
-        }
-
-        private void CaptureThread()
-        {
-            while (true)
+            HttpWebRequest request = MjpegStream.CreateRequest(Settings.Url, Settings.Username, Settings.Password, Settings.TimeoutMilliseconds);
+            request.UserAgent = Settings.UserAgent;
+            using (WebResponse response = request.GetResponse())
             {
-                try
+                byte[] boundary = MjpegStream.GetBoundary(response.ContentType);
+                Stream stream = response.GetResponseStream();
+                stream.ReadTimeout = Settings.TimeoutMilliseconds;
+                OnConnectionStateChanged(new ConnectionStateChangedEventArgs { ConnectionState = ConnectionStateChangedEventArgs.ConnectionStates.Connected });
+                MjpegStream.ReadFrames(stream, boundary, frame =>
                 {
-                    OnConnectionStateChanged(new ConnectionStateChangedEventArgs { ConnectionState = ConnectionStateChangedEventArgs.ConnectionStates.Connecting });
-                    HttpWebRequest request = MjpegStream.CreateRequest(Settings.Url, Settings.Username, Settings.Password, Settings.TimeoutMilliseconds);
-                    request.UserAgent = Settings.UserAgent;
-                    using (WebResponse response = request.GetResponse())
-                    {
-                        byte[] boundary = MjpegStream.GetBoundary(response.ContentType);
-                        Stream stream = response.GetResponseStream();
-                        stream.ReadTimeout = Settings.TimeoutMilliseconds;
-                        OnConnectionStateChanged(new ConnectionStateChangedEventArgs { ConnectionState = ConnectionStateChangedEventArgs.ConnectionStates.Connected });
-                        MjpegStream.ReadFrames(stream, boundary, frame =>
-                        {
-                            UpdateFramerate();
-                            OnBytesForFrameReceived(frame, Competition.Clock.CurrentTime);
-                        });
-                    }
-                }
-                catch (ThreadAbortException)
-                {
-                    break;
-                }
-                catch (Exception ex)
-                {
-                    OnConnectionStateChanged(new ConnectionStateChangedEventArgs { ConnectionState = ConnectionStateChangedEventArgs.ConnectionStates.Disconnected, Exception = MjpegStream.Unauthorized(ex) });
-                }
-                Thread.Sleep(10000);
+                    UpdateFramerate();
+                    OnBytesForFrameReceived(frame, Competition.Clock.CurrentTime);
+                });
             }
         }
     }

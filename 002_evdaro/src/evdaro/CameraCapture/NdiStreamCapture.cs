@@ -1,3 +1,4 @@
+// Stand-in for the NDI runtime (not available here): the capture only reports that it cannot connect.
 using System;
 using System.ComponentModel;
 

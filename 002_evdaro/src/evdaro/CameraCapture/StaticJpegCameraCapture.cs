@@ -6,7 +6,8 @@ using System.Threading;
 namespace evdaro.CameraCapture
 {
     /// <summary>
-    /// Polls one JPEG image from an HTTP URL every IntervalMilliseconds and raises it as a frame.
+    /// Polls one JPEG image from an HTTP URL every IntervalMilliseconds and raises it as a frame. Its capture
+    /// thread serves MjpegCameraCapture too: it reads frames, and after each pass or failure pauses and reads again.
     /// </summary>
     public class StaticJpegCameraCapture : CameraCapture
     {
@@ -17,6 +18,10 @@ namespace evdaro.CameraCapture
         public StaticJpegCameraCapture(ISynchronizeInvoke dispatcher, StaticJpegCameraCaptureSettings settings) : base(dispatcher, settings)
         {
             Settings = settings;
+        }
+
+        protected StaticJpegCameraCapture(ISynchronizeInvoke dispatcher, CameraCaptureSettings settings) : base(dispatcher, settings)
+        {
         }
 
         public override string ToString()
@@ -33,7 +38,7 @@ namespace evdaro.CameraCapture
         {
             if (IsRunning) Stop();
             OnConnectionStateChanged(new ConnectionStateChangedEventArgs { ConnectionState = ConnectionStateChangedEventArgs.ConnectionStates.Connecting });
-            backgroundThread = new Thread(PollThread) { IsBackground = true, Name = "StaticJpeg" };
+            backgroundThread = new Thread(CaptureThread) { IsBackground = true, Name = GetType().Name };
             backgroundThread.Start();
         }
 
@@ -46,13 +51,13 @@ namespace evdaro.CameraCapture
             OnConnectionStateChanged(new ConnectionStateChangedEventArgs { ConnectionState = ConnectionStateChangedEventArgs.ConnectionStates.Disconnected });
         }
 
-        private void PollThread()
+        private void CaptureThread()
         {
             while (true)
             {
                 try
                 {
-                    PollOnce();
+                    ReadFrames();
                 }
                 catch (ThreadAbortException)
                 {
@@ -62,11 +67,16 @@ namespace evdaro.CameraCapture
                 {
                     OnConnectionStateChanged(new ConnectionStateChangedEventArgs { ConnectionState = ConnectionStateChangedEventArgs.ConnectionStates.Disconnected, Exception = MjpegStream.Unauthorized(ex) });
                 }
-                Thread.Sleep(Math.Max(Settings.IntervalMilliseconds, 1));
+                Thread.Sleep(PauseMilliseconds);
             }
         }
 
-        private void PollOnce()
+        protected virtual int PauseMilliseconds
+        {
+            get { return Math.Max(Settings.IntervalMilliseconds, 1); }
+        }
+
+        protected virtual void ReadFrames()
         {
             using (MemoryStream image = MjpegStream.ReadImage(Settings.Url, Settings.Username, Settings.Password, Settings.TimeoutMilliseconds))
             {

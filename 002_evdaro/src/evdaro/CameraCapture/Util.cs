@@ -1,8 +1,7 @@
-// Util: byte-buffer search used by the MJPEG stream reader to find boundaries and JPEG markers.
 namespace evdaro.CameraCapture
 {
     /// <summary>
-    /// Helpers for parsing camera streams.
+    /// Byte-buffer search used by the MJPEG stream reader to find boundaries and JPEG markers.
     /// </summary>
     public static class Util
     {

@@ -1,4 +1,3 @@
-// Communication, part 2: the open link of each layer (serial port, TCP client, TCP server, UDP sender, UDP receiver) with its reader threads.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -11,6 +10,9 @@ using evdaro.Communication.Udp;
 
 namespace evdaro.Communication
 {
+	/// <summary>
+	/// The open link of each layer (serial port, TCP client, TCP server, UDP sender, UDP receiver) with its reader threads.
+	/// </summary>
 	public partial class Communication
 	{
 		Link OpenLink(CommunicationSettings s)

@@ -1,4 +1,3 @@
-// Communication: one port over a serial line, a TCP client or server, or a UDP sender or receiver; frames lines, carries objects and reconnects by itself.
 using System;
 using System.ComponentModel;
 using System.IO;
@@ -12,6 +11,7 @@ using Newtonsoft.Json;
 namespace evdaro.Communication
 {
 	/// <summary>
+	/// One port over a serial line, a TCP client or server, or a UDP sender or receiver.
 	/// Connect opens the layer chosen in the settings and keeps it open: while a connection is wanted and the
 	/// settings are enabled, a background loop reopens a lost link every second. Received bytes are cut into
 	/// lines (or objects, see CommunicationSettings.SerializationMode). Every event is raised through the

@@ -1,4 +1,3 @@
-// The event arguments of Communication: lines and bytes received, lines sent, connection changes and debug messages.
 using System;
 using System.Net;
 

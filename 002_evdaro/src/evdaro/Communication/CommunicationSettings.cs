@@ -1,4 +1,3 @@
-// CommunicationSettings: which layer a Communication uses (serial, TCP client/server, UDP sender/receiver), its line framing and its object serialisation.
 using System;
 using System.ComponentModel;
 using System.Linq;
@@ -12,6 +11,7 @@ using evdaro.Settings;
 namespace evdaro.Communication
 {
 	/// <summary>
+	/// Which layer a Communication uses (serial, TCP client/server, UDP sender/receiver), its line framing and its object serialisation.
 	/// Settings of one port. Stored inside XMLSettings files, so every persisted member is a public read/write
 	/// property and every nested settings object has a parameterless constructor.
 	/// </summary>

@@ -1,8 +1,7 @@
-// Older names of the connection states and layers that callers still use; each constant is an enumConnectionState or a CommunicationSettings.enumLayer value.
 namespace evdaro.Communication
 {
 	/// <summary>
-	/// Open is the old name of Connected.
+	/// Older names of the connection states that callers still use: Open is the old name of Connected.
 	/// </summary>
 	public static class ConnectionStates
 	{

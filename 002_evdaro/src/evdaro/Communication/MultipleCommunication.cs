@@ -1,4 +1,3 @@
-// MultipleCommunication: a set of ports of one kind, one per settings entry, handled together.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -6,6 +5,7 @@ using System.ComponentModel;
 namespace evdaro.Communication
 {
 	/// <summary>
+	/// A set of ports of one kind, one per settings entry, handled together.
 	/// Builds one TPort per settings entry with the constructor TPort(ISynchronizeInvoke, TSettings); the ports
 	/// open themselves or are opened by the caller. Lines of every port reach OnLineReceived.
 	/// </summary>

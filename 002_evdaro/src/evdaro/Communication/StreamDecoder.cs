@@ -1,10 +1,10 @@
-// StreamDecoder: cuts the bytes of one connection into frames, lines between delimiters or length-prefixed object frames.
 using System;
 using System.Collections.Generic;
 
 namespace evdaro.Communication
 {
 	/// <summary>
+	/// Cuts the bytes of one connection into frames: lines between delimiters or length-prefixed object frames.
 	/// Keeps the bytes of a connection that do not yet form a whole frame. The framing rules are read from the
 	/// settings on every call, so a change of delimiters applies to the next bytes.
 	/// </summary>

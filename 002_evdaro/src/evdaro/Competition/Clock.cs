@@ -1,4 +1,3 @@
-// Clock: the program's own clock, the PC clock plus an offset set by a sync to a timing device or by hand.
 using System;
 using System.Threading;
 

@@ -1,4 +1,3 @@
-// Time: a time of day or a duration in 1/10000 s, with the parsing and the text forms (display, Daldemex, GAZ, file names) used by evdaro.
 using System;
 using System.Globalization;
 using System.Text;

@@ -1,4 +1,3 @@
-// ExceptionHandler: global handler that logs unhandled exceptions through Logging.DefaultLogging and shows them.
 using System;
 using System.Reflection;
 using System.Threading;
@@ -8,6 +7,7 @@ using evdaro.Assorted;
 namespace evdaro.ExceptionHandling
 {
 	/// <summary>
+	/// Global handler that logs unhandled exceptions through Logging.DefaultLogging and shows them.
 	/// Catches exceptions nobody handled: on the WPF UI thread (the program keeps running), on Windows Forms
 	/// threads, on other threads (the process ends after the message) and in unobserved tasks (logged only).
 	/// </summary>

@@ -1,9 +1,9 @@
-// evdaro.Localization.FrameworkStrings: the framework's own string table (Strings.resx beside this file).
 using System.Resources;
 
 namespace evdaro.Localization
 {
 	/// <summary>
+	/// The framework's own string table (Strings.resx beside this file).
 	/// Texts of the framework attributes (enum display names, property grid categories and names).
 	/// Embedded under the manifest name "evdaro.Localization.Strings".
 	/// </summary>

@@ -1,4 +1,3 @@
-// evdaro.Localization.LocalizedEnumDisplayName: the localized display text of an enum member.
 using System;
 using System.ComponentModel;
 

@@ -1,8 +1,10 @@
-// evdaro.Localization.StringLocalization: the string.Localize(args) extension for texts read from a string table.
 using System.Globalization;
 
 namespace evdaro.Localization
 {
+	/// <summary>
+	/// The string.Localize(args) extension for texts read from a string table.
+	/// </summary>
 	public static class StringLocalization
 	{
 		/// <summary>

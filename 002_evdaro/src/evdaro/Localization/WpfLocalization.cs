@@ -1,9 +1,9 @@
-// evdaro.Localization.WpfLocalization: base of each assembly's Localization class; looks texts up in a resource table.
 using System.Resources;
 
 namespace evdaro.Localization
 {
 	/// <summary>
+	/// Base of each assembly's Localization class; looks texts up in a resource table.
 	/// Each assembly derives one class that names its own string table; the static GetText does the lookup
 	/// for all of them.
 	/// </summary>

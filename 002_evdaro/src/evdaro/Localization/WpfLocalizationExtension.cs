@@ -1,4 +1,3 @@
-// evdaro.Localization.WpfLocalizationExtension: base of each assembly's XAML LocalizationExtension.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -8,6 +7,7 @@ using System.Windows.Markup;
 namespace evdaro.Localization
 {
 	/// <summary>
+	/// Base of each assembly's XAML LocalizationExtension.
 	/// Markup extension that turns a resource key into its text, e.g. {loc:Localization SomeKey}.
 	/// </summary>
 	public abstract class WpfLocalizationExtension : MarkupExtension

@@ -1,4 +1,3 @@
-// Logging: appends log entries to one dated file per day ("<name>_yyyy-MM-dd.log") in a folder; safe to use from any thread.
 using System;
 using System.ComponentModel;
 using System.Globalization;

@@ -1,4 +1,3 @@
-// BaseSettings: base of the evdaro settings classes; property change notification and the property grid dialog.
 using System;
 using System.ComponentModel;
 using System.Windows.Forms;
@@ -6,6 +5,9 @@ using evdaro.UserInterface;
 
 namespace evdaro.Settings
 {
+    /// <summary>
+    /// Base of the evdaro settings classes; property change notification and the property grid dialog.
+    /// </summary>
     [Serializable]
     public abstract class BaseSettings : INotifyPropertyChanged
     {

@@ -1,9 +1,11 @@
-// CommandBinding: one keyboard binding, a command name and the key (with modifier keys) that triggers it.
 using System.Windows.Input;
 using System.Xml.Serialization;
 
 namespace evdaro.Settings
 {
+    /// <summary>
+    /// One keyboard binding, a command name and the key (with modifier keys) that triggers it.
+    /// </summary>
     public class CommandBinding
     {
         /// <summary>

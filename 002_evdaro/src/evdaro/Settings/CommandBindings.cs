@@ -1,4 +1,3 @@
-// CommandBindings: the keyboard bindings of a program, read from an XML file that is created with the defaults.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -12,6 +11,9 @@ using KeyEventArgs = System.Windows.Input.KeyEventArgs;
 
 namespace evdaro.Settings
 {
+    /// <summary>
+    /// The keyboard bindings of a program, read from an XML file that is created with the defaults.
+    /// </summary>
     public abstract class CommandBindings
     {
         private static readonly XmlSerializer serializer = new XmlSerializer(typeof(List<CommandBinding>), new XmlRootAttribute("CommandBindings"));

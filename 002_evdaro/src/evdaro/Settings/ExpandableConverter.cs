@@ -1,10 +1,12 @@
-// ExpandableConverter<T>: lets a settings object of type T be expanded in the property grid, with a short text on its row.
 using System;
 using System.ComponentModel;
 using System.Globalization;
 
 namespace evdaro.Settings
 {
+    /// <summary>
+    /// Lets a settings object of type T be expanded in the property grid, with a short text on its row.
+    /// </summary>
     public class ExpandableConverter<T> : ExpandableObjectConverter
     {
         /// <summary>

@@ -1,8 +1,10 @@
-// WindowPosition: restores a WPF window from WindowPositionSettings and stores its place and size back when it closes.
 using System.Windows;
 
 namespace evdaro.Settings
 {
+    /// <summary>
+    /// Restores a WPF window from WindowPositionSettings and stores its place and size back when it closes.
+    /// </summary>
     public class WindowPosition
     {
         private readonly WindowPositionSettings settings;

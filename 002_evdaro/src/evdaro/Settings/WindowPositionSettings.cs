@@ -1,8 +1,10 @@
-// WindowPositionSettings: the stored place and size of a window, kept inside a settings file (see WindowPosition).
 using System.ComponentModel;
 
 namespace evdaro.Settings
 {
+    /// <summary>
+    /// The stored place and size of a window, kept inside a settings file (see WindowPosition).
+    /// </summary>
     [TypeConverter(typeof(ExpandableConverter<WindowPositionSettings>))]
     public class WindowPositionSettings
     {

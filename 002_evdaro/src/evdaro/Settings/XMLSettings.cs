@@ -1,4 +1,3 @@
-// XMLSettings: settings object stored as one XML file (XmlSerializer), loaded with defaults when the file is missing.
 using System;
 using System.ComponentModel;
 using System.IO;
@@ -6,6 +5,9 @@ using System.Xml.Serialization;
 
 namespace evdaro.Settings
 {
+    /// <summary>
+    /// Settings object stored as one XML file (XmlSerializer), loaded with defaults when the file is missing.
+    /// </summary>
     [Serializable]
     public abstract class XMLSettings : BaseSettings
     {

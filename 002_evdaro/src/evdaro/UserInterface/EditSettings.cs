@@ -1,9 +1,11 @@
-// EditSettings: dialog that edits any settings object in a property grid, with OK and Cancel.
 using System.Drawing;
 using System.Windows.Forms;
 
 namespace evdaro.UserInterface
 {
+    /// <summary>
+    /// Dialog that edits any settings object in a property grid, with OK and Cancel.
+    /// </summary>
     public class EditSettings : Form
     {
         /// <summary>

@@ -1,4 +1,3 @@
-// ImageFileNameEditor: property grid editor that picks an image file and returns its path.
 using System;
 using System.ComponentModel;
 using System.Drawing.Design;
@@ -6,6 +5,9 @@ using System.Windows.Forms;
 
 namespace evdaro.UserInterface
 {
+    /// <summary>
+    /// Property grid editor that picks an image file and returns its path.
+    /// </summary>
     public class ImageFileNameEditor : UITypeEditor
     {
         public override UITypeEditorEditStyle GetEditStyle(ITypeDescriptorContext context)

@@ -1,11 +1,10 @@
-// NotifyPropertyChanged: base class for bindable objects that raise PropertyChanged.
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 
 namespace evdaro.Wpf
 {
     /// <summary>
-    /// Implements INotifyPropertyChanged for derived view models.
+    /// Base class for bindable objects that raise PropertyChanged.
     /// </summary>
     public abstract class NotifyPropertyChanged : INotifyPropertyChanged
     {

@@ -1,4 +1,3 @@
-// SynchronizeInvokeWrapper: ISynchronizeInvoke over a WPF Dispatcher, so framework classes can marshal events to the UI thread.
 using System;
 using System.ComponentModel;
 using System.Threading;
@@ -7,7 +6,7 @@ using System.Windows.Threading;
 namespace evdaro.Wpf
 {
     /// <summary>
-    /// Runs delegates on the thread of a WPF Dispatcher.
+    /// ISynchronizeInvoke over a WPF Dispatcher, so framework classes can marshal events to the UI thread.
     /// </summary>
     public class SynchronizeInvokeWrapper : ISynchronizeInvoke
     {

@@ -1,4 +1,3 @@
-// WaitCursor: shows the wait cursor over an element until the UI thread is idle again.
 using System;
 using System.Windows;
 using System.Windows.Input;
@@ -7,7 +6,7 @@ using System.Windows.Threading;
 namespace evdaro.Wpf
 {
     /// <summary>
-    /// Wait cursor for work done on the UI thread.
+    /// Shows the wait cursor over an element until the UI thread is idle again.
     /// </summary>
     public static class WaitCursor
     {

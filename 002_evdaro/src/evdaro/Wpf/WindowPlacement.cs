@@ -1,4 +1,3 @@
-// WindowPlacement: saves a window's position, size and maximized state to a file and restores them.
 using System;
 using System.Globalization;
 using System.IO;
@@ -8,6 +7,7 @@ using System.Xml.Linq;
 namespace evdaro.Wpf
 {
     /// <summary>
+    /// Saves a window's position, size and maximized state to a file and restores them.
     /// Keeps a window's placement in a small XML file:
     /// &lt;WindowPlacement Left="" Top="" Width="" Height="" State="Normal|Maximized" /&gt; (invariant numbers).
     /// </summary>

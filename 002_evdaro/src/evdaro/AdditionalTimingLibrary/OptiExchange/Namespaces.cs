@@ -1,4 +1,3 @@
-// Namespaces the OptiExchange files import but use nothing from; declared empty so those using directives resolve.
 namespace evdaro.AdditionalTimingLibrary.OptiExchange.Algeconnector { }
 namespace evdaro.AdditionalTimingLibrary.OptiExchange.DaldemexDisplay { }
 namespace evdaro.AdditionalTimingLibrary.OptiExchange.DaldemexVersatileExchange { }

@@ -1,8 +1,10 @@
-// evdaro.Communication.Serial.SerialPinChangedEventArgs: a handshake pin of a serial port changed its level.
 using System;
 
 namespace evdaro.Communication.Serial
 {
+	/// <summary>
+	/// A handshake pin of a serial port changed its level.
+	/// </summary>
 	public class SerialPinChangedEventArgs : EventArgs
 	{
 		public SerialPins Pin { get; set; }

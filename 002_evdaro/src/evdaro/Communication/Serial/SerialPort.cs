@@ -1,9 +1,11 @@
-// evdaro.Communication.Serial.SerialPort: the serial port names and baud rates a settings editor offers.
 using System;
 using System.Linq;
 
 namespace evdaro.Communication.Serial
 {
+	/// <summary>
+	/// The serial port names and baud rates a settings editor offers.
+	/// </summary>
 	public static class SerialPort
 	{
 		/// <summary>

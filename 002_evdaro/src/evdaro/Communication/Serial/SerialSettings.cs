@@ -1,10 +1,12 @@
-// SerialSettings: the serial port name and line parameters of a CommunicationSettings.
 using System;
 using System.ComponentModel;
 using System.IO.Ports;
 
 namespace evdaro.Communication.Serial
 {
+	/// <summary>
+	/// The serial port name and line parameters of a CommunicationSettings.
+	/// </summary>
 	[Serializable]
 	[TypeConverter(typeof(ExpandableObjectConverter))]
 	public class SerialSettings

@@ -1,4 +1,3 @@
-// TcpClientSettings: the remote host and port a TCP client layer connects to.
 using System;
 using System.ComponentModel;
 using System.Net;
@@ -6,6 +5,9 @@ using System.Net.Sockets;
 
 namespace evdaro.Communication.Tcp
 {
+	/// <summary>
+	/// The remote host and port a TCP client layer connects to.
+	/// </summary>
 	[Serializable]
 	[TypeConverter(typeof(ExpandableObjectConverter))]
 	public class TcpClientSettings

@@ -1,9 +1,11 @@
-// TcpServerSettings: the port a TCP server layer listens on (all network interfaces).
 using System;
 using System.ComponentModel;
 
 namespace evdaro.Communication.Tcp
 {
+	/// <summary>
+	/// The port a TCP server layer listens on (all network interfaces).
+	/// </summary>
 	[Serializable]
 	[TypeConverter(typeof(ExpandableObjectConverter))]
 	public class TcpServerSettings

@@ -1,9 +1,11 @@
-// UdpReceiveSettings: the port a UDP receiver layer listens on (all network interfaces).
 using System;
 using System.ComponentModel;
 
 namespace evdaro.Communication.Udp
 {
+	/// <summary>
+	/// The port a UDP receiver layer listens on (all network interfaces).
+	/// </summary>
 	[Serializable]
 	[TypeConverter(typeof(ExpandableObjectConverter))]
 	public class UdpReceiveSettings

@@ -1,9 +1,11 @@
-// UdpSendSettings: the host and port a UDP sender layer sends its datagrams to.
 using System;
 using System.ComponentModel;
 
 namespace evdaro.Communication.Udp
 {
+	/// <summary>
+	/// The host and port a UDP sender layer sends its datagrams to.
+	/// </summary>
 	[Serializable]
 	[TypeConverter(typeof(ExpandableObjectConverter))]
 	public class UdpSendSettings

@@ -1,4 +1,3 @@
-// evdaro.Communication.Wpf.CommunicationSettingsControl: edits the CommunicationSettings given as DataContext.
 using System;
 using System.Windows;
 using System.Windows.Controls;

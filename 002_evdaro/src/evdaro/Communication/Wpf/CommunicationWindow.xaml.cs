@@ -1,4 +1,3 @@
-// evdaro.Communication.Wpf.CommunicationWindow: a log of what one port receives and sends, with a line to send.
 using System;
 using System.ComponentModel;
 using System.Windows;
@@ -7,6 +6,7 @@ using System.Windows.Input;
 namespace evdaro.Communication.Wpf
 {
 	/// <summary>
+	/// A log of what one port receives and sends, with a line to send.
 	/// Lists received lines ("&lt;"), sent lines ("&gt;") and state changes, newest on top. The port is shared; the window
 	/// only subscribes to it while open.
 	/// </summary>

@@ -1,4 +1,3 @@
-// evdaro.Communication.Wpf.LocalizedCategory: a property grid category whose name is read from the framework string table.
 using System;
 using System.ComponentModel;
 using evdaro.Localization;
@@ -6,6 +5,7 @@ using evdaro.Localization;
 namespace evdaro.Communication.Wpf
 {
 	/// <summary>
+	/// A property grid category whose name is read from the framework string table.
 	/// A CategoryAttribute given a resource key, e.g. [LocalizedCategory("EnhancedSettings")].
 	/// </summary>
 	[AttributeUsage(AttributeTargets.All)]

@@ -1,4 +1,3 @@
-// evdaro.Communication.Wpf.LocalizedDisplayName: a property grid display name read from the framework string table.
 using System;
 using System.ComponentModel;
 using evdaro.Localization;
@@ -6,6 +5,7 @@ using evdaro.Localization;
 namespace evdaro.Communication.Wpf
 {
 	/// <summary>
+	/// A property grid display name read from the framework string table.
 	/// A DisplayNameAttribute given a resource key, e.g. [LocalizedDisplayName("DeviceType")].
 	/// </summary>
 	[AttributeUsage(AttributeTargets.Class | AttributeTargets.Method | AttributeTargets.Property | AttributeTargets.Event)]

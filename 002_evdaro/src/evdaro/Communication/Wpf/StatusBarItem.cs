@@ -1,4 +1,3 @@
-// evdaro.Communication.Wpf.StatusBarItem: shows the connection state of one or more ports on a status bar visual.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -9,6 +8,7 @@ using System.Windows.Media;
 namespace evdaro.Communication.Wpf
 {
 	/// <summary>
+	/// Shows the connection state of one or more ports on a status bar visual.
 	/// Colours the visual after the connection state of the ports and appends the number of connected TCP clients,
 	/// e.g. "OPTI (2)". The colours can be set through the resources "CommunicationStatusBarItem.Connected",
 	/// ".Connecting" and ".Disconnected". The visual is disabled while no port is enabled.
