@@ -59,7 +59,7 @@ namespace Tests
         static OptiHeat NewHeat()
         {
             var heat = new OptiHeat { Id = 5, HeatName = "Heat 2", Nr = 2, Tag = "01_1_002_Heat 2", EventId = 3, Wind = 1.2m, RuntimePrecision = Precision.p1_100 };
-            heat.Competitors.Add(new OptiCompetitorResults { Bib = 7, Lane = 3, Lastname = "Smith", Firstname = "John", Club = "Club A", Rank = 1, DisqualificationIndex = null, RuntimeDisplay = new Time(105300, Precision.p1_10000), RuntimeDisplayPrecision = Precision.p1_100 });
+            heat.Competitors.Add(new OptiCompetitorResults { Bib = 7, Lane = 3, Lastname = "Smith", Firstname = "John", Club = "Club A", Rank = 1, RuntimeDisplay = new Time(105300, Precision.p1_10000), RuntimeDisplayPrecision = Precision.p1_100 });
             heat.Competitors.Add(new OptiCompetitorResults { Bib = 12, Lane = 4, Lastname = "Brown", Firstname = "Ann", Club = "Club B", Disqualification = "DNF", DisqualificationIndex = 1 });
             return heat;
         }
@@ -155,7 +155,6 @@ namespace Tests
 
             heat.Wind = 1.2m;
             heat.Competitors[0].Rank = 1;
-            heat.Competitors[0].DisqualificationIndex = null;
             heat.Competitors[0].RuntimeDisplay = new Time(105300, Precision.p1_10000);
             heat.Competitors[0].RuntimeDisplayPrecision = Precision.p1_100;
             heat.Competitors[1].Disqualification = "DNF";
@@ -176,12 +175,16 @@ namespace Tests
         public void OptiXmlExportIsReadBackAsHeatAndMeetFilesImport()
         {
             var exchange = NewExchange();
-            string file = Path.Combine(folder, "Heat 2.xml");
-            typeof(OptiXmlExport).GetMethod("ExportResultsAsync", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(new OptiXmlExport(exchange), new object[] { NewHeat(), file });
+            var export = new OptiXmlExport(exchange);
+            var exported = NewHeat();
+            exported.HeatName = "1/2 Final";
+            string file = Path.Combine(folder, (string)typeof(OptiXmlExport).GetMethod("CreateDefaultFilename", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(export, new object[] { exported }));
+            Assert.AreEqual("Heat 1_2 Final 2.xml", Path.GetFileName(file), "placeholders filled in, then the name made safe");
+            typeof(OptiXmlExport).GetMethod("ExportResultsAsync", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(export, new object[] { exported, file });
 
             var import = new OptiXmlImport(exchange);
             var heat = Eventually(() => File.Exists(file) ? import.ProcessHeatFile(file) : null);
-            Assert.AreEqual("Heat 2", heat.HeatName);
+            Assert.AreEqual("1/2 Final", heat.HeatName);
             CollectionAssert.AreEqual(new[] { "Smith", "Brown" }, heat.Competitors.Select(c => c.Lastname).ToArray());
             CollectionAssert.AreEqual(new[] { 7, 12 }, heat.Competitors.Select(c => c.Bib).ToArray());
             string xml = File.ReadAllText(file);
@@ -191,11 +194,13 @@ namespace Tests
             Assert.IsFalse(xml.Contains("State=\"OK\""), "an OK state is left out");
 
             string meetFile = Path.Combine(folder, "meet.xml");
-            File.WriteAllText(meetFile, "<Meet Name=\"Indoor\"><Session Name=\"S1\" Date=\"2026-12-13\"><Event Name=\"60m\" EventId=\"E1\" Distance=\"60\"><Heat Name=\"H1\" Tag=\"T1\"><Comp Bib=\"4\" Lastname=\"Lee\" /></Heat></Event></Session></Meet>");
+            File.WriteAllText(meetFile, "<Meet Name=\"Indoor\"><Session Name=\"S1\" Date=\"2026-12-13\"><Event Name=\"60m\" EventId=\"E1\" Distance=\"60\" WindMeasurement=\"2\"><Heat Name=\"H1\" Tag=\"T1\" WindMeasurement=\"3\"><Comp Bib=\"4\" Lastname=\"Lee\" /></Heat></Event></Session></Meet>");
             var meet = import.ProcessMeetFile(meetFile);
             var e = meet.Sessions.Single().Events.Single();
             Assert.AreEqual("E1", e.Tag);
             Assert.AreEqual(60, e.DistanceMeters);
+            Assert.AreEqual(WindMeasurements.Measurement_5Seconds, e.WindMeasurement);
+            Assert.AreEqual(WindMeasurements.Measurement_10Seconds, e.Heats.Single().WindMeasurement);
             Assert.AreEqual(new DateTime(2026, 12, 13), meet.Sessions[0].Date);
             Assert.AreEqual("Lee", e.Heats.Single().Competitors.Single().Lastname);
         }
@@ -211,6 +216,7 @@ namespace Tests
             var imported = new LegacyRaceFilesImport(exchange).GetHeatFromRaceFile(race, Path.Combine(folder, "Race1.txt"));
             Assert.AreEqual("Race1", imported.HeatName, "UseFilenameAsHeatName is on by default");
             Assert.AreEqual(4, imported.Nr);
+            Assert.AreEqual("12:30:00.0000", imported.ScheduledStarttime.ToString());
             Assert.AreEqual(100, imported.DistanceMeters);
             Assert.AreEqual(WindMeasurements.Measurement_10Seconds, imported.WindMeasurement);
             Assert.AreEqual("Smith", imported.Competitors.Single().Lastname);
@@ -285,8 +291,9 @@ namespace Tests
             Assert.AreEqual("1  10.53  7  3  Smith  John  Club A      ---  ---  ---  0        ---    0  ", columns.Lines(1)[0], "columns joined by two blanks");
 
             var rows = board.Lines(21);
-            Assert.AreEqual("11 1 7   10.5", rows[0], "row, rank, bib, time at the board's tenths");
-            Assert.AreEqual("12" + new string(' ', 11), rows[1], "the unranked competitor is left out; empty rows fill the 21");
+            Assert.AreEqual("11  1 7   10.5", rows[0], "row, rank, bib, time at the board's tenths");
+            Assert.AreEqual("12 " + new string(' ', 11), rows[1], "the unranked competitor is left out; empty rows fill the 21");
+            Assert.AreEqual("121" + new string(' ', 11), rows[20], "the row number in two characters");
 
             var start = startlist.Lines(3);
             StringAssert.StartsWith(start[0], "\u0002(AHeat 21234", "heat name from the tag, filled to 65");
@@ -371,8 +378,8 @@ namespace Tests
             exchange.ProcessHeatFinish(new HeatFinish { HeatId = 5, Runtime = new Time(9, Precision.p1_1) });
             Assert.AreEqual(OptiExchange.HeatRuntimeModes.Finished, exchange.HeatRuntimeMode);
 
-            exchange.ProcessHeatStart(new HeatStart { HeatId = 5, TimeOfDay = new Time { Value = -1 } });
-            Assert.AreEqual(OptiExchange.HeatRuntimeModes.WaitingForStart, exchange.HeatRuntimeMode, "a false start resets the heat");
+            exchange.ProcessHeatStart(new HeatStart { HeatId = 5, TimeOfDay = new Time() });
+            Assert.AreEqual(OptiExchange.HeatRuntimeModes.WaitingForStart, exchange.HeatRuntimeMode, "a start without time is a false start and resets the heat");
             Assert.IsNull(heat.Starttime);
 
             heat.Runtime = new Time(9, Precision.p1_1);

@@ -181,10 +181,9 @@ namespace evdaro.AdditionalTimingLibrary.OptiExchange
                 {
                     // A line without ":" yields a single part; known keys then throw
                     // IndexOutOfRange on parts[1], unknown keys are skipped.
-                    string[] parts = reader.ReadLine().Split(friendlyNamesParseLine, StringSplitOptions.None);
+                    string[] parts = reader.ReadLine().Split(friendlyNamesParseLine, 2, StringSplitOptions.None);
 
-                    // Key matching ignores case; values after a second ":" are lost because only
-                    // parts[1] is used.
+                    // Key matching ignores case; the value is everything after the first ":".
                     switch (parts[0].ToLower())
                     {
                         case "ev":

@@ -61,9 +61,8 @@ namespace evdaro.AdditionalTimingLibrary.OptiExchange
                 var console1 = "";
 
                 console1 += "1";
-                // The row counter runs 1 to 21 whatever the competitor's rank; ranks 21 and up go
-                // through Trim with length 1.
-                console1 += rank.ToString().Trim(1, StringExtensions.enumAlignment.Left, " ");
+                // The row counter runs 1 to 21 whatever the competitor's rank, in two characters.
+                console1 += rank.ToString().Trim(2, StringExtensions.enumAlignment.Left, " ");
                 console1 += ((item != null && item.Rank > 0 && item.Rank < int.MaxValue) ? item.Rank.ToString() : "").Trim(2, StringExtensions.enumAlignment.Right, " ");
                 console1 += (item != null ? item.Bib.ToString() : "").Trim(2, StringExtensions.enumAlignment.Right, " ");
                 Precision precision = this.settings.DisplayPrecision;

@@ -395,10 +395,10 @@ namespace evdaro.AdditionalTimingLibrary.OptiExchange
             {
                 if (currentHeat.Id == start.HeatId)
                 {
-                    // A TimeOfDay of zero or more counts as a valid start and clears the previous
-                    // finish. A missing or negative time is treated as a false start and resets
-                    // the heat to WaitingForStart.
-                    if (start.TimeOfDay != null && start.TimeOfDay.Value >= 0)
+                    // A TimeOfDay above zero counts as a valid start and clears the previous
+                    // finish. A missing, zero or negative time is treated as a false start and
+                    // resets the heat to WaitingForStart.
+                    if (start.TimeOfDay != null && start.TimeOfDay.Value > 0)
                     {
                         currentHeat.Starttime = start.TimeOfDay;
                         HeatRuntimeMode = HeatRuntimeModes.InProgress;
@@ -557,7 +557,7 @@ namespace evdaro.AdditionalTimingLibrary.OptiExchange
             this.RaiseLogEvent(LogLevels.Information, "Importing heat");
             var dlg = new OpenFileDialog();
             dlg.Title = "Choose heat file to import";
-            dlg.Filter = "All supported files (legacy or opti heat/meet)|*.ddf;*.xml;*.hl|Legacy result files (*.ddf)|*.ddf|OptiXml-Results (*.xml)|*.xml|Hy-Tek .hl files (*.hl)|*.hl";
+            dlg.Filter = "All supported files (legacy or opti heat/meet)|*.ddf;*.xml;*.finishlynx-eventfile;*.fxpkg|Legacy result files (*.ddf)|*.ddf|OptiXml-Results (*.xml)|*.xml|FinishLynx event files (*.finishlynx-eventfile, *.fxpkg)|*.finishlynx-eventfile;*.fxpkg";
             dlg.InitialDirectory = Directory.Exists(this.Settings.ImportMostRecentDirectory) ? this.Settings.ImportMostRecentDirectory : null;
             dlg.Multiselect = true;
 
@@ -583,7 +583,8 @@ namespace evdaro.AdditionalTimingLibrary.OptiExchange
                             if (heatFromOptiXml == null) break;
                             heats.Add(heatFromOptiXml);
                             break;
-                        case ".hl":
+                        case ".finishlynx-eventfile":
+                        case ".fxpkg":
                             var meetFromHL = this.FinishLynxImport.ProcessEventFile(filename);
                             // meetFromHL is dereferenced unguarded. When the option is off, heats
                             // stays empty and the selection dialog always opens.
@@ -628,7 +629,7 @@ namespace evdaro.AdditionalTimingLibrary.OptiExchange
             this.RaiseLogEvent(LogLevels.Information, "Importing meet");
             var dlg = new OpenFileDialog();
             dlg.Title = "Choose meet file to import";
-            dlg.Filter = "All supported meet files (FinishLynx or OptiXML)|*.xml;*.hl|OptiXml-Meets (*.xml)|*.xml|Hytek Results (*.hl)|*.hl";
+            dlg.Filter = "All supported meet files (FinishLynx or OptiXML)|*.xml;*.finishlynx-eventfile;*.fxpkg|OptiXml-Meets (*.xml)|*.xml|FinishLynx event files (*.finishlynx-eventfile, *.fxpkg)|*.finishlynx-eventfile;*.fxpkg";
             dlg.InitialDirectory = Directory.Exists(this.Settings.ImportMostRecentDirectory) ? this.Settings.ImportMostRecentDirectory : null;
 
             OptiMeet meetFile = null;
@@ -642,7 +643,8 @@ namespace evdaro.AdditionalTimingLibrary.OptiExchange
                     case ".xml":
                         meetFile = this.OptiXmlImport.ProcessMeetFile(dlg.FileName);
                         break;
-                    case ".hl":
+                    case ".finishlynx-eventfile":
+                    case ".fxpkg":
                         meetFile = this.FinishLynxImport.ProcessEventFile(dlg.FileName);
                         break;
                     default:

@@ -81,14 +81,13 @@ namespace evdaro.AdditionalTimingLibrary.OptiExchange
             string filename = optiExchange.Settings.OptiXmlExport.DefaultFilename;
 
             // Replace currently supported variables in the file name
-            filename = evdaro.Assorted.Environment.GetSafeFilename(filename, heat.HeatName, '_');
-
-            // Placeholders are replaced after GetSafeFilename has run, so the substituted heat
-            // name, number and tag do not go through that call.
             filename = filename
                 .Replace("{name}", heat.HeatName)
                 .Replace("{nr}", heat.Nr.ToString())
                 .Replace("{tag}", heat.Tag?.ToString() ?? "");
+
+            // The substituted heat name, number and tag go through GetSafeFilename too.
+            filename = evdaro.Assorted.Environment.GetSafeFilename(filename, heat.HeatName, '_');
 
             // The extension check ignores case, so a template that already ends in the extension
             // is not given a second one.

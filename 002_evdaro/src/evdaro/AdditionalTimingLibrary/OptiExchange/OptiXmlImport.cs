@@ -110,8 +110,8 @@ namespace evdaro.AdditionalTimingLibrary.OptiExchange
 		/// </summary>
 		OptiHeat GetHeat(XElement x, string filename=null)
 		{
-			// WindMeasurement gets a leading underscore before a case-insensitive Enum.Parse, so
-			// "2" maps to a member named _2; an unknown value throws rather than defaulting. A
+			// WindMeasurement is parsed by member name (ignoring case) or number, so "2" is
+			// Measurement_5Seconds; an unknown name throws rather than defaulting. A
 			// DistanceUser attribute forces DistanceType to User whatever DistanceType says.
 			OptiHeat heat = new OptiHeat()
 			{
@@ -120,7 +120,7 @@ namespace evdaro.AdditionalTimingLibrary.OptiExchange
 				Nr = GetInt(x.Attribute("Nr")),
 				Tag = x.Attribute("Tag") != null ? GetString(x.Attribute("Tag")) : filename ?? "",
 				DistanceMeters = x.Attribute("Distance") != null ? (int?)GetInt(x.Attribute("Distance")) : null,
-				WindMeasurement = x.Attribute("WindMeasurement") != null ? (WindMeasurements?)Enum.Parse(typeof(WindMeasurements), "_"+x.Attribute("WindMeasurement").Value, true) : null,
+				WindMeasurement = x.Attribute("WindMeasurement") != null ? (WindMeasurements?)Enum.Parse(typeof(WindMeasurements), x.Attribute("WindMeasurement").Value, true) : null,
 				DistanceUser = x.Attribute("DistanceUser") != null ? x.Attribute("DistanceUser").Value : null,
 				DistanceType = x.Attribute("DistanceUser") != null ? DistanceTypes.User : x.Attribute("DistanceType")!=null ? (DistanceTypes?) Enum.Parse(typeof(DistanceTypes), x.Attribute("DistanceType").Value, true):null,
 				Competitors = x.Descendants("Comp").Select(a=>ProcessComp(a)).ToList()
@@ -222,7 +222,7 @@ namespace evdaro.AdditionalTimingLibrary.OptiExchange
 				Name = GetString(ev.Attribute("Name")),
 				Nr = GetInt(ev.Attribute("Nr")),
 				DistanceMeters = ev.Attribute("Distance") != null ? (int?)GetInt(ev.Attribute("Distance")) : null,
-				WindMeasurement = ev.Attribute("WindMeasurement") != null? (WindMeasurements?) Enum.Parse(typeof(WindMeasurements), "_" + ev.Attribute("WindMeasurement").Value, true):null,
+				WindMeasurement = ev.Attribute("WindMeasurement") != null? (WindMeasurements?) Enum.Parse(typeof(WindMeasurements), ev.Attribute("WindMeasurement").Value, true):null,
 				DistanceUser = ev.Attribute("DistanceUser") != null ? ev.Attribute("DistanceUser").Value : null,
 				DistanceType = ev.Attribute("DistanceUser")!= null ? DistanceTypes.User : ev.Attribute("DistanceType") != null ? (DistanceTypes?)Enum.Parse(typeof(DistanceTypes), ev.Attribute("DistanceType").Value, true) : null,
 				Tag = GetString(ev.Attribute("EventId")),

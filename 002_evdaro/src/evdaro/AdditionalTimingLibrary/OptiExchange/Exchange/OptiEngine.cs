@@ -29,9 +29,7 @@ namespace evdaro.AdditionalTimingLibrary.OptiExchange.Exchange
         public OptiCompetitorResults() :
             base()
         {
-            // A new record starts with index 0, so State reads DNS and HasStatus is true until the
-            // index is set to null.
-            DisqualificationIndex = 0;
+            DisqualificationIndex = null;
             Disqualification = "";
             Starttime = new Time();
             Finishtime = new Time();
