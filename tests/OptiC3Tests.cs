@@ -128,6 +128,12 @@ namespace Tests
 					Assert.AreEqual(at.Value, sync.Time.Value);
 					Assert.AreEqual(at.Value, opti.Timing.SyncedTo.Value);
 					Assert.IsNull(opti.Timing.WaitingForSyncImpulseAt);
+
+					opti.Timing.SyncToNextImpulse(at);
+					module.Send("sync unsuccesfull");
+					Assert.IsTrue(syncs.TryTake(out sync, Timeout), "no failed sync");
+					Assert.IsNull(sync.Time);
+					Assert.IsNull(opti.Timing.SyncedTo);
 				}
 				finally
 				{
@@ -173,7 +179,8 @@ namespace Tests
 				{
 				}
 			}) { IsBackground = true }.Start();
-			var opti = NewCamera(new OptiC3Settings { OutputFormat = OutputFormats.Area_1920x1080 });
+			var opti = NewCamera(new OptiC3Settings { OutputFormat = OutputFormats.Area_1920x1080, UseMotionDetection = true });
+			opti.SetCameraLicenses(new CameraLicense { LicensedFeatures = CameraFeatures.MotionDetection });
 			try
 			{
 				opti.WebSocket.Connect();
@@ -188,6 +195,7 @@ namespace Tests
 				}
 				Assert.AreEqual("{\"cmd\":\"setEnum\",\"name\":\"OutputFormat\",\"value\":\"P1080\"}", seen[0]);
 				Assert.IsTrue(seen.Contains("{\"cmd\":\"executeCommand\",\"name\":\"RecordStreamStart\",\"value\":null}"));
+				Assert.IsTrue(seen.Contains("{\"cmd\":\"setBool\",\"name\":\"DALDEMEXMotionDetection\",\"value\":true}"));
 				int gain = seen.IndexOf("{\"cmd\":\"setInt\",\"name\":\"GainValue\",\"value\":7}");
 				Assert.IsTrue(gain > 0 && seen[gain - 1] == "{\"cmd\":\"setBool\",\"name\":\"AutoGain\",\"value\":false}");
 			}
@@ -254,6 +262,7 @@ namespace Tests
 					Assert.IsTrue(opti.Timing.Wtn.IsPersistentConnectionInitializing);
 					int statusRequests = module.Lines.Count(l => l.Contains("ST1"));
 					opti.Timing.QueryDeviceInfo();
+					var battery = opti.Timing.Wtn.ReceiveBattery();
 
 					var state = new BasicStateCommandResponse(expected.Addr, 3, 2, 1, null, SynchronizationState.remotely, EdgeMode.OneEdgeMode,
 						OnOff.Off, OnOff.Off, 80, 50, Team.Team2, RadioChannel.ChannelE, RFPower.Full, Baudrate.Baud9600, Baudrate.Baud9600);
@@ -263,6 +272,8 @@ namespace Tests
 					Assert.AreEqual("WTN3 (T:2 B:1 LQI:80/100 Rssi:50)", opti.Timing.Wtn.BasicStateInfo);
 					Assert.IsTrue(setTeam.Wait(Timeout));
 					Assert.AreEqual(statusRequests, module.Lines.Count(l => l.Contains("ST1")), "a text command went out in RS485 mode");
+					Assert.IsTrue(battery.Wait(Timeout));
+					WaitFor(() => module.Lines.Count(l => l.Contains("ST1")) == statusRequests + 1, "battery request lost");
 				}
 				finally
 				{
@@ -329,12 +340,12 @@ namespace Tests
 		public void Settings_LinescanRule_AndLicenceGates()
 		{
 			var settings = new OptiC3Settings();
-			foreach(var format in new[] { OutputFormats.Linescan_1920, OutputFormats.Linescan_2016, OutputFormats.Linescan_4176 })
+			foreach(var format in new[] { OutputFormats.Linescan_1920, OutputFormats.Linescan_2016, OutputFormats.Linescan_4176, OutputFormats.Linescan_HiRes_3616 })
 			{
 				settings.OutputFormat = format;
 				Assert.IsTrue(settings.IsLinescan, format.ToString());
 			}
-			foreach(var format in new[] { OutputFormats.Area_1920x1080, OutputFormats.Linescan_HiRes_3616, OutputFormats.Area_1024x768_Highspeed })
+			foreach(var format in new[] { OutputFormats.Area_1920x1080, OutputFormats.Area_1024x768_Highspeed })
 			{
 				settings.OutputFormat = format;
 				Assert.IsFalse(settings.IsLinescan, format.ToString());

@@ -591,9 +591,7 @@ namespace IDCam
                             Frames.Insert(i + 1, frame);
                             if (cam != null && cam == photoFinishCamera)
                             {
-                                // This is inserted at index 0 and not at the matching position, so
-                                // PhotofinishFrames keeps no time order for frames added this way.
-                                PhotofinishFrames.Insert(0, new PhotofinishFrame(this, frame));
+                                PhotofinishFrames.Insert(PhotofinishFrames.Count(f => f.Timestamp <= frame.Timestamp), new PhotofinishFrame(this, frame));
                             }
                             added = true;
                             break;
@@ -604,7 +602,7 @@ namespace IDCam
                         Frames.Insert(0, frame);
                         if (cam == photoFinishCamera)
                         {
-                            PhotofinishFrames.Insert(0, new PhotofinishFrame(this, frame));
+                            PhotofinishFrames.Insert(PhotofinishFrames.Count(f => f.Timestamp <= frame.Timestamp), new PhotofinishFrame(this, frame));
                         }
                     }
                 }
@@ -679,7 +677,7 @@ namespace IDCam
                         Frames.Insert(i + 1, frame);
                         if (cam != null && cam == photoFinishCamera)
                         {
-                            PhotofinishFrames.Insert(0, new PhotofinishFrame(this, frame));
+                            PhotofinishFrames.Insert(PhotofinishFrames.Count(f => f.Timestamp <= frame.Timestamp), new PhotofinishFrame(this, frame));
                         }
                         added = true;
                         break;
@@ -690,7 +688,7 @@ namespace IDCam
                     Frames.Insert(0, frame);
                     if (cam == photoFinishCamera)
                     {
-                        PhotofinishFrames.Insert(0, new PhotofinishFrame(this, frame));
+                        PhotofinishFrames.Insert(PhotofinishFrames.Count(f => f.Timestamp <= frame.Timestamp), new PhotofinishFrame(this, frame));
                     }
                 }
             }

@@ -160,6 +160,7 @@ namespace IDCam
             UdpDiscovery_Instance = new UdpDiscovery();
             UdpDiscovery_Instance.Logging = parent.Logging;
             UdpDiscovery_Instance.CameraDiscovered += UdpDiscovery_CameraDiscovered;
+            DiscoverCameras();
 
             StartSerialNumberQueryThread();
 

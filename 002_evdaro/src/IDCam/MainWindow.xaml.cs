@@ -780,7 +780,7 @@ namespace IDCam
                     {
                         if (frameOffset > 0)
                         {
-                            int index = m_Application.CameraManager.Competition.SelectedFrameMarkerIndex;
+                            int index = m_Application.CameraManager.Competition.SelectedFrameMarkerIndex - 1;
 
                             if (index + frameOffset < m_Application.CameraManager.Competition.Frames.Count)
                             {
@@ -859,7 +859,7 @@ namespace IDCam
                     {
                         if (frameOffset > 0)
                         {
-                            int index = m_Application.CameraManager.Competition.SelectedFrameMarkerIndex;
+                            int index = m_Application.CameraManager.Competition.SelectedFrameMarkerIndex - 1;
 
                             if (index + frameOffset < m_Application.CameraManager.Competition.Frames.Count)
                             {

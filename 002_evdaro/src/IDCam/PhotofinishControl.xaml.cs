@@ -72,10 +72,11 @@ namespace IDCam
             Keyboard.Focus(this.Renderer);
             if (e.LeftButton == MouseButtonState.Pressed)
             {
-                // A left press jumps the competition to the frame at the clicked time; the press
-                // is handled, so no drag starts from it.
+                // A left press jumps the competition to the frame at the clicked time and starts
+                // the drag.
                 evdaro.Competition.Time time = this.Renderer.TimeFromPhotofinishFramesPosition(e.GetPosition(this.Renderer));
                 this.application.CameraManager.Competition.GoToNextFrame(time);
+                this.StartDrag(e);
                 e.Handled = true;
             }
 
@@ -128,7 +129,7 @@ namespace IDCam
         
         private void OnMouseMiddleMove(MouseEventArgs eventArgs)
         {
-            // Panning runs only once dragStart is set; StartDrag sets it and is not called here.
+            // Panning runs only once dragStart is set; StartDrag sets it on the left press.
             if (this.dragStart != null)
             {
                 Point point = eventArgs.GetPosition(this.Renderer);

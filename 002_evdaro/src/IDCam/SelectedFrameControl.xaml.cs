@@ -559,11 +559,11 @@ namespace IDCam
         {
             var window = new EditEvaluationMarkerWindow(((sender as FrameworkElement).DataContext as RecordMarker).Timestamp);
             window.Owner = _application.MainWindow;
-            window.ShowDialog();
+            if (window.ShowDialog() != true)
+                return;
 
 
-            // The dialog's DataContext is taken as the marker to add, and it is saved straight
-            // away.
+            // On OK the dialog's DataContext is taken as the marker to add, and it is saved.
             var myScoreRecordMarker = window.DataContext as EvaluationMarker;
             _application.CameraManager.Competition.AddEvaluationMarker(myScoreRecordMarker);
             _application.CameraManager.Competition.Save();
@@ -614,7 +614,7 @@ namespace IDCam
         /// </summary>
         private void SetAsTargettimeMenuItem_OnClickAlt(object sender, RoutedEventArgs e)
         {
-            _application.CameraManager.Competition.SetTargetTimeMarker(null);
+            _application.CameraManager.Competition.SetTargetTime(null);
         }
 
         private void ImageFrame_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)

@@ -59,7 +59,7 @@ namespace PelraVik.OptiC3
                     case OutputFormats.Linescan_1920: return true;
                     case OutputFormats.Linescan_2016: return true;
                     case OutputFormats.Linescan_4176: return true;
-                    case OutputFormats.Linescan_HiRes_3616: return false;
+                    case OutputFormats.Linescan_HiRes_3616: return true;
                     case OutputFormats.Area_1024x768_Highspeed: return false;
                     case OutputFormats.Area_2016x360_Highspeed: return false;
                     case OutputFormats.Area_1920x1080: return false;
@@ -96,8 +96,7 @@ namespace PelraVik.OptiC3
         public int MotionDetectionPixelBottom { get; set; }
 
         /// <summary>
-        /// True only for the two area-scan high-speed formats; these are also exactly the formats
-        /// for which IsLinescan is false, apart from Linescan_HiRes_3616.
+        /// True only for the two area-scan high-speed formats.
         /// </summary>
         public bool IsHighSpeed2D => OutputFormat == OutputFormats.Area_1024x768_Highspeed || OutputFormat == OutputFormats.Area_2016x360_Highspeed;
 

@@ -275,12 +275,12 @@ namespace PelraVik.OptiC3
 
         private void Timing_LineSent( object sender, LineSentEventArgs e )
         {
-            // Lines starting with ">SYNC" carry the sync time from character 4 for 13 characters;
+            // Lines starting with ">SYNC " carry the sync time from character 6 for 13 characters;
             // that time is shown as the current sync state and further sync-to-next-impulse
             // requests are blocked until an impulse line re-enables the button.
             if ( e.Line.StartsWith( ">SYNC" ) )
             {
-                Time syncTo = new Time( e.Line.Substring( 4, 13 ), true );
+                Time syncTo = new Time( e.Line.Substring( 6, 13 ), true );
                 lastSyncTime = syncTo;
                 // Unlike the other timing handlers, this one touches UI elements without going
                 // through the dispatcher.

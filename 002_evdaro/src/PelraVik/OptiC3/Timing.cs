@@ -203,9 +203,8 @@ namespace PelraVik.OptiC3
                 }
                 else if (e.Line.Contains("unsuccesfull"))
                 {
-                    // On an unsuccessful sync, the pending time is reported as the new sync state,
-                    // and OnSyncChanged then clears the wait.
-                    OnSyncChanged(parent.Timing.WaitingForSyncImpulseAt);
+                    // An unsuccessful sync is no sync: null is reported, and OnSyncChanged clears the wait.
+                    OnSyncChanged(null);
                 }
                 else if (WaitingForSyncImpulseAt != null)
                 {

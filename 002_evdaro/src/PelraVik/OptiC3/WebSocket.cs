@@ -51,9 +51,12 @@ namespace PelraVik.OptiC3
 					return;
 				ConnectionState = enumConnectionState.Connecting;
 				var ws = new ClientWebSocket();
+				string host = parent.Settings.Host;
+				if(System.Net.IPAddress.TryParse(host, out var ip) && ip.AddressFamily == System.Net.Sockets.AddressFamily.InterNetworkV6)
+					host = "[" + host + "]";
 				try
 				{
-					if(!ws.ConnectAsync(new Uri(string.Format(Def.c_strUriWIPGige, parent.Settings.Host)), CancellationToken.None).Wait(3000))
+					if(!ws.ConnectAsync(new Uri(string.Format(Def.c_strUriWIPGige, host)), CancellationToken.None).Wait(3000))
 						throw new TimeoutException();
 				}
 				catch(Exception)
@@ -185,6 +188,7 @@ namespace PelraVik.OptiC3
 			SetLineOffset(s.LineOffset);
 			SetMotionDetectionTop(s.MotionDetectionPixelTop);
 			SetMotionDetectionBottom(s.MotionDetectionPixelBottom);
+			Send(Def.c_SetBool, Def.c_Cmd_MotionDetection, s.UseMotionDetection && parent.IsMotionDetectionLicensed);
 			SetFramesInterval(s.ManualPreviewImageInterval ?? s.AutomaticPreviewImageInterval);
 			StartStreaming();
 		}

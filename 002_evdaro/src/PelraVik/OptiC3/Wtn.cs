@@ -90,6 +90,8 @@ namespace PelraVik.OptiC3
 
                 await SetTeam();
 
+                await SetChannel();
+
                 await SetPower();
 
                 System.Threading.Thread.Sleep(1000);
@@ -138,9 +140,10 @@ namespace PelraVik.OptiC3
         public Task ReadStatus() => SendRequestBasicState();
 
         /// <summary>
-        /// The supply voltage comes with the timer module's status (ST1, answered by an ITA line).
+        /// The supply voltage comes with the timer module's status (ST1, answered by an ITA line), sent once the radio
+        /// has left RS485 mode, as text commands are dropped before.
         /// </summary>
-        public Task ReceiveBattery() => Task.Run(() => m_timing.RequestStatusInfo());
+        public Task ReceiveBattery() => Task.Run(() => { while (m_inRs485Mode) Thread.Sleep(100); m_timing.RequestStatusInfo(); });
 
         internal async Task SendEnterRs485Mode()
         {

@@ -102,7 +102,7 @@ namespace evdaro.CameraCapture
 			content.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue("application/x-www-form-urlencoded");
 
 			// Send the POST request for login
-			HttpResponseMessage response = await this._httpClient.PostAsync(new Uri(new Uri(Settings.Url), "j_security_check"), content);
+			HttpResponseMessage response = await this._httpClient.PostAsync(new Uri(Settings.BaseUrl, "j_security_check"), content);
 			response.EnsureSuccessStatusCode();
 			string responseContent = await response.Content.ReadAsStringAsync();
 
@@ -149,6 +149,7 @@ namespace evdaro.CameraCapture
 					{
 						OnBytesForFrameReceived(ms, frameTime);
 					}
+					continue;
 				}
 				catch (System.Threading.ThreadAbortException)
 				{
@@ -170,8 +171,7 @@ namespace evdaro.CameraCapture
 					this.OnConnectionStateChanged(new ConnectionStateChangedEventArgs { ConnectionState = ConnectionStateChangedEventArgs.ConnectionStates.Disconnected, Exception = ex });
 				}
 
-				// This pause follows every pass, whether it succeeded or failed, so frames arrive
-				// at most about once every 3 s plus download time.
+				// This pause follows a failed pass only; a good frame goes straight on to the next.
 				System.Threading.Thread.Sleep(3000);
 			}
 		}

@@ -125,8 +125,8 @@ namespace evdaro.CameraCapture
                         catch (RtspClientSharp.Rtsp.RtspClientException ex)
                         {
                             Console.WriteLine(ex.ToString());
-                            // Skips the three-second sleep, so connect failures of this type retry
-                            // immediately.
+                            // Pauses three seconds like the other failures before it retries.
+                            Thread.Sleep(3000);
                             continue;
                         }
 
@@ -177,9 +177,9 @@ namespace evdaro.CameraCapture
         }
 
         /// <summary>
-        /// Static, so decoders are shared by all instances and keyed only by codec.
+        /// One pool per capture, so no decoder is fed by two cameras; keyed by codec.
         /// </summary>
-        private static readonly Dictionary<VideoCodec, H264Decoder> _decodersPool = new Dictionary<VideoCodec, H264Decoder>();
+        private readonly Dictionary<VideoCodec, H264Decoder> _decodersPool = new Dictionary<VideoCodec, H264Decoder>();
 
         /// <summary>
         /// Allocated once and replaced only when the stream resolution changes; kept for the life
