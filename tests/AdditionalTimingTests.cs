@@ -115,9 +115,9 @@ namespace Tests
 				hub.Connect();
 				using (var client = device.AcceptTcpClient())
 				{
-					Send(client, "E-120");
+					Send(client, "E-125");
 					Assert.IsTrue(wind.TryTake(out double value, 5000));
-					Assert.AreEqual(-1.2, value, 1e-9);
+					Assert.AreEqual(-1.25, value, 1e-9);
 				}
 			}
 			finally
@@ -144,6 +144,7 @@ namespace Tests
 		public void Rules_PassingFilters_MissingInstallation_DefaultSettings()
 		{
 			var hub = Hub(new AdditionalTimingSettings { Channel = "1" });
+			Assert.AreEqual(StreamSerializationModes.Binary, hub.IdCamPort.Settings.SerializationMode, "the link to IDCam crosses objects as IDCam's end does");
 			var passings = new BlockingCollection<string>();
 			hub.PassingReceived += (s, e) => passings.Add($"{e.TransponderCode}/{e.Bib}/{e.Channel}");
 			hub.TimingEvents_Passing(null, new PassingEventArgs("A1") { Channel = "2", Bib = "5" });

@@ -49,7 +49,7 @@ namespace Tests
 		[DataTestMethod]
 		[DataRow(Devices.Daldemex_Tdc_8000, "I0012 t1  12:34:56.7890", "Channel 12/t1/12:34:56.7890")]
 		[DataRow(Devices.Daldemex_Tdc_8000, "N0012R", "Course 12/Red/Finish")]
-		[DataRow(Devices.Daldemex_Tdc_4000, "012H    00:01:02.345  ", "Finished 12/00:01:02.3450")]
+		[DataRow(Devices.Daldemex_Tdc_4000, "013H    00:01:02.345\n012H    00:01:02.345", "Finished 13/00:01:02.3450|Finished 12/00:01:02.3450")]
 		[DataRow(Devices.Daldemex_Timy_Stopwatch, " 0012 St  00:01:02.3450", "Finished 12/00:01:02.3450")]
 		[DataRow(Devices.Daldemex_Timy_Stopwatch, "s0012", "Staged 12/Start")]
 		[DataRow(Devices.Daldemex_S3, " DT     0:01:02.345", "Finished 0/00:01:02.3450")]
@@ -62,7 +62,7 @@ namespace Tests
 		[DataRow(Devices.TagHeuer_Cp540, "$\u0002 0012       1 12:34:56.7890  99999", "Channel 12/1/12:34:56.7890")]
 		[DataRow(Devices.TagHeuer_ChronelecDecoder, "N000 012345 08:30:05.123 12 03 1 1234", "Passing 12345/STA/08:30:05.1230")]
 		[DataRow(Devices.MyLaps_Orbits, "  1. 001212345678", "Passing 12/1/12:34:56.7800")]
-		[DataRow(Devices.MyLaps_ToolkitTcpIpExporter, "Dec1@Store@c=KV123|t=12:34:56.789@7@", "Passing KV123/Dec1/12:34:56.7890")]
+		[DataRow(Devices.MyLaps_ToolkitTcpIpExporter, "Dec1@Store@c=KV123|t=12:34:56.789@c=KV124|t=12:34:57.000@7@", "Passing KV123/Dec1/12:34:56.7890|Passing KV124/Dec1/12:34:57.0000")]
 		[DataRow(Devices.RaceResult_RaceResultSystem, "1;12345;1;12:34:56.789;0;P", "Passing 12345/St/12:34:56.7890")]
 		[DataRow(Devices.Macsha_All4One, "5\t1\tABC\tx\t12:34:56,789", "Passing ABC/1/12:34:56.7890")]
 		[DataRow(Devices.DigitechTiming_Master, "7,3,123456789,0,0", "Channel 3/7/12:34:56.7890")]
@@ -72,7 +72,8 @@ namespace Tests
 		public void DeviceLine_GivesTheTimingEvent_AndAMalformedLineNothing(Devices device, string line, string expected)
 		{
 			var timing = new FedTiming(device);
-			timing.Feed(line);
+			foreach (string part in line.Split('\n'))
+				timing.Feed(part);
 			Assert.AreEqual(expected, string.Join("|", timing.Events));
 
 			var other = new FedTiming(device);
@@ -99,13 +100,43 @@ namespace Tests
 			Assert.AreEqual("Passing " + 0x8E1234 + "/P3/10:15:30.2500", string.Join("|", timing.Events));
 		}
 
+		/// <summary>What the timing sends to a device on 127.0.0.1 while the lines are fed.</summary>
+		static string Sent(FedTiming timing, params string[] lines)
+		{
+			var device = new TcpListener(IPAddress.Loopback, 0);
+			device.Start();
+			timing.TimingSettings.Layer = CommunicationSettings.enumLayer.TcpClient;
+			timing.TimingSettings.TcpClientSettings.RemoteHost = "127.0.0.1";
+			timing.TimingSettings.TcpClientSettings.RemotePort = ((IPEndPoint)device.LocalEndpoint).Port;
+			try
+			{
+				timing.Connect();
+				using (var client = device.AcceptTcpClient())
+				{
+					while (timing.ConnectionState != enumConnectionState.Connected)
+						System.Threading.Thread.Sleep(10);
+					foreach (string line in lines)
+						timing.Feed(line);
+					timing.Disconnect();
+					client.ReceiveTimeout = 5000;
+					return new StreamReader(client.GetStream(), Encoding.GetEncoding(28591)).ReadToEnd();
+				}
+			}
+			finally
+			{
+				timing.Disconnect();
+				device.Stop();
+			}
+		}
+
 		[TestMethod]
 		public void Rules_RepeatedChronelecLine_ParseBibPattern_UnknownDevice()
 		{
 			var timing = new FedTiming(Devices.TagHeuer_ChronelecDecoder);
-			timing.Feed("N000 000777 08:30:05.123 12 03 1 1234");
-			timing.Feed("N000 000777 08:30:05.123 12 03 1 1234");
+			string line = "N000 000777 08:30:05.123 12 03 1 1234";
+			Assert.AreEqual("\u001b\u0011\u001b\u0011", Sent(timing, line, line), "a repeat is acknowledged again");
 			Assert.AreEqual(1, timing.Events.Count, "a repeated decoder line is dropped");
+			Assert.AreEqual("Finish@AckStore@18@$", Sent(new FedTiming(Devices.MyLaps_ToolkitTcpIpExporter), "Finish@Store@c=KX51831|t=10:00:01.000@c=KS22040|t=10:00:02.000@18@"));
 
 			// The pattern is the obfuscated aek.hcw(3510): the missing string table gives the token, so no number is found.
 			TimingEvents.ParseBib("A12", out int number, out string prefix);
@@ -123,6 +154,9 @@ namespace Tests
 			var settings = new TimingSettings { Device = Devices.Daldemex_S3 };
 			settings.AppyDefaultSettings();
 			Assert.AreEqual(7, settings.SerialSettings.Databits);
+			settings.Device = Devices.Daldemex_Timy_LapTimer;
+			settings.AppyDefaultSettings();
+			Assert.AreEqual(8, settings.SerialSettings.Databits);
 			settings.Device = Devices.Microgate_Rei2;
 			settings.AppyDefaultSettings();
 			CollectionAssert.AreEqual(new[] { 13, 10 }, settings.LineEndDelimiter);
@@ -245,7 +279,7 @@ namespace Tests
 			var timetronic = new TimetronicWindspeed(null, new TimetronicWindspeedSettings());
 			timetronic.WindReceived += (s, e) => winds.Add(e.Wind.ToString(System.Globalization.CultureInfo.InvariantCulture));
 			timetronic.ParseLine("E-035");
-			Assert.AreEqual("Result 1.2|Normal -0.4|-0.3", string.Join("|", winds));
+			Assert.AreEqual("Result 1.2|Normal -0.4|-0.35", string.Join("|", winds));
 		}
 	}
 }

@@ -50,9 +50,12 @@ internal class TimingDataHandler
         // ends at index 36.
         if (line.Length >= 37)
         {
-            // A repeated line returns false without an acknowledge.
+            // A repeated line is acknowledged again but not raised twice.
             if (beforeID == line)
+            {
+                SendAcknowledge(timing);
                 return false;
+            }
 
             evdaro.Communication.Timing.TagHeuer.Passing passing = null;
 

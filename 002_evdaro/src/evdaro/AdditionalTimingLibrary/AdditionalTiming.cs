@@ -150,7 +150,9 @@ namespace evdaro.AdditionalTimingLibrary
             timetronicWindspeed.Port.PortConnectionStateChanged += OnWindspeedConnectionStateChanged;
             timetronicWindspeed.WindReceived += OnTimyWindspeedWindReceived;
 
-            // Create the IdCam communication instance
+            // Create the IdCam communication instance; the packets cross as whole objects, as at IDCam's end.
+            if (settings.IDCamPort.SerializationMode == StreamSerializationModes.None)
+                settings.IDCamPort.SerializationMode = StreamSerializationModes.Binary;
             IdCamPort = new evdaro.Communication.Communication(synchronizeInvoke, settings.IDCamPort);
             IdCamPort.PortConnectionStateChanged += OnIdCamPortConnectionStateChanged;
             IdCamPort.ObjectReceived += OnIdCamObjectReceived;

@@ -101,15 +101,14 @@ namespace evdaro.Communication.Timing
             SetSupportedDevices(supportedDevices);
 
             //Looking for selected device, and if not found take the first supported device
-            SelectedDevice = AllDevices.FirstOrDefault(a => a.Device == selectedDevice);
+            SelectedDevice = SupportedDevices.FirstOrDefault(a => a.Device == selectedDevice);
 
-            // Only an unknown enum value reaches this fallback; with an empty supported list the
-            // selection stays null.
+            // With an empty supported list the selection stays null.
             if (SelectedDevice == null)
                 SelectedDevice = SupportedDevices.FirstOrDefault();
 
             //Looking for selected usb device, and if not found take the first supported usb device
-            SelectedUsbDevice = AllDevices.FirstOrDefault(a => a.Device == selectedUsbDevice);
+            SelectedUsbDevice = SupportedUsbDevices.FirstOrDefault(a => a.Device == selectedUsbDevice);
 
             if (SelectedUsbDevice == null)
                 SelectedUsbDevice = SupportedUsbDevices.FirstOrDefault();

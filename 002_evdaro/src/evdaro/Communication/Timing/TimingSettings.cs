@@ -97,6 +97,7 @@ namespace evdaro.Communication.Timing
         case Devices.Daldemex_Timy_Stopwatch:
         case Devices.Daldemex_Timy_Backup:
         case Devices.Daldemex_Timy_PCTimer:
+        case Devices.Daldemex_Timy_LapTimer:
         case Devices.Daldemex_Timy_Speed:
         case Devices.Daldemex_Timy_TrackTimer:
         case Devices.Daldemex_Opti:

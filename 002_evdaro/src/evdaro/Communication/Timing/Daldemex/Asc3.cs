@@ -39,12 +39,6 @@ namespace evdaro.Communication.Timing.Daldemex
                 {
                     // Columns 27-33 must exist when "ET" appears, or Substring throws.
                     Time timeToStart = Timy.ParseTimeOfDay(line.Substring(27, 7).TrimEnd(), true);
-                    if (line.Contains("+"))
-                    {
-                        // A "+" anywhere in the line flips the sign, so the result is stored at
-                        // ten-thousandth precision.
-                        timeToStart = new Time(timeToStart.Value*-1, Precision.p1_10000);
-                    }
                     timing.OnChannel(new ChannelEventArgs(line, lastIndex)
                     {
                         Channel = "Z",
@@ -76,7 +70,7 @@ namespace evdaro.Communication.Timing.Daldemex
             }
             else
             {
-                // Here the sign works the other way round: with no "+" the time is made negative.
+                // With no "+" the time is made negative.
                 bool plus = line.Contains("+");
                 Time time = Timy.ParseTimeOfDay(line.Substring(8).Replace("+", "").Replace("-", "").TrimEnd(), true);
                 if (!plus)

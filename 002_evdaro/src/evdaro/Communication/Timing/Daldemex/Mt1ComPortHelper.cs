@@ -121,9 +121,7 @@ namespace evdaro.Communication.Timing.Daldemex
             RegistryKey subKey = Registry.LocalMachine.OpenSubKey("SYSTEM").OpenSubKey("CurrentControlSet").OpenSubKey("Enum").OpenSubKey("USB");
             foreach (string subKeyName1 in subKey.GetSubKeyNames())
             {
-                // Equals is exact and case-sensitive, so a subkey named with a product ID suffix
-                // does not match this string.
-                if (subKeyName1.Equals("VID_0CA4"))
+                if (subKeyName1.Equals("VID_0C4A&PID_0001"))
                 {
                     foreach (string subKeyName2 in subKey.OpenSubKey(subKeyName1).GetSubKeyNames())
                     {

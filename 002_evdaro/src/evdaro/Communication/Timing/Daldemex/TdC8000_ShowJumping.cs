@@ -28,9 +28,9 @@ namespace evdaro.Communication.Timing.Daldemex
                         case "R":
                             timing.OnBibCourseSelected(bib, Courses.Red, StageTypes.Finish); break;
                         case "B":
-                        // "L" is reported as the blue course here, unlike the other TDC parsers.
-                        case "L":
                             timing.OnBibCourseSelected(bib, Courses.Blue, StageTypes.Finish); break;
+                        case "L":
+                            timing.OnBibCourseSelected(bib, Courses.Left, StageTypes.Finish); break;
                         default:
                             timing.OnBibStaged(bib, StageTypes.Finish); break;
                     }

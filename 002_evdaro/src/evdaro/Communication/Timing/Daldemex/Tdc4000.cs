@@ -20,6 +20,7 @@ namespace evdaro.Communication.Timing.Daldemex
 
             // A blank or zero bib reuses the previous bib, so follow-up lines attach to the last
             // named competitor.
+            int previousbib = lastbib;
             if (bib != 0)
                 lastbib = bib;
             else
@@ -28,8 +29,8 @@ namespace evdaro.Communication.Timing.Daldemex
             switch (line.Substring(3, 1))
             {
                 case "H": // Stop (?)
-                    // Needs at least 22 characters so columns 8-19 hold the time.
-                    if (line.Length < 22)
+                    // Needs at least 20 characters so columns 8-19 hold the time.
+                    if (line.Length < 20)
                         return false;
 
                     string time_string = line.Substring(8, 12);
@@ -40,7 +41,7 @@ namespace evdaro.Communication.Timing.Daldemex
                     Time dt = new Time(time_string, false);
 
                     // Drops a repeat of the same time for the same bib.
-                    if (lasttime.Value == dt.Value && lastbib == bib)
+                    if (lasttime.Value == dt.Value && previousbib == bib)
                         return false; // filter unusual duplicate encoples
 
                     timing.OnBibFinished(bib, dt);

@@ -12,7 +12,7 @@ namespace evdaro.Communication.Timing.Daldemex
     {
         private const string intVID = "VID_0CA4";
         private const string intPID = "PID_0001";
-        private const string intFullId = "VID_0C4A&PID_0001";
+        private const string intFullId = "VID_0C4A&PID_0003";
 
         private const string cSystem = "SYSTEM";
         private const string cCurrentControlSet = "CurrentControlSet";
@@ -114,11 +114,11 @@ namespace evdaro.Communication.Timing.Daldemex
                 foreach (string name in hardwareKey.GetValueNames())
                 {
                     // The value name under SERIALCOMM must contain the device path. The port is
-                    // kept only when its value also contains "USB".
+                    // kept only when its value contains "COM".
                     if (name.Contains(UsbPathD3))
                     {
                         string port = (string)hardwareKey.GetValue(name);
-                        if (port.Contains(cUsb))
+                        if (port.Contains("COM"))
                         {
                             ports.Add(port);
                         }

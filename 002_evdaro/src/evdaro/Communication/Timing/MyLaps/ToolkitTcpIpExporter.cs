@@ -4,8 +4,8 @@ using evdaro.Competition;
 namespace evdaro.Communication.Timing.MyLaps
 {
     /// <summary>
-    /// The exporter sends records "name@Store@key=value|key=value...@number@" ended by "$"; a stored
-    /// passing (c = chip code, t = time of day) is acknowledged with "name@AckStore@number@$".
+    /// The exporter sends records "name@Store@passing@passing...@number@" ended by "$", each passing
+    /// "key=value|key=value..." (c = chip code, t = time of day); a Store message is acknowledged with "name@AckStore@number@$".
     /// </summary>
     public class ToolkitTcpIpExporter
     {
@@ -15,20 +15,23 @@ namespace evdaro.Communication.Timing.MyLaps
             if (parts.Length < 4 || (parts[1] != "Store" && parts[1] != "Passing"))
                 return false;
 
-            string code = null, time = null;
-            foreach (string field in parts[2].Split('|'))
+            for (int i = 2; i < parts.Length - 2; i++)
             {
-                if (field.StartsWith("c="))
-                    code = field.Substring(2);
-                else if (field.StartsWith("t="))
-                    time = field.Substring(2);
-            }
-            if (code == null || time == null)
-                return false;
+                string code = null, time = null;
+                foreach (string field in parts[i].Split('|'))
+                {
+                    if (field.StartsWith("c="))
+                        code = field.Substring(2);
+                    else if (field.StartsWith("t="))
+                        time = field.Substring(2);
+                }
+                if (code == null || time == null)
+                    return false;
 
-            timing.TimingEvents.OnPassing(new PassingEventArgs(code) { Channel = parts[0], Time = new Time(time, true) });
+                timing.TimingEvents.OnPassing(new PassingEventArgs(code) { Channel = parts[0], Time = new Time(time, true) });
+            }
             if (parts[1] == "Store")
-                timing.SendPlain(parts[0] + "@AckStore@" + parts[3] + "@$");
+                timing.SendPlain(parts[0] + "@AckStore@" + parts[parts.Length - 2] + "@$");
             return true;
         }
 

@@ -118,20 +118,21 @@ namespace evdaro.Communication.Timing.Windspeed
             {
                 bool isMinus = line[1] == '-';
 
-                // Subtracting 48 turns the characters '0'..'9' into 0..9; the two digits become
-                // the integer and the single decimal place.
+                // Subtracting 48 turns the characters '0'..'9' into 0..9; the three digits become
+                // the integer and the two decimal places.
                 int withChar1 = (int)line[2] - 48;
                 int withChar2 = (int)line[3] - 48;
+                int withChar3 = (int)line[4] - 48;
                 // Built with the current culture's separator because double.Parse uses the current
                 // culture.
-                wind = double.Parse(string.Format("{0}{1}{2}", withChar1, System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator, withChar2));
+                wind = double.Parse(string.Format("{0}{1}{2}{3}", withChar1, System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator, withChar2, withChar3));
 
                 if (isMinus)
                     wind = -1 * wind;
             }
             catch
             {
-                // Any failure, such as a line shorter than four characters, drops the line without
+                // Any failure, such as a line shorter than five characters, drops the line without
                 // raising an event.
                 return;
             }

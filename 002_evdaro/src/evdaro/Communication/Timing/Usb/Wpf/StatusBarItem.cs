@@ -142,7 +142,7 @@ namespace evdaro.Communication.Timing.Usb.Wpf
                 {
                     if (timyUsb != null)
                     {
-                        var dummyTimy = timyUsb.UsbEnabled;
+                        var dummyTimy = timyUsb.CountConnectedDevices > 0;
                         SetForeground(dummyTimy ? connectedColor : disconnectedColor);
                         // A positive count is appended in parentheses, e.g. "Timy" with two
                         // devices becomes "Timy (2)"; zero shows the bare text.
