@@ -25,6 +25,8 @@ namespace Tests
         {
             AdapterInfo hAdapterInfo = new AdapterInfo { nAdapterID = 3, hAdapterIPAddress = IPAddress.Loopback };
             UDPBroadcastClient hClient = new UDPBroadcastClient(hAdapterInfo);
+            Assert.IsTrue(hClient.CheckThePrivateIPAddressRange(IPAddress.Parse("192.168.1.20")));
+            Assert.IsTrue(hClient.CheckTheLinkLocalAddressRange(IPAddress.Parse("169.254.3.4")));
             CollectionAssert.AreEqual(new byte[] { 0x42, 0x11, 0x00, 0x02, 0x00, 0x00, 0x00, 0x01 }, hClient.CreateThePackage(1));
 
             FakeDiscoveryOwner hOwner = new FakeDiscoveryOwner();
@@ -39,7 +41,11 @@ namespace Tests
             {
                 byte[] byReply = BuildDiscoveryReply();
                 using (UdpClient hCamera = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+                {
+                    // A datagram of the wrong size is not reported; only the reply reaches the owner.
+                    hCamera.Send(new byte[10], 10, new IPEndPoint(IPAddress.Loopback, nPort));
                     hCamera.Send(byReply, byReply.Length, new IPEndPoint(IPAddress.Loopback, nPort));
+                }
 
                 Assert.IsTrue(hOwner.hGotReply.Wait(c_TimeoutMs));
                 Assert.AreEqual(3, hOwner.nAdapterID);
@@ -89,7 +95,19 @@ namespace Tests
                     WriteAscii(hStream, "SYNCSTATE:2\r");
                     Assert.IsTrue(hFake.hSyncState.Wait(c_TimeoutMs));
                     Assert.AreEqual(2, hFake.nSyncState);
+
+                    // A blocked falling edge of C0 takes the blocked path.
+                    WriteAscii(hStream, "b0017 C0/ 12:00:03.0000 00\r\0");
+                    Assert.IsTrue(hFake.hBlocked.Wait(c_TimeoutMs));
+                    Assert.AreEqual("48 47 12:00:03.0000", hFake.strBlocked);
+                    Assert.IsTrue(hController.ManuallyTimeSyncWithChannelImpulse("12:00:04.0000"));
+                    Assert.AreEqual(Tm.c_SYNM, hFake.nSyncMode);
                 }
+                // The module closed its socket: the controller connects again.
+                Task<TcpClient> hAgain = hListener.AcceptTcpClientAsync();
+                Assert.IsTrue(hAgain.Wait(c_TimeoutMs));
+                hController.Dispose();
+                hAgain.Result.Close();
             }
             finally
             {
@@ -107,14 +125,14 @@ namespace Tests
             hJpeg.AddRange(new byte[] { 0xFF, 0xE0, 0x00, 0x10 });
             hJpeg.AddRange(new byte[14]);
             hJpeg.AddRange(new byte[] { 0xFF, 0xFE, 0x00, 0x04, 0x00, 0x00 });
-            hJpeg.AddRange(new byte[] { 0xFF, 0xE1, 0x00, 0x18 });
+            hJpeg.AddRange(new byte[] { 0xFF, 0xE1, 0x00, 0x16 });
             hJpeg.AddRange(BitConverter.GetBytes(n64TimeStamp));     // +4, little-endian
             hJpeg.Add(1);                                            // +12 version
             hJpeg.AddRange(BitConverter.GetBytes(500));              // +13 exposure
             hJpeg.Add(0);                                            // +17 gain
             hJpeg.AddRange(BitConverter.GetBytes((short)1000));      // +18 line rate
             hJpeg.AddRange(new byte[] { 0, 0 });                     // +20 rotation, +21 mirroring
-            hJpeg.AddRange(BitConverter.GetBytes(42));               // +22 frame count
+            hJpeg.AddRange(BitConverter.GetBytes((short)1501));      // +22 frame count, two bytes
             hJpeg.AddRange(new byte[] { 0xFF, 0xD9 });
             byte[] byJpeg = hJpeg.ToArray();
 
@@ -125,7 +143,7 @@ namespace Tests
             Assert.AreEqual(n64TimeStamp, hHeader.n64TimeStamp);
             Assert.AreEqual((double)n64TimeStamp, hHeader.db64TimeStamp);
             Assert.AreEqual((short)1000, hHeader.n16LineRate);
-            Assert.AreEqual(42, hHeader.n32FrameCount);
+            Assert.AreEqual(1501, hHeader.n32FrameCount);
         }
 
         /// <summary>
@@ -237,9 +255,10 @@ namespace Tests
         {
             public ManualResetEventSlim hVersion = new ManualResetEventSlim(false);
             public ManualResetEventSlim hSyncState = new ManualResetEventSlim(false);
+            public ManualResetEventSlim hBlocked = new ManualResetEventSlim(false);
             public int nCamID;
-            public string strVersion;
-            public int nSyncState = -1;
+            public string strVersion, strBlocked;
+            public int nSyncState = -1, nSyncMode = -1;
 
             public void ITmTimerModuleSWVersion(int nCamID, string strTMVersion)
             {
@@ -259,8 +278,12 @@ namespace Tests
             public void ITmTcpMissingMsgAnswerTimeout(TMSendMessage hTMTimeOutSendMessage, int nTimeOutCounter) { }
             public void ITmTcpNativeErrorOnSending(int nNativeErrorCode, string strDetail) { }
             public void ITmNewChannelTransitionEvent(byte byChanID, byte bySlope, string strTime, string strZeroChar) { }
-            public void ITmBlockedChannelTransitionEvent(byte byChanID, byte bySlope, string strTime, string strZeroChar) { }
-            public void ITmTimeSynchronizationCommandSent(int nCamID, int nSyncMode) { }
+            public void ITmBlockedChannelTransitionEvent(byte byChanID, byte bySlope, string strTime, string strZeroChar)
+            {
+                strBlocked = byChanID + " " + bySlope + " " + strTime;
+                hBlocked.Set();
+            }
+            public void ITmTimeSynchronizationCommandSent(int nCamID, int nSyncMode) { this.nSyncMode = nSyncMode; }
             public void ITmTimerModuleKAMUSetting(int nCamID, string strKAMUSetting) { }
             public void ITmTimerModuleTcpPortAlreadyInUse(int nCamID) { }
             public void ITmOPTIc3InitMessageFromTimerModule(int nCamID) { }

@@ -58,7 +58,8 @@ namespace Tests
 			CollectionAssert.AreEqual(payload, SLIPer.Unslip(slipped, slipped.Length));
 
 			Assert.ThrowsExactly<IllegalSlipPacketException>(() => DaldemexSLIPer.Unslip(new byte[] { 0x01, 0x33 }, 2));
-			Assert.ThrowsExactly<IllegalSlipPacketException>(() => DaldemexSLIPer.Unslip(new byte[] { 0x01, 0x33, 0x01, 0x34, 0x04 }, 5));
+			// Leading garbage and an earlier frame in the same chunk are dropped at SOH.
+			CollectionAssert.AreEqual(new byte[] { 0x34 }, DaldemexSLIPer.Unslip(new byte[] { 0x41, 0x42, 0x01, 0x33, 0x04, 0x01, 0x34, 0x04 }, 8));
 			Assert.ThrowsExactly<IllegalSlipPacketException>(() => SLIPer.Unslip(new byte[] { 0x33, 0x34 }, 2));
 		}
 

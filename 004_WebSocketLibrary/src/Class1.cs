@@ -1221,9 +1221,8 @@ namespace WebSocketLibrary
                             Int16 n16LineRate = BitConverter.ToInt16(byJpegArray, (nApp1Len + 18));
                             byte byRotation = byJpegArray[nApp1Len + (20)];
                             byte byMirroring = byJpegArray[nApp1Len + (21)];
-                            // Four bytes are read here although the frame counter is described as
-                            // two bytes at 22..23, so bytes 24..25 also enter the value.
-                            Int32 n32FrameCount = BitConverter.ToInt32(byJpegArray, (nApp1Len + 22));
+                            // The frame counter is two bytes at 22..23.
+                            Int32 n32FrameCount = BitConverter.ToUInt16(byJpegArray, (nApp1Len + 22));
 
                             // Write to the result class.
                             hJpegHdr.n32FrameCount = n32FrameCount;

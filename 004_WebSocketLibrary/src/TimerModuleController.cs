@@ -509,7 +509,7 @@ namespace WebSocketLibrary
         /// <summary>
         /// Null or empty commands are ignored. Commands are converted to ASCII bytes and sent
         /// exactly as converted; no terminator is added here. Transaction ids start at 1 and
-        /// increase with each queued command.
+        /// increase with each queued command; the id is returned, or -1 when nothing was queued.
         /// </summary>
         public int CommandToSendingQueue(String strCommand, Boolean bAnswerExpected)
         {
@@ -532,7 +532,7 @@ namespace WebSocketLibrary
                 if (pMsg != null)
                 {
                     byte[] byRaw = HLib.TransformTheUCStringToAsciiBytes(strCommand);
-                    pMsg.nTrID = ++m_nTransactionID;
+                    nResult = pMsg.nTrID = ++m_nTransactionID;
                     pMsg.strCommandString = strCommand;
                     pMsg.bySendBuffer = byRaw;
                     pMsg.bAnswerExpected = bAnswerExpected;
@@ -1129,8 +1129,8 @@ namespace WebSocketLibrary
         }
 
         /// <summary>
-        /// On C0 a 'c' status suppresses both edges, and a 'b' status on a rising edge is reported
-        /// as blocked.
+        /// On C0 a 'c' status suppresses both edges, and a 'b' status on either edge is reported as
+        /// blocked.
         /// </summary>
         private void EvaluateTheChannelC0(byte[] byByteBuffer, int nReceivedBytes)
         {
@@ -1171,11 +1171,13 @@ namespace WebSocketLibrary
                             }
                         }
                     }
-                    // The falling edge passes strTime on even when it is null. Here a 'b' status
-                    // goes through ForwardNormalChannelInfo.
+                    // The falling edge passes strTime on even when it is null.
                     if (byByteBuffer[8] == 47 && byZeroByte != 99) // falling edge, not 'c'
                     {
-                        ForwardNormalChannelInfo(48, 47, strTime, strZeroChar);
+                        if (byZeroByte == 98) // 'b'
+                            ForwardBlockedChannelInfo(48, 47, strTime, strZeroChar);
+                        else
+                            ForwardNormalChannelInfo(48, 47, strTime, strZeroChar);
                     }
                     if (m_bShowMessagesToTimerM)
                         InfoCutAwayTheCR(HLib.CutAwayTheReturn(strRaw));
@@ -1369,32 +1371,27 @@ namespace WebSocketLibrary
 
         /// <summary>
         /// Counts consecutive reconnects for the same reason. At c_SameReconnectMax (50) no further
-        /// attempt is made and only a message is logged. A change of reason only resets the counter
-        /// and records the new reason.
+        /// attempt is made and only a message is logged. A change of reason resets the counter and
+        /// then reconnects like a repeated one.
         /// </summary>
         private void Reconnect(RECONNECT_REASON eReason, string strReconnectText)
         {
-            if (m_eLastReconnectReason == eReason)
+            if (m_eLastReconnectReason != eReason)
+                m_nReconnectCounter = 0;
+            m_eLastReconnectReason = eReason;
+            m_nReconnectCounter++;
+            if (m_nReconnectCounter < c_SameReconnectMax)
             {
-                m_nReconnectCounter++;
-                if (m_nReconnectCounter < c_SameReconnectMax)
-                {
-                    // A temporal disconnect keeps m_bKeepTheConnectionAlive set, so the new
-                    // connection is still reconnected on loss.
-                    Disconnect(c_bDoATemporalDisconnect);
-                    Connect();
-                    InfoCutAwayTheCR("Try to reconnect: reason={0} remote={1} ReconnectCounter={2}", strReconnectText, GiveMeConnectionData(), m_nReconnectCounter);
-                }
-                else
-                {
-                    InfoCutAwayTheCR("Maximum reached reconnect: reason={0} remote={1} ReconnectCounter={2}", strReconnectText, GiveMeConnectionData(), m_nReconnectCounter);
-                }
+                // A temporal disconnect keeps m_bKeepTheConnectionAlive set, so the new
+                // connection is still reconnected on loss.
+                Disconnect(c_bDoATemporalDisconnect);
+                Connect();
+                InfoCutAwayTheCR("Try to reconnect: reason={0} remote={1} ReconnectCounter={2}", strReconnectText, GiveMeConnectionData(), m_nReconnectCounter);
             }
             else
             {
-                m_nReconnectCounter = 0;
+                InfoCutAwayTheCR("Maximum reached reconnect: reason={0} remote={1} ReconnectCounter={2}", strReconnectText, GiveMeConnectionData(), m_nReconnectCounter);
             }
-            m_eLastReconnectReason = eReason;
         }
 
         private String GiveMeConnectionData()
@@ -1646,7 +1643,8 @@ namespace WebSocketLibrary
         {
             DateTime hTimeNow = DateTime.Now;
             String strExSyncCmd = PcDayTimeAsAutoSync("SYNA", hTimeNow);
-            CommandToSendingQueue(strExSyncCmd, true);
+            if (CommandToSendingQueue(strExSyncCmd, true) > 0 && m_hITimerModuleInterface != null)
+                m_hITimerModuleInterface.ITmTimeSynchronizationCommandSent(m_nCamID, Tm.c_SYNA);
             return hTimeNow;
         }
         public void SetCLR()
@@ -1771,7 +1769,9 @@ namespace WebSocketLibrary
             String strMSyncCmd = ManuallyTimeSyncWithChannelImpulseLocal(strSyncTime);
             if (strMSyncCmd != null)
             {
-                CommandToSendingQueue(strMSyncCmd, true);
+                bSendOk = CommandToSendingQueue(strMSyncCmd, true) > 0;
+                if (bSendOk && m_hITimerModuleInterface != null)
+                    m_hITimerModuleInterface.ITmTimeSynchronizationCommandSent(m_nCamID, Tm.c_SYNM);
                 if (m_bShowMessagesToTimerM)
                     InfoCutAwayTheCR(strMSyncCmd);
             }
@@ -2019,6 +2019,11 @@ namespace WebSocketLibrary
         }
         public void DoRequestBasicState()
         {
+            SwitchToWtnRs485Mode();
+            Thread.Sleep(c_WaitWtn);
+            SetRequestBasicState();
+            Thread.Sleep(c_WaitWtn);
+            SwitchBackToAsciiMode();
         }
 
         public void SwitchToRS485Button()

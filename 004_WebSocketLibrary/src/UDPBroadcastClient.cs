@@ -215,8 +215,8 @@ namespace WebSocketLibrary
         }
 
         /// <summary>
-        /// Only prepares the template struct, its size, the camera object and the lock object; no
-        /// socket is created here.
+        /// Only prepares the template struct, its size, the camera object, the lock object and the
+        /// address ranges; no socket is created here.
         /// </summary>
         public UDPBroadcastClient(AdapterInfo hAdapterInfo)
         {
@@ -279,6 +279,7 @@ namespace WebSocketLibrary
             {
                 PropLastException = hException.Message;
             }
+            CreateTheAddressRangeMember();
         }
 
         /// <summary>
@@ -834,11 +835,9 @@ namespace WebSocketLibrary
                     PropLastException = hException.Message;
                 }
 
-                // These run for every completed receive, even when EndReceiveFrom failed
-                // (nReceivedBytes stays 0) or the length check rejected the packet. EV_GotResponse
-                // is then still raised, and the owner gets the previous camera data.
-                InterpretTheUdpPacket(m_ReceiverBuffer, nReceivedBytes);
-                DiscoveryStateMachineTS(Events4Discovery.EV_GotResponse);
+                // Only a reply that InterpretTheUdpPacket accepted raises EV_GotResponse.
+                if (InterpretTheUdpPacket(m_ReceiverBuffer, nReceivedBytes))
+                    DiscoveryStateMachineTS(Events4Discovery.EV_GotResponse);
 
                 // The receive is re-armed only after the packet has been handled. So only one
                 // receive is outstanding at a time, and m_ReceiverBuffer is not overwritten while
@@ -979,8 +978,9 @@ namespace WebSocketLibrary
             return hIPAddress;
         }
 
-        public void InterpretTheUdpPacket(byte[] byPacketData, int nBytesReceived)
+        public bool InterpretTheUdpPacket(byte[] byPacketData, int nBytesReceived)
         {
+            bool bInterpreted = false;
             if (m_ReceiverBuffer != null && nBytesReceived > 0)
             {
                 // A reply is accepted only if its length matches the struct exactly (256 bytes);
@@ -995,11 +995,11 @@ namespace WebSocketLibrary
                     IPAddress hChangedSubnetMask = GetTheIPAddress(m_hDiscoveryResponse.CurrentSubnetMask);
                     IPAddress hChangedDefaultGateway = GetTheIPAddress(m_hDiscoveryResponse.DefaultGateway);
 
-                    // With the character-set bit clear, nothing below runs.
-                    // m_hResponseCamIPAddress has already been updated, but m_hDiscoveryCamera
-                    // keeps the previous reply's values, and EV_GotResponse still follows.
+                    // With the character-set bit clear, nothing below runs and the reply is not
+                    // reported to the owner.
                     if (TestIfUTF8CharSet(m_hDiscoveryResponse) == true)
                     {
+                        bInterpreted = true;
                         string strManufacturerName = HLib.ByteArrayToStrUTF8(m_hDiscoveryResponse.ManufacturerName);
                         string strModelName = HLib.ByteArrayToStrUTF8(m_hDiscoveryResponse.ModelName);
                         string strDeviceVersion = HLib.ByteArrayToStrUTF8(m_hDiscoveryResponse.DeviceVersion);
@@ -1067,6 +1067,7 @@ namespace WebSocketLibrary
                 }
 
             }
+            return bInterpreted;
         }
 
         /// <summary>

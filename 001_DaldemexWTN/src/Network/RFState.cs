@@ -3,8 +3,7 @@ using System;
 namespace Daldemex.WTN.Network
 {
     /// <summary>
-    /// Item bytes: type, RSSI, one byte skipped at offset 2, LQI, transmit power mode; 4 bytes in
-    /// total.
+    /// Item bytes: type, RSSI, LQI, transmit power mode; 4 bytes in total.
     /// </summary>
     [Serializable]
     public class RFState : AliveMessageItemType
@@ -17,8 +16,8 @@ namespace Daldemex.WTN.Network
         public enum Index 
         {
             Rssi = 1,
-            Lqi = 3,
-            TransmitPowerMode = 4
+            Lqi = 2,
+            TransmitPowerMode = 3
         }
     }
 }

@@ -41,9 +41,9 @@ namespace Daldemex.WTN.Rs485
             Cmd = (byte)CommandId.ASSIGN_SOCKET_NUMBER_COMMAND;
             if (cmdData != null)
             {
-                // When a frame is parsed, the address is rebuilt from the raw frame at its address
+                // When a frame is parsed, the address is rebuilt from the payload at its address
                 // offset, not from the socket number bytes.
-                CompressedExtAddr = new CompressedAddress(cmdData, (int) Index.CompressedAddress);
+                CompressedExtAddr = new CompressedAddress(cmdData, DataIndex + (int) Index.CompressedAddress);
             }
         }
 

@@ -95,7 +95,7 @@ namespace Daldemex.WTN.Rs485
 		{
 			get
 			{
-				if (_data.Length >= ((5+DataLength)))
+				if (CrcIndex >= DataIndex + (int) Index.Data + DataLength)
 				{
 					byte[] datafield = new byte[DataLength];
 					Array.Copy(_data, DataIndex + (int) Index.Data, datafield, 0, DataLength);

@@ -150,10 +150,8 @@ namespace Daldemex.WTN.Rs485
     {
       get
       {
-        // This buffer is sized from the whole array, but only the bytes up to the CRC are copied
-        // into it, so any trailing zero bytes remain in the returned string.
-        byte[] temp = new byte[_data.Length - (int)Index.Text - TextLength];
         int start = DataIndex + (int)Index.Text + TextLength;
+        byte[] temp = new byte[CrcIndex - start];
         Array.Copy(_data, start, temp, 0, CrcIndex - start);
         return Encoding.ASCII.GetString(temp);
       }

@@ -1080,10 +1080,8 @@ namespace Daldemex.WTN.Rs485
 
         public byte Channel
         {
-            // The mask is 0x2F, which is not contiguous: bit 4 (0x10) is always dropped. For
-            // example, channel 0x13 is stored and read back as 0x03.
-            get { return (byte)(_data[DataIndex + (int)Index.Channel] & 0x2F); }
-            set { _data[DataIndex + (int)Index.Channel] = (byte)(value & 0x2F); }
+            get { return (byte)(_data[DataIndex + (int)Index.Channel] & 0x1F); }
+            set { _data[DataIndex + (int)Index.Channel] = (byte)(value & 0x1F); }
         }    
         
         /// <summary>
@@ -1109,8 +1107,6 @@ namespace Daldemex.WTN.Rs485
         public TriggerChannel(byte addr, byte channel, byte delay)
             : base(addr, CommandId.TRIGGER_CHANNEL)
         {
-            // The Channel setter masks with 0x2F, so some channel numbers are altered silently, as
-            // noted above.
             Channel = channel;
             Delay = delay;
         }

@@ -37,9 +37,6 @@ namespace Daldemex.WTN.Slip
                     case DLE:
                     continue;
                     case SOH:
-                        // An SOH after payload bytes means two frames were run together; this
-                        // rejects the buffer.
-                        if (headingSpaces != 0) throw new IllegalSlipPacketException(data);
                         frameBeginning = i + 1;
                         headingSpaces = 0;
                         continue;
