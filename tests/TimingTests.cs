@@ -113,8 +113,7 @@ namespace Tests
 				timing.Connect();
 				using (var client = device.AcceptTcpClient())
 				{
-					while (timing.ConnectionState != enumConnectionState.Connected)
-						System.Threading.Thread.Sleep(10);
+					CommunicationTests.WaitFor(() => timing.ConnectionState == enumConnectionState.Connected);
 					foreach (string line in lines)
 						timing.Feed(line);
 					timing.Disconnect();
