@@ -29,8 +29,8 @@ namespace IDCam
 
             SelectedFrameControl selectedFrameControl = new SelectedFrameControl(this.cameraIndex, null, true);
             // The index is baked into the binding path as text, so the window stays tied to that
-            // camera slot even if the Cameras list changes order.
-            selectedFrameControl.SetBinding(DataContextProperty, "CameraManager.Cameras["+this.cameraIndex+"].SelectedFrame");
+            // camera slot of the selected frames.
+            selectedFrameControl.SetBinding(DataContextProperty, "CameraManager.Competition.SelectedCameraFrameMarkers["+this.cameraIndex+"]");
             this.Content = selectedFrameControl;
             selectedFrameControl.MatchingRecordMarkerItemsControl.Visibility = Visibility.Collapsed;
         }

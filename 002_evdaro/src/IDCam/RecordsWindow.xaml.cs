@@ -65,7 +65,7 @@ namespace IDCam
 				// that collection must hold at least that many entries.
 				var frameControl = new SelectedFrameControl( i,Application.CameraManager.Competition.SelectedCameraFrameMarkers[i],false );
 				(frameControl ).SetValue( Grid.ColumnProperty,i );
-				(frameControl ).SetBinding( FrameworkElement.DataContextProperty,"SelectedCameraFrameMarkers["+i+"]" );
+				(frameControl ).SetBinding( FrameworkElement.DataContextProperty,"CameraManager.Competition.SelectedCameraFrameMarkers["+i+"]" );
 				(frameControl ).Margin = new Thickness( 2,8,2,8 );
 				SelectedFrameGrid.Children.Add( frameControl );
 				SelectedFrameControls[i] = frameControl;

@@ -10,6 +10,8 @@ namespace PelraVik.OptiC3
 
         public int Channel { get; set; }
 
+        public string Name { get; set; }
+
         public event PropertyChangedEventHandler PropertyChanged;
 
         public ChannelTypes Type
