@@ -21,7 +21,7 @@ namespace IDCam
     /// records the frames around each impulse into the current competition and answers the remote
     /// client on the communication port (TCP 8758, the IDCam.Packets objects).
     /// </summary>
-    public class CameraManager : INotifyPropertyChanged
+    public class CameraManager : evdaro.Wpf.NotifyPropertyChanged
     {
         internal ISynchronizeInvoke dispatcher;
         readonly object recordLock = new object();
@@ -117,7 +117,6 @@ namespace IDCam
         /// Every packet from the remote client, after this class has handled its own.
         /// </summary>
         public event Action<object, object> PacketReceived;
-        public event PropertyChangedEventHandler PropertyChanged;
 
         #endregion
 
@@ -199,7 +198,7 @@ namespace IDCam
             competition.OpenOrCreate(this);
             competition.Save();
             Competition = competition;
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(Competition)));
+            OnPropertyChanged(nameof(Competition));
             Settings.LastLoadedCompetition = filename;
             PersistSettings();
             CompetitionLoaded?.Invoke(this, EventArgs.Empty);
