@@ -255,8 +255,7 @@ namespace IDCam
             bool record;
             lock (recordLock)
             {
-                // A recording stays open a little past its end, so late frames of a slower camera still fall into it.
-                openRecords.RemoveAll(r => r.End < Clock.CurrentTime - Settings.PreImpulseRecordTime);
+                DropEndedRecords();
                 record = Competition != null && (manualRecord != null || openRecords.Any(r => r.Begin <= frame.Timestamp && frame.Timestamp <= r.End));
                 if (!record)
                     FrameBuffer.Add(frame, Settings.PreImpulseRecordTime + Settings.PostImpulseRecordTime);
@@ -264,6 +263,15 @@ namespace IDCam
             if (record)
                 Record(frame);
             UpdateRecordState();
+        }
+
+        /// <summary>
+        /// A recording stays open a little past its end, so late frames of a slower camera still fall into it.
+        /// </summary>
+        void DropEndedRecords()
+        {
+            lock (recordLock)
+                openRecords.RemoveAll(r => r.End < Clock.CurrentTime - Settings.PreImpulseRecordTime);
         }
 
         void Record(RecordableFrame frame)
@@ -290,6 +298,10 @@ namespace IDCam
             }
             frames.ForEach(Record);
             UpdateRecordState();
+            // The recording ends even when no frame arrives after it (a little margin for the clock's resolution).
+            var delay = (marker.End + Settings.PreImpulseRecordTime - Clock.CurrentTime).ToTimeSpan() + TimeSpan.FromMilliseconds(100);
+            System.Threading.Tasks.Task.Delay(delay > TimeSpan.Zero ? delay : TimeSpan.Zero)
+                .ContinueWith(t => dispatcher.BeginInvoke(new Action(() => { DropEndedRecords(); UpdateRecordState(); }), null));
             return marker;
         }
 
