@@ -27,13 +27,9 @@ namespace Daldemex.WTN.Collections
                 {
                     _data.Enqueue(data);
 
-                    // Pulse only on the empty-to-one transition; because Take waits only while the
-                    // queue is empty, a single Pulse per refill wakes one waiter.
-                    if (_data.Count == 1)
-                    // We went from zero to one, so someone might be waiting...
-                    {
-                        Monitor.Pulse(_data);
-                    }
+                    // Pulse on every add so that each queued item can wake one waiter; Take
+                    // re-checks the queue after waking.
+                    Monitor.Pulse(_data);
                 }
                 catch (ThreadInterruptedException)
                 {
@@ -76,15 +72,15 @@ namespace Daldemex.WTN.Collections
                     }
                     else
                     {
-                        // A single wait without a re-check: the item may already be taken by
-                        // another waiter, in which case Dequeue throws InvalidOperationException.
+                        // A single wait: if the item was already taken by another waiter,
+                        // this is reported the same way as a timeout.
                         if (Monitor.Wait(_data, timeSpan) == false)
                         {
                             return default(T);
                         }
                         else
                         {
-                            return _data.Dequeue();	// use _data.Dequeue instead of _data.Take, because we are already in a lock;
+                            return _data.Count > 0 ? _data.Dequeue() : default(T);	// use _data.Dequeue instead of _data.Take, because we are already in a lock;
                         }
                     }
                 }
