@@ -180,8 +180,11 @@ namespace Daldemex.WTN.Network
 			NetworkPacketHeader networkPacketHeader = new NetworkPacketHeader();				
 			
 			// Options byte at offset 8: the high nibble counts piggybacked acks, bit 0x04 marks an
-			// ack packet. Reads data[offset+8] before any length check, so input shorter than
-			// offset+9 bytes throws instead of returning null.
+			// ack packet. Input shorter than a standard header returns null before it is read.
+			if(data.Length-offset < NETWORK_HEADER_STANDARD_SIZE)
+			{
+				return null;
+			}
 			int numberOfAcks = (data[8+offset] & 0xF0) >> 4; //byte RawNumberOfAcks
 			
 			//if the ack packet flag is not set and the numbers of acks are > 0
