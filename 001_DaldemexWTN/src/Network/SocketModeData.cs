@@ -21,11 +21,11 @@ namespace Daldemex.WTN.Network
          get {
              return Convert.ToBoolean(_data[(int)Index.ModuleState] & 0x01);
          }
-        // The setters OR bits into the stored bytes, which are the buffer shared with the item, so
-        // assigning false leaves a bit that is already set unchanged.
+        // The setters update single bits in the stored bytes, which are the buffer shared with the item, so
+        // assigning false clears the bit.
         set
         {
-            _data[(int)Index.ModuleState] |= Convert.ToByte(value);
+            _data[(int)Index.ModuleState] = (byte)((_data[(int)Index.ModuleState] & ~0x01) | Convert.ToByte(value));
         }
      }
 
@@ -35,7 +35,7 @@ namespace Daldemex.WTN.Network
          }
         set
         {
-            _data[(int)Index.ModuleState] |= (byte)(Convert.ToByte(value) << 1);
+            _data[(int)Index.ModuleState] = (byte)((_data[(int)Index.ModuleState] & ~0x02) | (Convert.ToByte(value) << 1));
         }
      }
      public bool IsMaster
@@ -46,7 +46,7 @@ namespace Daldemex.WTN.Network
          }
          set
          {
-             _data[(int)Index.ModuleState] |= (byte)(Convert.ToByte(value) << 2);
+             _data[(int)Index.ModuleState] = (byte)((_data[(int)Index.ModuleState] & ~0x04) | (Convert.ToByte(value) << 2));
          }
      }
      public byte AssignedSocketNumber
@@ -57,8 +57,8 @@ namespace Daldemex.WTN.Network
          }
          set
          {
-             // ORs into the existing value: assigning 2 over a stored 1 gives 3.
-             _data[(int)Index.AssignedSocketNumber] |= value;
+             // Replaces the existing value.
+             _data[(int)Index.AssignedSocketNumber] = value;
          }
      }
     }
