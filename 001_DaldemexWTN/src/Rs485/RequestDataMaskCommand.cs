@@ -42,7 +42,7 @@ namespace Daldemex.WTN.Rs485
 				value &= 0x7;
 				value <<= 5;
 
-				_data[DataIndex + (int)Index.SequenceNumber] |= (byte) (value & 0xE0);
+				_data[DataIndex + (int)Index.SequenceNumber] = (byte) ((_data[DataIndex + (int)Index.SequenceNumber] & 0x1F) | (value & 0xE0));
 			}
 		}
 
