@@ -114,6 +114,8 @@ namespace Daldemex.WTN.Serial
         public Rs485Command SendSync(Rs485Command command, int timeout = 5 * 1000, int numOfResends = 100)
         {
             _rspPacket = null;
+            // Discard a permit left by a reply that came after an earlier wait ended.
+            _syncCommandsSem.WaitOne(0);
             int counter = 0;
             bool resend = true;
             while (_rs485Comm.IsRunning && (resend && (counter < numOfResends)))
@@ -129,11 +131,13 @@ namespace Daldemex.WTN.Serial
                     // With the default values, this gives up after 100 attempts of 5 s each.
                     if (counter == numOfResends)
                     {
+                        _reqPacket = null;
                         throw new System.TimeoutException();
                     }
                     resend = true;
                 }
             }
+            _reqPacket = null;
             return _rspPacket;
         }
 
