@@ -92,29 +92,35 @@ namespace Daldemex.WTN.Serial
         /// </summary>
         private void PerformSendTask()
         {
-            while (_isRunning)
+            try
             {
-                byte[] data = _dataToSend.Take(); //access and remove first element
-                if (data != null)
-                {   
-                    try
-                    {
-                        _serialPort.Write(data, 0, data.Length);
-                        if (SendDelayMs > 0)
-                        {
-                            //Without Sleep Function unstuffed data can't be sended to SJS-BOK
-                            Thread.Sleep((int)SendDelayMs);
-                        }
-                    }
-                    catch (Exception)
-                    {
-                    }
-  
-                }
-                else if (_isRunning)
+                while (_isRunning)
                 {
-                    Thread.Sleep(1000);
+                    byte[] data = _dataToSend.Take(); //access and remove first element
+                    if (data != null)
+                    {   
+                        try
+                        {
+                            _serialPort.Write(data, 0, data.Length);
+                            if (SendDelayMs > 0)
+                            {
+                                //Without Sleep Function unstuffed data can't be sended to SJS-BOK
+                                Thread.Sleep((int)SendDelayMs);
+                            }
+                        }
+                        catch (Exception)
+                        {
+                        }
+  
+                    }
+                    else if (_isRunning)
+                    {
+                        Thread.Sleep(1000);
+                    }
                 }
+            }
+            catch (ThreadInterruptedException)
+            {
             }
         }
 
