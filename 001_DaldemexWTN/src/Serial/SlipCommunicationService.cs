@@ -1,3 +1,4 @@
+using System;
 using System.IO.Ports;
 using Daldemex.WTN.Slip;
 
@@ -15,8 +16,8 @@ namespace Daldemex.WTN.Serial
         }
 
         /// <summary>
-        /// Collects bytes until SLIP END, then decodes. An invalid frame throws here, on the serial
-        /// event thread, with the buffer offset not reset.
+        /// Collects bytes until SLIP END, then decodes. A frame that overruns the decoder is dropped;
+        /// other invalid frames throw here, on the serial event thread, with the buffer offset not reset.
         /// </summary>
         protected override void HandleSerialDataReceived(object sender, SerialDataReceivedEventArgs e)
         {
@@ -32,7 +33,18 @@ namespace Daldemex.WTN.Serial
                 }
                 _receiveBuffer[_receiveBufferOffset++] = data[i];
                 if (data[i] == SLIPer.END) {
-                    SerialPacket packet = new SerialPacket(SLIPer.Unslip(_receiveBuffer, _receiveBufferOffset));
+                    byte[] unslipped;
+                    try
+                    {
+                        unslipped = SLIPer.Unslip(_receiveBuffer, _receiveBufferOffset);
+                    }
+                    catch (IndexOutOfRangeException)
+                    {
+                        // malformed frame; drop it and continue with the next one
+                        _receiveBufferOffset = 0;
+                        continue;
+                    }
+                    SerialPacket packet = new SerialPacket(unslipped);
                     _receiveBufferOffset = 0;
                     AddReceivedPacket(packet); // in seperate thread
                 }
