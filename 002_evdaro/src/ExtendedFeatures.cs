@@ -36,9 +36,9 @@ internal enum ExtendedFeatures
 
     Backup = 16384,
 
-    Archive = 32786,
+    Archive = 32768,
 
-    Lighting = 65572,
+    Lighting = 65536,
 
     IDCam = 131072,
 
