@@ -127,6 +127,8 @@ namespace IDCam
         private void InitLists()
         {
             PhotofinishFrames.Clear();
+            Frames.Clear();
+            Timeline.Clear();
             for (int cameraIndex = 0; cameraIndex < selectedCameraFrameMarkers.Length; cameraIndex++)
             {
                 if (UsesDatabaseForImages)
@@ -206,6 +208,17 @@ namespace IDCam
                             AddFrame(cameraIndex, filename);
                         }
                     }
+                }
+            }
+
+            if (UsesDatabaseForImages)
+            {
+                // Each camera was appended on its own, so the cameras are merged by timestamp here.
+                var sortedFrames = Frames.OrderBy(f => f.Timestamp.Value).ToList();
+                Frames.Clear();
+                foreach (var sortedFrame in sortedFrames)
+                {
+                    Frames.Add(sortedFrame);
                 }
             }
 
@@ -445,6 +458,11 @@ namespace IDCam
         public void DeleteFrame(FrameMarker frame)
         {
             Frames.Remove(frame);
+            Timeline.Remove(frame);
+            if (selectedMarker == frame || selectedFrameMarker == frame || selectedCameraFrameMarkers.Contains(frame))
+            {
+                SelectedMarker = (selectedMarker == frame || selectedMarker == null) ? Frames.LastOrDefault(e => e.Timestamp <= frame.Timestamp) : selectedMarker;
+            }
             if (UsesDatabaseForImages)
             {
                 var cold = metadataCollections[frame.CameraIndex];
