@@ -148,7 +148,7 @@ namespace IDCam.Library
       // Cuts a one-pixel column at the horizontal centre plus the offset, leaving out the top and
       // bottom rows. Example: for 1920x1080 with offset 0 the column is x=960, rows 1 to 1078,
       // height 1078.
-      Image = new CroppedBitmap(b, new System.Windows.Int32Rect((int)(b.Width / 2) + offsetXFromCenter, 1, 1, (int)b.Height - 2));
+      Image = new CroppedBitmap(b, new System.Windows.Int32Rect(b.PixelWidth / 2 + offsetXFromCenter, 1, 1, b.PixelHeight - 2));
       stream.Close();
       stream.Dispose();
 
@@ -174,7 +174,7 @@ namespace IDCam.Library
         b.EndInit();
         // The source is frozen before cropping so the cropped image can be frozen as well.
         b.Freeze();
-        Image = new CroppedBitmap(b, new System.Windows.Int32Rect((int)(b.Width / 2) + offsetXFromCenter, 1, 1, (int)b.Height - 2));
+        Image = new CroppedBitmap(b, new System.Windows.Int32Rect(b.PixelWidth / 2 + offsetXFromCenter, 1, 1, b.PixelHeight - 2));
       }
       catch (Exception)
       {
