@@ -404,6 +404,7 @@ namespace IDCam
 
                             if (free <= m_Application.Settings.CheckDiskspaceWarningBelowMegabytes)
                             {
+                                this.m_LastDiskSpaceCheck = DateTime.Now;
                                 MessageBox.Show($"Es sind noch {free / 1024f:0.0#} GB Speicherplatz verfübar.\n\nBitte nehmen Sie sobald wie möglich Kontakt mit der Sportwebseite auf.", "Warnung", MessageBoxButton.OK, MessageBoxImage.Warning);
                             }
                         }
@@ -877,7 +878,19 @@ namespace IDCam
                             stagePath = path + "__" + i++ + ".jpg";
                         }
 
-                        System.IO.File.Copy(m_Application.CameraManager.Competition.SelectedFrameMarker.Filename, stagePath);
+                        if (Competition.CurrentCompetition.UsesDatabaseForImages)
+                        {
+                            var databaseFrame = Competition.CurrentCompetition.GetDatabaseFrame(m_Application.CameraManager.Competition.SelectedFrameMarker);
+
+                            if (databaseFrame != null)
+                            {
+                                System.IO.File.WriteAllBytes(stagePath, databaseFrame.Bytes);
+                            }
+                        }
+                        else
+                        {
+                            System.IO.File.Copy(m_Application.CameraManager.Competition.SelectedFrameMarker.Filename, stagePath);
+                        }
                     }
                 }
             }
@@ -1021,7 +1034,7 @@ namespace IDCam
                     }
                     else
                     {
-                        System.IO.File.Copy(frame.Filename, path);
+                        System.IO.File.Copy(frame.Filename, path, true);
                     }
                 }
             }
