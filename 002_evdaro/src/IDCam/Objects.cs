@@ -52,7 +52,7 @@ namespace IDCam
             thread.Abort();
         }
 
-        async void Work()
+        void Work()
         {
             while (true)
             {
@@ -89,10 +89,10 @@ namespace IDCam
                                     // above zero) and filling on recording is switched on.
                                     if (cameraManager.Settings.CacheTimeoutSeconds > 0 && cameraManager.Settings.CacheFillOnRecording)
                                     {
-                                        // The await finishes filling the cache for this frame
+                                        // Waiting here finishes filling the cache for this frame
                                         // before the next frame in the batch is stored, so frames
                                         // are still handled in queue order.
-                                        await Task.Run(() =>
+                                        Task.Run(() =>
                                         {
                                             var entry = cameraManager.ImageCache.GetCachedEntry(record.CameraIndex, dbFrame.Id);
                                             // An already created bitmap is reused. Otherwise the
@@ -123,7 +123,7 @@ namespace IDCam
                                                     entry.CachedImage = image;
                                                 }
                                             }
-                                        });
+                                        }).Wait();
                                     }                                    
                                 }
                                 else
