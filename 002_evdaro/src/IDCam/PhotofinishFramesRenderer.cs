@@ -217,7 +217,7 @@ namespace IDCam
 
                 // ImagesHeight is the tallest frame; with no frames, or only zero-height ones,
                 // 1080 is used so the vertical viewport math below always has a positive height.
-                ImagesWidth = frames.Count;
+                ImagesWidth = frames.Sum(f => f.Lines);
                 ImagesHeight = frames.Select(f => f.Height).DefaultIfEmpty(0).Max();
 
                 // No images?
@@ -358,14 +358,14 @@ namespace IDCam
                                 // Output has half the rows. Rows 2k and 2k+1 are added channel by
                                 // channel into row k and capped at 255. For example, blue 200 and
                                 // 100 give 255, and 40 and 30 give 70.
-                                byte[] pixels2 = new byte[bytesPerPixel * (int)(bitmapSource.Height / 2)];
-                                WriteableBitmap newBmp = new WriteableBitmap(1, (int)(bitmapSource.Height / 2), 96, 96, PixelFormats.Bgr32, null);
+                                byte[] pixels2 = new byte[4 * (bitmapSource.PixelHeight / 2)];
+                                WriteableBitmap newBmp = new WriteableBitmap(1, bitmapSource.PixelHeight / 2, 96, 96, PixelFormats.Bgr32, null);
                                 byte previousB = 0, previousG = 0, previousR = 0;
 
                                 // Reads four bytes per row (B, G, R, A). This matches the Bgr32
                                 // output below; any index past the cached buffer throws and is
                                 // swallowed per row, leaving that output row black.
-                                for (int l = 0; l < bitmapSource.Height; l++)
+                                for (int l = 0; l < bitmapSource.PixelHeight; l++)
                                 {
                                     try
                                     {
@@ -381,7 +381,7 @@ namespace IDCam
                                         // written.
                                         if (l % 2 == 1)
                                         {
-                                            int pos = (l - 1) / 2 * bytesPerPixel;
+                                            int pos = (l - 1) / 2 * 4;
                                             pixels2[pos] = (byte)Math.Min(255, b + previousB);
                                             pixels2[pos + 1] = (byte)Math.Min(255, g + previousG);
                                             pixels2[pos + 2] = (byte)Math.Min(255, r + previousR);
@@ -395,7 +395,7 @@ namespace IDCam
                                     catch (Exception e) { }
                                 }
 
-                                newBmp.WritePixels(new Int32Rect(0, 0, 1, (int)(bitmapSource.Height / 2)), pixels2, 4, 0);
+                                newBmp.WritePixels(new Int32Rect(0, 0, 1, bitmapSource.PixelHeight / 2), pixels2, 4, 0);
                                 // The binned image is drawn at half the frame height, before the
                                 // PhotofinishScaleY transform is popped.
                                 dc.DrawImage(newBmp, new Rect(x, 0, frame.Lines, frame.Height / 2));
