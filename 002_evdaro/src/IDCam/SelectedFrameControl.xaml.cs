@@ -155,12 +155,15 @@ namespace IDCam
             // The App reference is fetched again on load. The rest of the handler reads settings
             // through it.
             _application = Application.Current as App;
+            _application.CameraManager.ImageCache.ImageLoaded -= this.ImageLoaded;
+            _application.CameraManager.ImageCache.ImageLoaded += this.ImageLoaded;
             MatchingRecordMarkerItemsControl.Visibility = !_noChrome && _application.Settings.ShowMatchingRecordMarker ? Visibility.Visible : Visibility.Collapsed;
             FrameTimestampElement.Visibility = !_noChrome && _application.Settings.ShowFrameTimeOfDay ? Visibility.Visible : Visibility.Collapsed;
         }
 
         private void OnUnloaded(object sender, RoutedEventArgs e)
         {
+            _application.CameraManager.ImageCache.ImageLoaded -= this.ImageLoaded;
         }
 
         /// <summary>
@@ -519,6 +522,7 @@ namespace IDCam
                 page.UpdateLayout();
 
                 printDialog.PrintDocument(document.DocumentPaginator, "Print Selected Frame");
+                _application.CameraManager.ImageCache.ImageLoaded -= selectedFrameControl.ImageLoaded;
             }
         }
 
