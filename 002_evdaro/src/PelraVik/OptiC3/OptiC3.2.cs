@@ -91,7 +91,7 @@ namespace PelraVik.OptiC3
                     Thread.Sleep(1000);
                 }
                 catch(ThreadAbortException) { break; }
-                catch(Exception) { }
+                catch(Exception) { Thread.Sleep(1000); }
 			}
 			}){IsBackground = true}.Start();
         }
