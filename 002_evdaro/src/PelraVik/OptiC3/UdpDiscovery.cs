@@ -104,7 +104,8 @@ namespace PelraVik.OptiC3
         void Wait()
         {
             System.Threading.Thread.Sleep(10000);
-            StopDiscovery();
+            if (this.thread == Thread.CurrentThread)
+                StopDiscovery();
         }
 
         #endregion
