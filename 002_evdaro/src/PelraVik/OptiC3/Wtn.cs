@@ -162,7 +162,7 @@ namespace PelraVik.OptiC3
                 OptiLeaveRs485ModeCommand st = new OptiLeaveRs485ModeCommand(2);
                 await SendCommand(st, false);
                 m_inRs485Mode = false;
-            });
+            }).Unwrap();
         }
 
         private async Task SendCommand(Rs485Command command, bool waitForAcknowledge = true)
@@ -195,7 +195,7 @@ namespace PelraVik.OptiC3
                     {
                         await SendLeaveRs485Mode();
                     }
-                });
+                }).Unwrap();
 
                 SendingCommand(false);
             }
