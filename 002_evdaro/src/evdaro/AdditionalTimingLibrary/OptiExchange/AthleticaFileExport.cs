@@ -79,10 +79,17 @@ namespace evdaro.AdditionalTimingLibrary.OptiExchange
         private void exportAthleticaXmlFile(OptiHeat heat, string fileNameOrigin, string templatePath)
         {
             // Runs on a worker thread so the dialogs return at once; the three writes run in
-            // order, and errors from the template rewrite are not caught here.
+            // order, and errors from the template rewrite are logged before the results are written.
             Task.Run(() =>
             {
-            this.exportAthleticaXlsFileInternalSpellchecker(heat, templatePath);
+                try
+                {
+                    this.exportAthleticaXlsFileInternalSpellchecker(heat, templatePath);
+                }
+                catch (Exception ex)
+                {
+                    this.exchange.RaiseLogEvent(LogLevels.Exception, "Error while writing wind to template file: " + ex.Message, ex);
+                }
             this.exportAthleticaXmlFileInternal(heat, fileNameOrigin);
 
                 // Export for Timy1
@@ -110,7 +117,7 @@ namespace evdaro.AdditionalTimingLibrary.OptiExchange
                 if (heat.Wind != null)
                 {
                     // Read source-file-lines and write wind-delta if target does not exist.
-                    var sourceLines = System.IO.File.ReadAllLines(templatePath);
+                    var sourceLines = System.IO.File.ReadAllLines(templatePath, System.Text.Encoding.GetEncoding("ISO-8859-1"));
                     bool bWindFound = sourceLines.FirstOrDefault(x => x.ToLower().StartsWith("wind")) != null;
 
                     foreach (var line in sourceLines)
