@@ -79,17 +79,33 @@ namespace evdaro.AdditionalTimingLibrary.OptiExchange
         /// </summary>
         private void RaceFileWatcherOnRenamed(object sender, RenamedEventArgs e)
         {
-            GetAndProcessHeatFromFile(e.FullPath, true);
+            GetAndProcessHeatFromWatchedFile(e.FullPath, true);
         }
 
         private void RaceFileWatcherOnCreated(object sender, FileSystemEventArgs e)
         {
-            GetAndProcessHeatFromFile(e.FullPath, true);
+            GetAndProcessHeatFromWatchedFile(e.FullPath, true);
         }
         
         private void RaceFileWatcherOnChanged(object sender, FileSystemEventArgs e)
         {         
-            GetAndProcessHeatFromFile(e.FullPath, false);
+            GetAndProcessHeatFromWatchedFile(e.FullPath, false);
+        }
+
+        /// <summary>
+        /// Watcher events run on a pool thread, where an exception would end the process.
+        /// </summary>
+        private void GetAndProcessHeatFromWatchedFile(string filepath, bool queryForNewHeat)
+        {
+            try
+            {
+                GetAndProcessHeatFromFile(filepath, queryForNewHeat);
+            }
+            catch (Exception)
+            {
+                // The file may still be locked by its writer or hold unreadable content; a later
+                // change event reads the pair again.
+            }
         }
 
         /// <summary>
