@@ -155,9 +155,9 @@ namespace evdaro.AdditionalTimingLibrary.OptiExchange
 			if (a != null)
 			{
 				decimal result = 0.0M;
-				// Parses with the current culture, so "12.5" and "12,5" read differently depending
-				// on the machine's decimal separator; failure gives 0.
-				if (Decimal.TryParse(a.Value, out result))
+				// Parses with the invariant culture, so a dot is the decimal separator on every
+				// machine; failure gives 0.
+				if (Decimal.TryParse(a.Value, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out result))
 				{
 					return result;
 				}
