@@ -97,6 +97,10 @@ namespace evdaro.AdditionalTimingLibrary.OptiExchange
         /// </summary>
         private void TreeViewItem_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
+            // The double-click is raised again on every parent item, handled or not; only the
+            // clicked item, which the first click selected, is taken.
+            if (!(sender as TreeViewItem).IsSelected)
+                return;
             SelectedHeats = new List<OptiHeat>();
 
             if ((sender as FrameworkElement).DataContext is OptiHeat)
