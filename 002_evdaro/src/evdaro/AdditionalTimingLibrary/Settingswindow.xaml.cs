@@ -63,6 +63,7 @@ namespace evdaro.AdditionalTimingLibrary
             var donglesAndCams = _atl.Dongle.GetDongles();
             // Clipboard.SetText throws on an empty string, which can happen when no dongle is
             // connected.
+            if (donglesAndCams.Count > 0)
             Clipboard.SetText(string.Join(Environment.NewLine,
                 donglesAndCams
                     .Select(p => p.SerialNumber )));
