@@ -121,14 +121,15 @@ namespace evdaro.CameraCapture
 		}
 
 		/// <summary>
-		/// Resolves the name and uses only the first address. On an ARP failure it returns the
+		/// Resolves the name and uses only the first IPv4 address. On an ARP failure it returns the
 		/// numeric error code as a string instead of a hardware address.
 		/// </summary>
 		public string GetMACAddressFromARP(string hostNameOrAddress)
 		{
 			IPAddress[] ips = Dns.GetHostAddresses(hostNameOrAddress);
 			if (ips.Length == 0) return null;
-			IPAddress ip = ips[0];
+			IPAddress ip = Array.Find(ips, a => a.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork);
+			if (ip == null) return null;
 			byte[] macAddr = new byte[6];
 			// Passed by reference: it gives the buffer size in, and the API may change it on
 			// return.
