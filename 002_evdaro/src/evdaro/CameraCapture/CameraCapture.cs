@@ -213,7 +213,8 @@ namespace evdaro.CameraCapture
                         memoryStream.Seek(0, SeekOrigin.Begin);
                         // Copying into a new Bitmap separates the result from the stream that
                         // Image.FromStream would otherwise stay tied to.
-                        bm = new Bitmap(Image.FromStream(memoryStream));
+                        using (Image img = Image.FromStream(memoryStream))
+                            bm = new Bitmap(img);
                     }
                     catch (Exception ex)
                     {
@@ -258,7 +259,8 @@ namespace evdaro.CameraCapture
             if (this.BaseSettings.EnableMotionDetection)
             {
                 if (a.Bitmap != null)
-                    return motionDetector.ProcessFrame(new Bitmap(a.Bitmap));
+                    using (Bitmap copy = new Bitmap(a.Bitmap))
+                        return motionDetector.ProcessFrame(copy);
                 else
                     return 0;
             }
