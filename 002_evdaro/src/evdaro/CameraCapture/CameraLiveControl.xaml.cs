@@ -168,6 +168,8 @@ namespace evdaro.CameraCapture
         {
             // Applies the camera's vertical flip setting, so the copied image is mirrored with a Y
             // scale of -1 when FlipY is set.
+            if (camera?.LastCapturedFrame?.BitmapSource == null)
+                return;
             Clipboard.SetImage(new System.Windows.Media.Imaging.TransformedBitmap(camera.LastCapturedFrame.BitmapSource,
                 new ScaleTransform(1, camera.BaseSettings.FlipY ? -1 : 1)));
         }
