@@ -27,7 +27,7 @@ namespace evdaro.Communication.Timing.Daldemex
                 {
                     lastIndex = 0;
                 }
-                Time timeFromStart = Timy.ParseTimeOfDay(line.Substring(10, 13).TrimEnd(), true);
+                Time timeFromStart = Timy.ParseTimeOfDay(line.Substring(10, Math.Min(13, line.Length - 10)).TrimEnd(), true);
                 timing.OnChannel(new ChannelEventArgs(line, lastIndex)
                 {
                     Channel = "S",
