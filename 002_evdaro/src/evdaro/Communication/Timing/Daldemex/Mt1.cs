@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Runtime.InteropServices;
 using System.Threading;
 using evdaro.Communication.Timing;
@@ -160,7 +161,7 @@ namespace evdaro.Communication.Timing.Daldemex
                 bib = 0;
             }
             // Column 6 is read unchecked, so a line of five or six characters throws here.
-            if (line.Substring(6, 1).ToLower() == "n")
+            if (line.Substring(6, 1).ToLower() == "n" && !line.Substring(6).StartsWith("nB", StringComparison.Ordinal) && !line.Substring(6).StartsWith("nb", StringComparison.Ordinal))
             {
                 evdaro.Communication.Timing.ChannelTypes type = ChannelTypes.Regular;
                 switch (line.Substring(0, 1))
@@ -205,9 +206,9 @@ namespace evdaro.Communication.Timing.Daldemex
                     SpeedEventArgs args = new SpeedEventArgs(bib, line.Substring(6, 3));
                     decimal speed;
                     speed = 0;
-                    // The comma is replaced with the current culture's separator because TryParse
-                    // here uses that culture.
-                    decimal.TryParse(line.Substring(13, 8).Replace(",", Thread.CurrentThread.CurrentCulture.NumberFormat.NumberDecimalSeparator), out speed);
+                    // The comma is replaced with a dot because TryParse here uses the invariant
+                    // culture.
+                    decimal.TryParse(line.Substring(13, 8).Replace(",", "."), NumberStyles.Number, CultureInfo.InvariantCulture, out speed);
                     args.Speed = speed;
                     timing.OnSpeed(args);
                 }
