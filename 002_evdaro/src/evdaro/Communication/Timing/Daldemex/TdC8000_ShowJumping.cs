@@ -60,10 +60,13 @@ namespace evdaro.Communication.Timing.Daldemex
             if (line.Substring(0, 1) == "X")
                 ct = ChannelTypes.Blocked;
             
+            if (line.Length < 21)
+                return false;
+
             // Lines with "|" at column 6 are channel times, except "|a", which is read as a value.
             if (line.Substring(6, 1) == "|" && line.Substring(6, 2) != "|a")
             {
-                timing.OnChannel(new ChannelEventArgs(line, bib) { Channel = line.Substring(6, 2), Time = new Time(line.Substring(10, 13), true), ChannelType = ct });
+                timing.OnChannel(new ChannelEventArgs(line, bib) { Channel = line.Substring(6, 2), Time = new Time(line.Substring(10, Math.Min(13, line.Length - 10)), true), ChannelType = ct });
                 return false;
             }
 
