@@ -58,8 +58,12 @@ namespace evdaro.Communication.Timing.Daldemex
 
             // Channel lines, with "t" or "T" at column 6, are raised as channel events and return
             // false.
+            if (line.Length < 7)
+                return false;
             if (line.Substring(6, 1).ToLower() == "t")
             {
+                if (line.Length < 23)
+                    return false;
                 ChannelTypes ct = ChannelTypes.Regular;
                 // The first character gives the kind of record; unknown characters stay Regular.
                 switch (line.Substring(0, 1))
@@ -243,7 +247,7 @@ namespace evdaro.Communication.Timing.Daldemex
                 case "T": c = line.Substring(5, 1);
                     if (c != "<")
                         channel += c;
-                    time = new Time(line.Substring(10, 13).Trim(), true); 
+                    time = new Time(line.Substring(10, Math.Min(13, line.Length - 10)).Trim(), true); 
                     break;
                 case "b":
                 case "l":
@@ -256,9 +260,9 @@ namespace evdaro.Communication.Timing.Daldemex
                     break;
             }
 
-            // Every other code reads the time from the 13 characters at column 10.
+            // Every other code reads the time from up to 13 characters at column 10.
             if (time is null)
-                time = new Time(line.Substring(10, 13).Trim(), true);
+                time = new Time(line.Substring(10, Math.Min(13, line.Length - 10)).Trim(), true);
             
             timing.OnChannel(new ChannelEventArgs(line, bib) { Channel = channel, Time = time, ChannelType = ct });
 
