@@ -18,9 +18,9 @@ namespace evdaro.Communication.Timing.Daldemex
             // to the line without them.
             line = line.Replace("\0", "");
             if (line.Length < 2) return false;
-            // Only lengths below 5 are rejected here. The later reads at columns 6 and 10-22 still
-            // assume a longer line and throw when it is shorter.
-            if (line.Length < 5) return false;
+            // Lengths below 23 are rejected here, because the later reads at columns 6 and 10-22
+            // need the full record.
+            if (line.Length < 23) return false;
 
             int bib;
             if (!int.TryParse(line.Substring(1, 4), out bib))
