@@ -13,7 +13,7 @@ namespace evdaro.Communication.Timing.Daldemex
         {
             line = line.Replace("\0", "");
             if (line.Length < 2) return false;
-            if (line.Length < 5) return false;
+            if (line.Length < 7) return false;
 
             if (!int.TryParse(line.Substring(1, 4), out int bib))
             {
@@ -23,6 +23,7 @@ namespace evdaro.Communication.Timing.Daldemex
             // LapTimer Pipe Mode Start
             if (line.Substring(6, 1) == "s")
             {
+                if (line.Length < 23) return false;
                 var fragmentCode = ChannelTypes.Regular;
                 switch (line.Substring(0, 1))
                 {
@@ -61,6 +62,7 @@ namespace evdaro.Communication.Timing.Daldemex
             // LapTimer Start
             if (line.Substring(0, 1) == " " || line.Substring(0, 1) == "o")
             {
+                if (line.Length < 22) return false;
                 // Columns 5-8 hold the record tag, for example " 012 0SET ..." gives "0SET". The
                 // time is read from 12 characters as a duration, not a time of day.
                 switch (line.Substring(5, 4))
