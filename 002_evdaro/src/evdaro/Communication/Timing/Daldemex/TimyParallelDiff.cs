@@ -18,14 +18,14 @@ namespace evdaro.Communication.Timing.Daldemex
             {
                 case " ":   // normal authorized measurement
                 case "*":
-                    if (line.Length < 5) return false;
+                    if (line.Length < 23) return false;
                     if (!int.TryParse(line.Substring(1, 4), out int bib))
                     {
                         bib = 0;
                     }
                     var channel = "";
                     var channelPre = line.Substring(6, 1);
-                    // The time is read before the channel is checked, so a short line throws here.
+                    // The time is read before the channel is checked.
                     var time = new Time(line.Substring(10, 13).Trim(), true);
                     switch (channelPre)
                     {
