@@ -1,9 +1,11 @@
 using System;
+using System.Runtime.CompilerServices;
 
 namespace evdaro.Communication.Timing.RaceResult
 {
     /// <summary>
-    /// All state here is static, so it is shared by every Timing that uses this parser.
+    /// The public state here is static, so it is shared by every Timing that uses this parser.
+    /// The passing numbers used for requests are kept for each Timing separately.
     /// </summary>
     public class RaceResultSystem
     {
@@ -11,6 +13,13 @@ namespace evdaro.Communication.Timing.RaceResult
         public static int PassingsCountInDecoder = 0;
         public static int RecentPassingNumberReceivedFromDecoder = 0;
         public static DateTime lastTimeReceived = DateTime.MinValue;
+
+        private static readonly ConditionalWeakTable<Timing, StrongBox<int>> recentPassingNumbers = new ConditionalWeakTable<Timing, StrongBox<int>>();
+
+        private static StrongBox<int> RecentPassingFor(Timing timing)
+        {
+            return recentPassingNumbers.GetValue(timing, t => new StrongBox<int>());
+        }
 
         internal static bool ParseRaceResultLine(Timing timing, string line)
         {
@@ -25,21 +34,24 @@ namespace evdaro.Communication.Timing.RaceResult
             if (parts[0] == "RR_STOPPUHR 1")
             {
                 // int.Parse throws when the count field is not a number.
-                PassingsCountInDecoder = int.Parse(parts[1]);
+                int passingsCount = int.Parse(parts[1]);
+                PassingsCountInDecoder = passingsCount;
+                StrongBox<int> recent = RecentPassingFor(timing);
 
-                int missingPassings = PassingsCountInDecoder - RecentPassingNumberReceivedFromDecoder;
+                int missingPassings = passingsCount - recent.Value;
 
                 // A count below the last passing number restarts from 1. With a count of 50 after
                 // passing 100, it requests "1:50". With a count of 120 after passing 100, it
                 // requests "101:120".
                 if (missingPassings < 0)
                 {
+                    recent.Value = 0;
                     RecentPassingNumberReceivedFromDecoder = 0;
-                    missingPassings = PassingsCountInDecoder;
+                    missingPassings = passingsCount;
                 }
 
                 if (missingPassings > 0)
-                    timing.SendEncapsulated((RecentPassingNumberReceivedFromDecoder + 1).ToString() + ":" + PassingsCountInDecoder.ToString());
+                    timing.SendEncapsulated((recent.Value + 1).ToString() + ":" + passingsCount.ToString());
 
                 return true;
             }
@@ -53,6 +65,7 @@ namespace evdaro.Communication.Timing.RaceResult
                 // A passing number that is not numeric returns false and raises no event.
                 if (int.TryParse(parts[index++], out passingNumber))
                 {
+                    RecentPassingFor(timing).Value = passingNumber;
                     RecentPassingNumberReceivedFromDecoder = passingNumber;
 
                     string transponder = parts[index++];
