@@ -12,7 +12,7 @@ namespace evdaro.Communication.Timing.TagHeuer
         {
             line = line.Trim();
 
-            if (line.Length < 36)
+            if (line.Length < 29)
                 return false;
 
             int bibOrCode = 0;
