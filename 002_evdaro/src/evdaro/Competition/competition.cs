@@ -24,11 +24,11 @@ namespace evdaro.Competition
     {
         [Localization.LocalizedEnumDisplayName("Trim")]
         Trim = 0,
-        [Localization.LocalizedEnumDisplayName("Trim")]
+        [Localization.LocalizedEnumDisplayName("Round")]
         Round = 1,
-        [Localization.LocalizedEnumDisplayName("Trim")]
+        [Localization.LocalizedEnumDisplayName("RoundUp")]
         RoundUp = 2,
-        [Localization.LocalizedEnumDisplayName("Trim")]
+        [Localization.LocalizedEnumDisplayName("RoundDown")]
         RoundDown = 3
     }
 }
