@@ -381,7 +381,7 @@ namespace evdaro.Display
 				case Modes.Minutes_Seconds_Fractions:
 					return tmpTime.Substring(3, 8);
 				case Modes.Bib_Rank:
-					return tmpBib + "," + tmpRank + (tmpRank.Trim() == "," ? "" : ".00");
+					return tmpBib + "," + tmpRank + (tmpRank.Trim() == "" ? "" : ".00");
 				default:
 					throw new NotImplementedException();
 			}
