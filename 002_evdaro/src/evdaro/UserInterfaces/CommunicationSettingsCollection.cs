@@ -118,6 +118,7 @@ namespace evdaro.UserInterfaces
 
         private void buttonOk_Click(object sender, EventArgs e)
         {
+            DialogResult = DialogResult.OK;
             Close();
         }
         #endregion

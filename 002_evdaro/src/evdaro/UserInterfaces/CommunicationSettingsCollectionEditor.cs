@@ -50,12 +50,13 @@ namespace evdaro.UserInterfaces
         /// </returns>
         public override object EditValue(ITypeDescriptorContext context, IServiceProvider provider, object value)
         {
-            // A value that is not a CommunicationSettings array casts to null, which makes the
-            // List constructor throw.
-            _editor = new CommunicationSettingsCollection(value as evdaro.Communication.CommunicationSettings[]);
-            _editor.ShowDialog();
-            // Returns a new array whatever the dialog result, so closing with Escape still keeps
-            // the edits.
+            // A value that is not a CommunicationSettings array is replaced by an empty array,
+            // so the editor starts empty.
+            _editor = new CommunicationSettingsCollection(value as evdaro.Communication.CommunicationSettings[] ?? new evdaro.Communication.CommunicationSettings[0]);
+            if (_editor.ShowDialog() != System.Windows.Forms.DialogResult.OK)
+                return value;
+            // Returns a new array only when the dialog is confirmed with OK; otherwise the
+            // original array is kept.
             return _editor.GetCommunicationSettings();
         }
         #endregion
