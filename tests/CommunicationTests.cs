@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Globalization;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
@@ -39,6 +40,21 @@ namespace Tests
 			while (!condition() && DateTime.Now < end)
 				Thread.Sleep(20);
 			Assert.IsTrue(condition(), what);
+		}
+
+		/// <summary>Runs read on this thread under a culture with a decimal comma, as on a German machine.</summary>
+		internal static T InCommaCulture<T>(Func<T> read)
+		{
+			CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+			try
+			{
+				Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+				return read();
+			}
+			finally
+			{
+				Thread.CurrentThread.CurrentCulture = culture;
+			}
 		}
 
 		[TestMethod]

@@ -1,7 +1,5 @@
-using System.Globalization;
 using System.Reflection;
 using System.Resources;
-using System.Threading;
 using evdaro.Communication.Wpf;
 using evdaro.Competition;
 using evdaro.Localization;
@@ -35,16 +33,7 @@ namespace Tests
 			// Without arguments (the XAML extensions) the text stays as it is.
 			Assert.AreEqual("Camera {0}: {1}", WpfLocalization.GetText(IDCamStrings, "FrameMarkerString"));
 
-			CultureInfo culture = Thread.CurrentThread.CurrentCulture;
-			try
-			{
-				Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
-				Assert.AreEqual("Camera 2: 1,5", WpfLocalization.GetText(IDCamStrings, "FrameMarkerString", 2, 1.5));
-			}
-			finally
-			{
-				Thread.CurrentThread.CurrentCulture = culture;
-			}
+			Assert.AreEqual("Camera 2: 1,5", CommunicationTests.InCommaCulture(() => WpfLocalization.GetText(IDCamStrings, "FrameMarkerString", 2, 1.5)));
 		}
 
 		[TestMethod]

@@ -180,13 +180,15 @@ namespace Tests
             var export = new OptiXmlExport(exchange);
             var exported = NewHeat();
             exported.HeatName = "1/2 Final";
+            exported.Competitors[0].Distance = 7.45m;
             string file = Path.Combine(folder, (string)typeof(OptiXmlExport).GetMethod("CreateDefaultFilename", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(export, new object[] { exported }));
             Assert.AreEqual("Heat 1_2 Final 2.xml", Path.GetFileName(file), "placeholders filled in, then the name made safe");
             typeof(OptiXmlExport).GetMethod("ExportResultsAsync", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(export, new object[] { exported, file });
 
             var import = new OptiXmlImport(exchange);
-            var heat = Eventually(() => File.Exists(file) ? import.ProcessHeatFile(file) : null);
+            var heat = CommunicationTests.InCommaCulture(() => Eventually(() => File.Exists(file) ? import.ProcessHeatFile(file) : null));
             Assert.AreEqual("1/2 Final", heat.HeatName);
+            Assert.AreEqual(7.45m, heat.Competitors[0].Distance, "the file's decimal point is read on a comma-culture machine too");
             CollectionAssert.AreEqual(new[] { "Smith", "Brown" }, heat.Competitors.Select(c => c.Lastname).ToArray());
             CollectionAssert.AreEqual(new[] { 7, 12 }, heat.Competitors.Select(c => c.Bib).ToArray());
             string xml = File.ReadAllText(file);
@@ -231,7 +233,8 @@ namespace Tests
             StringAssert.StartsWith(lines[1], ";DNF;12;4;Brown");
 
             string template = Path.Combine(folder, "T01_100m.xls");
-            File.WriteAllLines(template, new[] { "events:100m", "lanes:8" });
+            var latin1 = Encoding.GetEncoding("ISO-8859-1");
+            File.WriteAllLines(template, new[] { "events:100m Hürden", "lanes:8" }, latin1);
             string target = Path.Combine(folder, "T01.txt");
             typeof(AthleticaFileExport).GetMethod("exportAthleticaXmlFile", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(new AthleticaFileExport(exchange), new object[] { heat, target, template });
             string res = Path.Combine(folder, "T01-timy1you.res");
@@ -241,7 +244,7 @@ namespace Tests
             CollectionAssert.AreEqual(new[] { "1", "7", "3", "Smith" }, columns.Take(4).ToArray());
             Assert.AreEqual("3", columns[11], "Athletica status OK");
             Assert.AreEqual("1", athletica[1].Split('\t')[11], "DNF");
-            CollectionAssert.AreEqual(new[] { "events:100m", "wind:" + 1.2m.ToString("0.00"), "lanes:8" }, File.ReadAllLines(template), "the wind goes into the template after the events line");
+            CollectionAssert.AreEqual(new[] { "events:100m Hürden", "wind:" + 1.2m.ToString("0.00"), "lanes:8" }, File.ReadAllLines(template, latin1), "the wind goes into the template after the events line");
             CollectionAssert.AreEqual(athletica, File.ReadAllLines(target));
         }
 

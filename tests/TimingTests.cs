@@ -44,6 +44,7 @@ namespace Tests
 			events.BibStaged += (s, bib, stage) => log.Add($"Staged {bib}/{stage}");
 			events.BibCourseSelected += (s, bib, course, stage) => log.Add($"Course {bib}/{course}/{stage}");
 			events.Speed += (s, e) => log.Add($"Speed {e.Bib}/{e.Speed}");
+			events.Manually += (s, bib, time) => log.Add($"Manually {bib}/{time}");
 		}
 
 		[DataTestMethod]
@@ -56,10 +57,12 @@ namespace Tests
 		[DataRow(Devices.Daldemex_S4_Channel, "0012 C0  00:01:02.345", "Channel 12/C0/00:01:02.3450|Channel 12/I04/00:01:02.3450")]
 		[DataRow(Devices.Daldemex_Comet_Memotimer, "0002 %ÜÜÜ11:52:37.560", "Channel 2/F/11:52:37.5600")]
 		[DataRow(Devices.Daldemex_Mt1, "Z0012I", "Course 12/Red/Finish")]
+		[DataRow(Devices.Daldemex_Mt1, "x0012-nB--00:01:02.34", "Manually 12/00:01:02.3400")]
 		[DataRow(Devices.Daldemex_Ted2, " 0012 S1  12:34:56.7890", "Channel 12/S1/12:34:56.7890")]
 		[DataRow(Devices.Daldemex_Asc3, "0012 SN 12:34:56.78", "Channel 12/S/12:34:56.7800")]
 		[DataRow(Devices.Daldemex_SelftimerSF3, " MED     00:01:02.34    ", "Channel /A/00:01:02.3400")]
 		[DataRow(Devices.TagHeuer_Cp540, "$\u0002 0012       1 12:34:56.7890  99999", "Channel 12/1/12:34:56.7890")]
+		[DataRow(Devices.TagHeuer_Cp540, "$\u0002 0012       1 12:34:56.7890", "Channel 12/1/12:34:56.7890")]
 		[DataRow(Devices.TagHeuer_ChronelecDecoder, "N000 012345 08:30:05.123 12 03 1 1234", "Passing 12345/STA/08:30:05.1230")]
 		[DataRow(Devices.MyLaps_Orbits, "  1. 001212345678", "Passing 12/1/12:34:56.7800")]
 		[DataRow(Devices.MyLaps_ToolkitTcpIpExporter, "Dec1@Store@c=KV123|t=12:34:56.789@c=KV124|t=12:34:57.000@7@", "Passing KV123/Dec1/12:34:56.7890|Passing KV124/Dec1/12:34:57.0000")]
@@ -126,6 +129,20 @@ namespace Tests
 				timing.Disconnect();
 				device.Stop();
 			}
+		}
+
+		[TestMethod]
+		public void RaceResultPassingsPerDecoder_Mt1SpeedUnderACommaCulture()
+		{
+			// Each decoder asks for the passings after its own last one.
+			var first = new FedTiming(Devices.RaceResult_RaceResultSystem);
+			first.Feed("2;12345;1;12:34:56.789;0;P");
+			Assert.AreEqual("3:5", Sent(first, "RR_STOPPUHR 1;5").TrimEnd());
+			Assert.AreEqual("1:5", Sent(new FedTiming(Devices.RaceResult_RaceResultSystem), "RR_STOPPUHR 1;5").TrimEnd());
+
+			var mt1 = new FedTiming(Devices.Daldemex_Mt1);
+			string expected = CommunicationTests.InCommaCulture(() => { mt1.Feed("M0012-m/s----00030.50"); return "Speed 0/" + 30.50m; });
+			Assert.AreEqual(expected, string.Join("|", mt1.Events));
 		}
 
 		[TestMethod]

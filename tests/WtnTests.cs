@@ -136,6 +136,13 @@ namespace Tests
 			CollectionAssert.AreEqual(new byte[] { 1 }, invalid);
 
 			Assert.ThrowsExactly<TimeoutException>(() => controller.SendSync(new RequestBasicStateCommand(), 50, 2));
+
+			// A reply that comes after its wait ended answers no later request.
+			var late = new BasicStateCommandResponse(Rs485Command.OPTIC_DEVICE_ADDR, 3, 2, 1, null, SynchronizationState.remotely, EdgeMode.OneEdgeMode,
+				OnOff.Off, OnOff.Off, 200, 50, Team.Team2, RadioChannel.ChannelE, RFPower.Power25mW, Baudrate.Baud9600, Baudrate.Baud9600);
+			late.CalculateChecksum();
+			controller.Receive(late.GetBytes());
+			Assert.ThrowsExactly<TimeoutException>(() => controller.SendSync(new RequestBasicStateCommand(), 50, 1));
 		}
 
 		[TestMethod]
