@@ -1,274 +1,463 @@
 using System;
-using System.Collections.Generic;
-using System.Linq;
-using System.Drawing;
-using System.IO.Ports;
-using System.Net.NetworkInformation;
-using System.Threading;
-using System.Xml.Serialization;
-using NetMQ;
-using NetMQ.Sockets;
-using System.Diagnostics;
-using System.Net.Sockets;
-using evdaro.Assorted;
-using evdaro.Communication;
-using Newtonsoft.Json;
 using System.ComponentModel;
-using evdaro.Competition;
-using System.Runtime;
 using System.Runtime.CompilerServices;
-
+using System.Threading;
+using PelraVik.OptiC3.Cameras;
+using PelraVik.OptiC3.Rendita;
+using PelraVik.OptiC3.Shared;
+using evdaro.Assorted;
+using evdaro.Competition;
+using evdaro.Logging;
+using Screens.Assorted;
 
 namespace PelraVik.OptiC3
 {
-	public class CameraLicense
+	/// <summary>
+	/// Camera session object: holds the settings, log, image reader, timing link and websocket
+	/// link, and raises settings, image, licence and motion events.
+	/// </summary>
+	public class OptiC3 : INotifyPropertyChanged
 	{
-		string _cameraMacAddress;
-		public string CameraMacAddress
-		{ get { return _cameraMacAddress; } set { _cameraMacAddress = value; } }
+		internal ISynchronizeInvoke synchronizationObject;
+		private readonly SoftwareTypes softwareType;
 
-		CameraFeatures _licensedFeatures;
-		public CameraFeatures LicensedFeatures
-		{ get { return _licensedFeatures; } set { _licensedFeatures = value; } }
+        private OptiC3Settings _settings;
 
-		public string LicensesString => string.Join(", ", GetListOfLicenses());
-
-		public List<CameraFeatures> GetListOfLicenses()
+		public OptiC3Settings Settings
 		{
-			List<CameraFeatures> features = new List<CameraFeatures>();
-			// A flag is listed when all of its bits are set, so a zero-valued member is always
-			// listed.
-			foreach(CameraFeatures feature in Enum.GetValues(typeof(CameraFeatures)))
+			get { return _settings; }
+			set { _settings = value; }
+		}
+        private Logging _log;
+
+		public Logging Log
+		{
+			get { return _log; }
+			set { _log = value; }
+		}
+
+		private ImageReader _imageReader;
+
+		public ImageReader ImageReader
+		{
+			get { return _imageReader; }
+			set { _imageReader = value; }
+		}
+
+		internal Func<byte[], ImageAndDataReceivedEventArgs> funcForGeneratingEventArgs;
+
+		public OptiC3(ISynchronizeInvoke synchronizationObject, OptiC3Settings settings, Logging log, SoftwareTypes softwareType, Func<byte[], ImageAndDataReceivedEventArgs> funcForGeneratingEventArgs = null)
+		{
+			this.synchronizationObject = synchronizationObject;
+
+            // With no factory given, each received byte array is wrapped in a plain
+            // ImageAndDataReceivedEventArgs.
+            if (funcForGeneratingEventArgs == null)
+                funcForGeneratingEventArgs = bytes => new ImageAndDataReceivedEventArgs(bytes);
+
+            this.funcForGeneratingEventArgs = funcForGeneratingEventArgs;
+
+			Settings = settings;
+			Log = log;
+			this.softwareType = softwareType;
+
+			// Timing and WebSocket are created here, before the loop thread starts, because the
+			// loop dereferences both on its first pass.
+			Timing = new Timing(this);
+			WebSocket = new WebSocket(this);
+			
+			ImageReader = new ImageReader(this);
+			ImageReader.ImageAndDataReceived += ImageReaderOnImageAndDataReceived;
+
+			// Background loop that keeps the timing link and websocket connected by retrying every
+			// second; it is a background thread, so it does not keep the process alive at exit.
+			new Thread(() =>
 			{
-				if((this.LicensedFeatures & feature) == feature)
-				{
-					features.Add(feature);
-				}
+            while (true)
+            {
+                try
+                {
+                    // When enabled, device info is queried before each reconnect check, with a
+                    // half-second pause added so the query has time to complete.
+                    if (Settings.QueryDeviceInfo)
+                    {
+                        Timing.QueryDeviceInfo();
+                        Thread.Sleep(500);
+                    }
+
+                    Timing.EnsureConnected();
+                    WebSocket.EnsureConnected();
+
+                    Thread.Sleep(1000);
+                }
+                catch(ThreadAbortException) { break; }
+                catch(Exception) { Thread.Sleep(1000); }
 			}
-			return features;
-		}
+			}){IsBackground = true}.Start();
+        }
 
-		public bool IsFeatureLicenses(CameraFeatures feature)
+		#region Connection, reading, disposing
+        /// <summary>
+        /// The timing listener starts first, then the websocket, and the reader last; Disconnect
+        /// undoes these steps in reverse order.
+        /// </summary>
+        public void Connect()
 		{
-			// Passing several combined flags returns true only when every one of them is licensed.
-			return (this.LicensedFeatures & feature) == feature;
+			StartDeviceIdentificationListener();
+			ConnectToWebsocket();
+			StartReader();
 		}
 
-	}
-
-
-	public class DebugMessage : WebSocketLibrary.IWsDebugMessages
-	{
-		public void IWsNewDebugMessages(string strNewMessage)
+        public void Disconnect()
 		{
-		}
-	}
-
-
-	public class ImageReader : INotifyPropertyChanged
-	{
-		public ImageReader(OptiC3 opti)
-		{
-			_opti = opti;
+			StopReader();
+			DisconnectFromWebsocket();
+			StopDeviceIdentificationListener();
 		}
 
-		OptiC3 _opti;
+        public int FramesPerSecond => ImageReader?.FramesPerSecond ?? 0;
 
-		public evdaro.Communication.enumConnectionState _connectionState = evdaro.Communication.enumConnectionState.Disconnected;
+        public int ExpectedFramesPerSecond => ImageReader?.ExpectedFramesPerSecond ?? 0;
 
-		public evdaro.Communication.enumConnectionState ConnectionState
-		{
-			get { return _connectionState; }
-			set
-			{
-				_connectionState = value;
-				OnPropertyChanged();
-			}
-		}
+        private string _macAddress;
 
-		private Thread _thread;
-		public void Start()
-		{
-			// Only one receiver thread may run, so an existing one is aborted before a new one
-			// starts.
-			if(_thread != null)
-			{
-				Stop();
-			}
+        public string MacAddress
+        {
+	        get { return _macAddress; }
+	        set
+	        {
+		        _macAddress = value;
+		        OnPropertyChanged(nameof(MacAddress));
+	        }
+        }
 
-			// Raised on the calling thread; Connected and Disconnected from the receiver arrive on
-			// the background thread.
-			OnConnectionStateChanged(evdaro.Communication.enumConnectionState.Connecting);
-			_thread = new Thread(ThreadWork);
-			_thread.IsBackground = true;
-			_thread.Start();
-		}
+        private string _serialNumber;
 
-		public void Stop()
-		{
-			if(_thread != null)
-			{
-				_thread.Abort();
-				_thread = null;
-				OnConnectionStateChanged(evdaro.Communication.enumConnectionState.Disconnected);
-			}
-		}
+        public string SerialNumber
+        {
+	        get { return _serialNumber; }
+	        set
+	        {
+		        _serialNumber = value;
+		        OnPropertyChanged(nameof(SerialNumber));
+	        }
+        }
 
-		public event EventHandler<PortConnectionStateChangedEventArgs> ConnectionStateChanged;
+		public event EventHandler<EventArgs> SettingsChanged;
 
-		public void OnConnectionStateChanged(evdaro.Communication.enumConnectionState connectionState)
-		{
-			ConnectionState = connectionState;
-			this.ConnectionStateChanged?.Invoke(this, new PortConnectionStateChangedEventArgs() { ConnectionState = connectionState});
-		}
+		private int? _boardTemperature;
 
-		int _frameTimestampsCount;
-		int _framesPerSecond;
-		public int FramesPerSecond
-		{
-			get { return _framesPerSecond; }
-			set { _framesPerSecond = value;}
-		}
-		public int ExpectedFramesPerSecond
+		public int? BoardTemperature
 		{
 			get
 			{
-				int fps = 0;
-				switch(_opti.Settings.OutputFormat)
-				{
-					case OutputFormats.Linescan_1920:
-					case OutputFormats.Linescan_2016:
-					case OutputFormats.Linescan_4176:
-					case OutputFormats.Linescan_HiRes_3616:
-						fps = 10;
-						break;
-					case OutputFormats.Area_1920x1080:
-						fps = 30;
-						break;
-					case OutputFormats.Area_1024x768_Highspeed:
-					case OutputFormats.Area_2016x360_Highspeed:
-						fps = 100;
-						break;
-					default:
-						throw new NotSupportedException();
-				}
-				// Integer division on both steps: at Linescan, 10 fps with an interval of 3 gives
-				// 3, and an interval larger than the base rate gives 0. An interval of 0 throws
-				// DivideByZeroException, so both interval settings must be at least 1.
-				fps = fps / (_opti.Settings.ManualPreviewImageInterval ?? _opti.Settings.AutomaticPreviewImageInterval);
-				return fps;
+				return _boardTemperature;
 			}
-		}
-
-
-		private System.Diagnostics.Stopwatch _sw = new System.Diagnostics.Stopwatch();
-
-		void ThreadWork()
-		{
-			try
+			set
 			{
-				using(var client = new SubscriberSocket())
-				{
-					var host = _opti.Settings.Host;
-					string address = $"tcp://{host}:" + _opti.Settings.PreviewImagePort;
-					client.Connect(address);
-					// An empty topic subscribes to every message the publisher sends.
-					client.Subscribe("");
-					// Connected is reported once the subscription is set up, before any frame has
-					// arrived.
-					OnConnectionStateChanged(evdaro.Communication.enumConnectionState.Connected);
-
-					NetMQ.Msg msg = new NetMQ.Msg();
-					while(true)
-					{
-						msg.InitEmpty();
-
-						byte[] bytes = client.ReceiveFrameBytes();
-						if(bytes != null && bytes.Length > 0)
-						{
-
-
-							if(!_sw.IsRunning)
-							{
-								_sw.Start();
-							}
-							_frameTimestampsCount++;
-							int seconds = 2;
-							// Frames are counted over a two-second window and divided by two, so
-							// an odd count rounds down: 61 frames in the window report 30 fps. The
-							// value only changes once a frame arrives after the window ends, so it
-							// stays unchanged while no images come in.
-							if(_sw.Elapsed.TotalSeconds >= seconds)
-							{
-								_sw.Restart();
-								this.FramesPerSecond = (int) (_frameTimestampsCount / seconds);
-								_frameTimestampsCount = 0;
-							}
-							// A failure while decoding or handling one frame is swallowed, so a
-							// bad frame or a throwing subscriber never ends the receive loop.
-							try
-							{
-								OnImageBytesReceived(bytes);
-							}
-							catch(Exception ex)
-							{
-								//do nothing
-							}
-						}
-						msg.Close();
-					}
-				}
-			}
-			catch(ThreadAbortException)
-			{
-			}
-			catch(Exception ex)
-			{
-				_opti.Log.Log("Image receiver thread crashed", ex);
-				_thread = null;
-				OnConnectionStateChanged(evdaro.Communication.enumConnectionState.Disconnected);
+				_boardTemperature = value;
 			}
 		}
 
-		private void OnImageBytesReceived(byte[] bytes)
+		internal void OnSettingsChanged()
 		{
-			ImageAndDataReceivedEventArgs e = _opti.funcForGeneratingEventArgs(bytes);
-			e.ComputerTimestamp = Clock.CurrentTime;
-			e.FramesPerSecond = this.FramesPerSecond;
-
-			this.MostRecentImage = e;
-
-			UpdateTimestamps();
-
-			Events.OnEvent(this.ImageAndDataReceived, this, e);
+			this.SettingsChanged.OnEvent(this, null);
 		}
-
-
-
-
-		ImageAndDataReceivedEventArgs _mostRecentImage;
-		public ImageAndDataReceivedEventArgs MostRecentImage
+		/// <summary>
+		/// Stopping first lets this be called repeatedly to restart the reader instead of starting
+		/// it twice.
+		/// </summary>
+		public void StartReader()
 		{
-			get { return _mostRecentImage; }
-			set { _mostRecentImage = value; }
+			StopReader();
+            ImageReader.Start();
 		}
-
-
-		void UpdateTimestamps()
-		{
-
-		}
-
-
-
 
 		public event EventHandler<ImageAndDataReceivedEventArgs> ImageAndDataReceived;
 
-		public event global::System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
-
-		public void OnPropertyChanged([CallerMemberName] string propertyName = null)
+		private void ImageReaderOnImageAndDataReceived(object sender, ImageAndDataReceivedEventArgs e)
 		{
-			this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+			ImageAndDataReceived.OnEvent(this, e);
 		}
-	}
+
+		public void StopReader()
+        {
+			ImageReader.Stop();
+		}
+		#endregion
+		
+
+		#region Websocket
+		private WebSocket _webSocket;
+
+		public WebSocket WebSocket
+		{
+			get { return _webSocket; }
+			set { _webSocket = value; }
+		}
+
+		/// <summary>
+		/// Any open connection is dropped first, so connecting again always starts from a fresh
+		/// session.
+		/// </summary>
+		internal void ConnectToWebsocket()
+		{
+			DisconnectFromWebsocket();
+			WebSocket.Connect();
+		}
+		private void DisconnectFromWebsocket()
+		{
+			WebSocket.Disconnect();
+		}
+        /// <summary>
+        /// Streaming is stopped and given half a second before the action runs; the action runs on
+        /// the calling thread, which blocks for that time.
+        /// </summary>
+        public void ApplyWhileStreamingIsStopped(Action action, bool startAfterwards)
+        {
+            WebSocket.StopStreaming();
+            Thread.Sleep(500);
+
+            action.Invoke();
+            
+            // With startAfterwards false, streaming stays stopped until the caller restarts it.
+            if (startAfterwards)
+            {
+                WebSocket.StartStreaming();
+            }
+        }
+
+        public void SetPreviewInterval(int interval)
+        {
+            Settings.ManualPreviewImageInterval = interval;
+            WebSocket.SetFramesInterval(interval);
+        }
+
+        public long RequestFrames(Time timestamp, DateTime date, Time rewindTime)
+        {
+	        return WebSocket.RequestFrames(timestamp, date, rewindTime);
+        }
+		#endregion
+		#region Control commands
+
+        /// <summary>
+        /// Each Set method below records the value in Settings first and then sends it to the
+        /// camera, so the value is kept even when the send fails.
+        /// </summary>
+        public void SetRotation(Rotations rotate)
+        {
+            Settings.Rotation = rotate;
+            WebSocket.SetRotation(rotate);
+        }
+
+        public void SetGamma(Gammas gamma)
+        {
+            Settings.Gamma = gamma;
+            WebSocket.SetGamma(gamma);
+        }
+
+        public void SetImageQuality(int quality)
+        {
+            Settings.ImageQuality = quality;
+            WebSocket.SetImageQuality(quality);
+        }
+
+        public void SetGain(bool auto, int gain)
+        {
+            Settings.AutoGain = auto;
+            Settings.Gain = gain;
+            WebSocket.SetGain(auto, gain);
+        }
+
+        public void SetBinning(bool enabled)
+        {
+            Settings.Binning = enabled;
+            WebSocket.SetBinning(enabled);
+        }
+
+        public void SetLinerateDoubling(bool enabled)
+        {
+	        Settings.LinerateDoubling = enabled;
+	        WebSocket.SetLinerateDoubling(enabled);
+        }
+
+        public void SetLinescanRate(int newValue)
+        {
+            Settings.LinescanRate = newValue;
+            WebSocket.SetLinescanRate(newValue);
+        }
+
+        public void SetOutputFormat(OutputFormats outputFormat)
+        {
+            Settings.OutputFormat = outputFormat;
+            WebSocket.SetOutputFormat(outputFormat);
+        }
+
+		internal void SetImageSharpening(int sharpening)
+		{
+			Settings.ImageSharpening = sharpening;
+			WebSocket.SetImageSharpening(sharpening);
+		}
+		
+		internal void SetNoiseReduction(bool enabled)
+		{
+			Settings.NoiseReduction = enabled;
+			WebSocket.SetNoiseReduction(enabled);
+		}
+
+		public void SetFlickerReduction(bool enabled)
+		{
+			Settings.FlickerReduction = enabled;
+			WebSocket.SetFlickerReduction(enabled);
+		}
+
+		internal void SetBrightness(int brightness)
+		{
+			Settings.Brightness = brightness;
+			WebSocket.SetBrightness(brightness);
+		}
+		
+		internal void SetAutoIris(bool enabled)
+		{
+			Settings.AutoIris = enabled;
+			WebSocket.SetAutoIris(enabled);
+		}
+
+        internal void SetAutoShutter(bool enabled)
+        {
+	        Settings.AutoShutter = enabled;
+	        WebSocket.SetAutoShutter(enabled);
+        }
+
+        public void SetAutoExposure(bool enable)
+        {
+	        Settings.AutoExposure = enable;
+	        WebSocket.SetAutoExposure(enable);
+        }
+        #endregion
+
+		#region Timing
+		private Timing _timing;
+
+		public Timing Timing
+		{
+			get { return _timing; }
+			set { _timing = value; }
+		}
+		private void StartDeviceIdentificationListener()
+		{
+			this.Timing.Settings = Timing.GetTimingSettings(this);
+			this.Timing.Connect();
+		}
+		private void StopDeviceIdentificationListener()
+		{
+			this.Timing.Disconnect();
+		}
+		#endregion
+
+		#region Licensing
+		public event EventHandler<EventArgs> CameraLicensesChanged;
+
+		private CameraLicense _licensedFeatures;
+
+		public CameraLicense LicensedFeatures
+		{
+			get { return _licensedFeatures; }
+			private set { _licensedFeatures = value; }
+		}
+
+
+		/// <summary>
+		/// Raises a change for every IsXxxLicensed property, because they are all derived from
+		/// LicensedFeatures and bindings cannot see the new value otherwise.
+		/// </summary>
+		public void SetCameraLicenses(CameraLicense license)
+		{
+			LicensedFeatures = license;
+			OnPropertyChanged(nameof(IsMotionDetectionLicensed));
+			OnPropertyChanged(nameof(IsBinningLicensed));
+			OnPropertyChanged(nameof(IsLineRateDoublingLicensed));
+			OnPropertyChanged(nameof(IsWtnLicensed));
+			OnPropertyChanged(nameof(IsMotorzoomLicensed));
+			OnPropertyChanged(nameof(IsHiResLicensed));
+			OnPropertyChanged(nameof(IsHighSpeedLicensed));
+            
+			CameraLicensesChanged?.Invoke(this, new EventArgs());
+        }
+
+		public bool IsMotionDetectionLicensed => IsFeatureLicensed(CameraFeatures.MotionDetection);
+        /// <summary>
+        /// Binning is gated by the ExtremeLux feature.
+        /// </summary>
+        public bool IsBinningLicensed => IsFeatureLicensed(CameraFeatures.ExtremeLux);
+        public bool IsLineRateDoublingLicensed => IsFeatureLicensed(CameraFeatures.LineDoubling);
+        public bool IsWtnLicensed => IsFeatureLicensed(CameraFeatures.WirelessTimingNetwork);
+        public bool IsMotorzoomLicensed => IsFeatureLicensed(CameraFeatures.Motorzoom);
+        public bool IsHiResLicensed => IsFeatureLicensed(CameraFeatures.HiRes);
+        public bool IsHighSpeedLicensed => IsFeatureLicensed(CameraFeatures.HighSpeedVideo);
+
+        /// <summary>
+        /// With no licence set yet, every feature reports as not licensed.
+        /// </summary>
+        public bool IsFeatureLicensed(CameraFeatures feature)
+        {
+	        return LicensedFeatures?.IsFeatureLicenses(feature) ?? false;
+        }
+        #endregion
+
+        #region Motion detection
+
+        public event EventHandler<MotionDetectionChangedEventArgs> MotionDetectionChanged;
+
+        /// <summary>
+        /// The event is raised through synchronizationObject, so handlers can run on the UI thread.
+        /// </summary>
+        public void OnMotionDetectionChanged(bool isMotionDetected, Time time)
+        {
+	        MotionDetectionChanged.OnEvent(this, new MotionDetectionChangedEventArgs
+	                                             {
+		                                             IsMotionDetected = isMotionDetected,
+		                                             Time = time
+	                                             }, synchronizationObject);
+        }
+        #endregion
+
+        /// <summary>
+        /// Integer division rounds the offset to an even number toward zero, so 7 becomes 6 and -3
+        /// becomes -2.
+        /// </summary>
+        public void SetLineOffset(int offset)
+        {
+	        offset = offset / 2 * 2;
+	        Settings.LineOffset = offset;
+	        WebSocket.SetLineOffset(offset);
+        }
+
+        public void SetMotionDetectionBottom(int pixel)
+        {
+            Settings.MotionDetectionPixelBottom = pixel;
+            WebSocket.SetMotionDetectionBottom(pixel);
+        }
+
+        public void SetMotionDetectionTop(int pixel)
+        {
+            Settings.MotionDetectionPixelTop = pixel;
+            WebSocket.SetMotionDetectionTop(pixel);
+        }
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        /// <summary>
+        /// Handlers run on the synchronization object's thread when one is set, and on the caller's
+        /// thread otherwise.
+        /// </summary>
+        protected virtual void OnPropertyChanged([CallerMemberName] string propertyName = null)
+        {
+	        var handler = PropertyChanged; if (handler == null) return;
+
+	        var ep = new PropertyChangedEventArgs(propertyName);
+	        if (synchronizationObject != null) synchronizationObject.Invoke(handler, new object[] { this, ep });
+	        else                               handler(this, ep);
+        }
+    }
 }
