@@ -1,3 +1,0 @@
-namespace evdaro.AdditionalTimingLibrary
-{
-}
