@@ -1,7 +1,6 @@
 using System;
 using System.Globalization;
 using System.Runtime.InteropServices;
-using System.Threading;
 using evdaro.Communication.Timing;
 using evdaro.Competition;
 
