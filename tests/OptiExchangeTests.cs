@@ -145,12 +145,21 @@ namespace Tests
                 "1\t1\t2\tHeat 2",
                 "OptiTrack\t7\t3\tSmith\tJohn\tClub A",
                 "\t12\t4\tBrown\tAnn\tClub B",
+                "1\t1\t3\tHeat 3",
+                "OptiTrack\t9\t5",
             });
-            var exchange = NewExchange();
+            File.WriteAllLines(Path.Combine(folder, "meet.finishlynx-mdb"), new[] { "12\t1\t1\tClub C\tUSA\tW" });
+            File.WriteAllLines(Path.Combine(folder, "meet.finishlynx-smdb"), new[] { "1\t1\t3\tHeat 3", "1\t1\t2\tHeat 2" });
+            var exchange = NewExchange(s => s.FinishLynxImport.HorseRacingAustraliaMapping = true);
+            var horses = new FinishLynxImport(exchange).ProcessEventFile(eventFile).Sessions.Single().Events.Single().Heats;
+            Assert.AreEqual("5", horses[1].Competitors.Single().Reserved1, "a three-column line with the horse racing mapping");
+            exchange = NewExchange();
 
             var meet = new FinishLynxImport(exchange).ProcessEventFile(eventFile);
-            var heat = meet.Sessions.Single().Events.Single().Heats.Single();
+            var heat = meet.Sessions.Single().Events.Single().Heats[0];
             Assert.AreEqual("01_1_002_Heat 2", heat.Tag, "numbers in the standard FinishLynx widths");
+            Assert.AreEqual("USA", heat.Competitors[1].Code, "the companion club/code file is applied");
+            Assert.AreEqual(2, heat.ScheduledStarttime?.Value, "the companion start-order file gives the heat its place");
             CollectionAssert.AreEqual(new[] { 7, 12 }, heat.Competitors.Select(c => c.Bib).ToArray(), "a line starting with a tab is a competitor too");
             CollectionAssert.AreEqual(new[] { 3, 4 }, heat.Competitors.Select(c => c.Lane).ToArray());
             Assert.AreEqual("Ann", heat.Competitors[1].Firstname);

@@ -53,11 +53,13 @@ namespace Tests
 		[DataRow(Devices.Daldemex_Tdc_4000, "013H    00:01:02.345\n012H    00:01:02.345", "Finished 13/00:01:02.3450|Finished 12/00:01:02.3450")]
 		[DataRow(Devices.Daldemex_Timy_Stopwatch, " 0012 St  00:01:02.3450", "Finished 12/00:01:02.3450")]
 		[DataRow(Devices.Daldemex_Timy_Stopwatch, "s0012", "Staged 12/Start")]
+		[DataRow(Devices.Daldemex_Timy_Backup, "n12", "Staged 12/Finish")]
 		[DataRow(Devices.Daldemex_S3, " DT     0:01:02.345", "Finished 0/00:01:02.3450")]
 		[DataRow(Devices.Daldemex_S4_Channel, "0012 C0  00:01:02.345", "Channel 12/C0/00:01:02.3450|Channel 12/I04/00:01:02.3450")]
 		[DataRow(Devices.Daldemex_Comet_Memotimer, "0002 %ÜÜÜ11:52:37.560", "Channel 2/F/11:52:37.5600")]
 		[DataRow(Devices.Daldemex_Mt1, "Z0012I", "Course 12/Red/Finish")]
 		[DataRow(Devices.Daldemex_Mt1, "x0012-nB--00:01:02.34", "Manually 12/00:01:02.3400")]
+		[DataRow(Devices.Daldemex_Mt1, "M0012I0JC-00:01:02.345", "Finished 12/00:01:02.3450")]
 		[DataRow(Devices.Daldemex_Ted2, " 0012 S1  12:34:56.7890", "Channel 12/S1/12:34:56.7890")]
 		[DataRow(Devices.Daldemex_Asc3, "0012 SN 12:34:56.78", "Channel 12/S/12:34:56.7800")]
 		[DataRow(Devices.Daldemex_SelftimerSF3, " MED     00:01:02.34    ", "Channel /A/00:01:02.3400")]
@@ -141,7 +143,7 @@ namespace Tests
 			Assert.AreEqual("1:5", Sent(new FedTiming(Devices.RaceResult_RaceResultSystem), "RR_STOPPUHR 1;5").TrimEnd());
 
 			var mt1 = new FedTiming(Devices.Daldemex_Mt1);
-			string expected = CommunicationTests.InCommaCulture(() => { mt1.Feed("M0012-m/s----00030.50"); return "Speed 0/" + 30.50m; });
+			string expected = CommunicationTests.InCommaCulture(() => { mt1.Feed("M0012-m/s----00030.50"); return "Speed 12/" + 30.50m; });
 			Assert.AreEqual(expected, string.Join("|", mt1.Events));
 		}
 
@@ -158,6 +160,8 @@ namespace Tests
 			TimingEvents.ParseBib("A12", out int number, out string prefix);
 			Assert.AreEqual(0, number);
 			Assert.AreEqual("A12", prefix);
+
+			Assert.IsFalse(evdaro.Communication.Timing.Daldemex.Tdc4000.ParseLine(timing.TimingEvents, "\0\0"), "a line of NULs is no event");
 
 			var unknown = new FedTiming((Devices)99);
 			unknown.Feed("I0012 t1  12:34:56.7890");
@@ -283,7 +287,9 @@ namespace Tests
 			Record(timy.TimingEvents, events);
 			Assert.AreEqual(0, timy.CountConnectedDevices, "the stand-in finds no device");
 			timy.OnLineReceived(" 0012 St  00:01:02.3450");
-			Assert.AreEqual("Finished 12/00:01:02.3450", string.Join("|", events));
+			timy.Settings.Program = TimyDevices.Daldemex_Timy_Backup;
+			timy.OnLineReceived("\0" + "0012 C0  12:34:56.7890");
+			Assert.AreEqual("Finished 12/00:01:02.3450|Channel 0/C0/12:34:56.7890", string.Join("|", events), "a backup line marked NUL is a memory time");
 			timy.Stop();
 
 			var wind = new TimyWindspeed(null, new TimyWindspeedSettings());

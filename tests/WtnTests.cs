@@ -43,6 +43,7 @@ namespace Tests
 			bytes[3] ^= 0x01;
 			Assert.ThrowsExactly<InvalidCommandPacketCRCException>(() => Rs485Command.ParseCommand(bytes));
 			Assert.ThrowsExactly<InvalidCommandPacketException>(() => Rs485Command.ParseCommand(new byte[] { 2 }));
+			StringAssert.Contains(new AssignSocketNumberCommand().ToString(), "socketNumber=0", "a command without frame data has no address");
 		}
 
 		[TestMethod]

@@ -58,7 +58,7 @@ namespace Daldemex.WTN.Rs485
 
         public override string ToString()
         {
-            return string.Format("AssignSocketNumberCmd socketNumber={0}, CompressedAddress={1}", SocketNumber, CompressedExtAddr.ToString());
+            return string.Format("AssignSocketNumberCmd socketNumber={0}, CompressedAddress={1}", SocketNumber, CompressedExtAddr);
         }
     }
 }

@@ -125,7 +125,7 @@ namespace evdaro.CameraCapture
 
 		private async Task Receiver()
 		{
-			System.Threading.CancellationToken cancellationToken = this._cancellationTokenSource.Token;
+			System.Threading.CancellationToken cancellationToken = this._cancellationTokenSource?.Token ?? new System.Threading.CancellationToken(true);
 			// Each pass downloads one whole still image. Only cancellation or a thread abort ends
 			// the loop; other errors are reported and the loop retries.
 			while (!cancellationToken.IsCancellationRequested)
@@ -182,6 +182,7 @@ namespace evdaro.CameraCapture
 			// The loop only notices cancellation at its next check, which can be up to one
 			// download plus 3 s later.
 			_cancellationTokenSource.Cancel();
+			_cancellationTokenSource = null;
 
 			this.OnConnectionStateChanged(new ConnectionStateChangedEventArgs { ConnectionState = ConnectionStateChangedEventArgs.ConnectionStates.Disconnected });
 		}

@@ -216,7 +216,7 @@ namespace evdaro.CameraCapture
                     int jpegBuff1FFIdx = 0;
 
                     System.Net.HttpWebRequest request = CreateHttpWebRequest(Settings.Url);
-                    System.Net.WebResponse response = request.GetResponse();
+                    using System.Net.WebResponse response = request.GetResponse();
 
                     string contentType = response.ContentType;
                     // Requires a "multipart/...x-mixed..." content type; anything else is rejected

@@ -88,7 +88,7 @@ namespace evdaro.CameraCapture
         /// Runs forever: each pass connects, receives until the stream ends or fails, then sleeps
         /// three seconds and retries. Only cancellation or a thread abort leaves it.
         /// </summary>
-        private async void ReceiveLoop()
+        private void ReceiveLoop()
         {
             while (true)
             {
@@ -116,7 +116,7 @@ namespace evdaro.CameraCapture
 
                         try
                         {
-                            await rtspClient.ConnectAsync(source.Token);
+                            rtspClient.ConnectAsync(source.Token).GetAwaiter().GetResult();
                         }
                         catch (System.OperationCanceledException)
                         {
@@ -134,7 +134,7 @@ namespace evdaro.CameraCapture
 
                         try
                         {
-                            await rtspClient.ReceiveAsync(source.Token);
+                            rtspClient.ReceiveAsync(source.Token).GetAwaiter().GetResult();
                         }
                         catch (System.OperationCanceledException)
                         {

@@ -199,9 +199,9 @@ namespace evdaro.AdditionalTimingLibrary.OptiExchange
 
         private void ImportPrecisionTimes(string filename, List<OptiHeat> heats)
         {
-            // The companion file name is the event file name with its last four characters swapped
-            // for the new extension.
-            string mdbFile = filename.Substring(0, filename.Length - 4) + ".finishlynx-mdb";
+            // The companion file name is the event file name with its extension swapped for the
+            // new one.
+            string mdbFile = Path.ChangeExtension(filename, ".finishlynx-mdb");
             if(File.Exists(mdbFile))
             {
                 using (StreamReader reader = new StreamReader(mdbFile))
@@ -247,7 +247,7 @@ namespace evdaro.AdditionalTimingLibrary.OptiExchange
 
         private void ApplyPrecisionStartTimesTo(string filename, List<OptiHeat> heats)
         {
-            string mdbFile = filename.Substring(0, filename.Length - 4) + ".finishlynx-smdb";
+            string mdbFile = Path.ChangeExtension(filename, ".finishlynx-smdb");
             if (File.Exists(mdbFile))
             {
                 using (StreamReader reader = new StreamReader(mdbFile))
@@ -335,8 +335,8 @@ namespace evdaro.AdditionalTimingLibrary.OptiExchange
                 if (settings.HorseRacingAustraliaMapping)
                 {
                     r.Reserved1 = tokens[2];
-                    r.Lastname = tokens[3];
-                    // In this mapping, column 3 is the last name, and columns 4 and 5 are
+                    r.Lastname = tokens.Length >= 4 ? tokens[3] : "";
+                    // In this mapping, column 3 is the last name, and columns 3 to 5 are
                     // optional.
                     r.Reserved2 = tokens.Length >= 5 ? tokens[4] : "";
                     r.Firstname = tokens.Length >= 6 ? tokens[5] : "";

@@ -112,9 +112,9 @@ namespace evdaro.AdditionalTimingLibrary.OptiExchange
             if (_liveLayout == null)
                 return;
 
-            // Shows a zero time formatted with the heat's precision. The heat is dereferenced here
-            // before the null check below.
-            _liveLayout.CallMethod("RuntimeGCT", "UpdateRuntime", new Time().ToString(_optiExchange.currentHeat.RuntimePrecision, false, RoundingMode.Trim));
+            // Shows a zero time formatted with the heat's precision, or a new heat's when no heat
+            // is set.
+            _liveLayout.CallMethod("RuntimeGCT", "UpdateRuntime", new Time().ToString(_optiExchange.currentHeat?.RuntimePrecision ?? default(Precision), false, RoundingMode.Trim));
             _liveLayout.CallMethod("RuntimeFinish", "UpdateRuntime", "");
 
             if (_optiExchange.currentHeat != null)

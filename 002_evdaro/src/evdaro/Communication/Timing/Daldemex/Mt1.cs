@@ -154,8 +154,8 @@ namespace evdaro.Communication.Timing.Daldemex
                 timing.OnBibStaged(bib, StageTypes.Start);
                 return true;
             }
-            // Memory, deleted and blocked records do not carry a valid bib, so it is forced to 0.
-            if (line.Substring(0, 1) == "%" || line.Substring(0, 1) == "M" || line.Substring(0, 1) == "Ä")
+            // Memory and blocked records do not carry a valid bib, so it is forced to 0.
+            if (line.Substring(0, 1) == "%" || line.Substring(0, 1) == "Ä")
             {
                 bib = 0;
             }

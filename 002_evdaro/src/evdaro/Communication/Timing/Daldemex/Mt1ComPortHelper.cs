@@ -98,9 +98,9 @@ namespace evdaro.Communication.Timing.Daldemex
             {
                 foreach (string valueName in subKey.GetValueNames())
                 {
-                    // Filtering is on the value name, so only entries whose name carries the USB
-                    // device path are taken.
-                    if (valueName.Contains("USB\\VID_0C4A&PID_0001"))
+                    // Filtering is on the value name, the kernel device name, so only ports of the
+                    // usbser driver (for example "\Device\USBSER000") are taken.
+                    if (valueName.IndexOf("usbser", StringComparison.OrdinalIgnoreCase) >= 0)
                     {
                         string str = (string)subKey.GetValue(valueName);
                         // The value data is the port name, for example "COM5"; entries without

@@ -14,6 +14,8 @@ namespace evdaro.Communication.Timing.Daldemex
         public static bool ParseLine(TimingEvents timing, string line)
         {
             line = line.Replace("\x00", "");
+            // A line shorter than 7 characters holds no time.
+            if (line.Length < 7) return false;
 
             int bib = 0;
             int.TryParse(line.Substring(0, 3), out bib);
@@ -56,8 +58,7 @@ namespace evdaro.Communication.Timing.Daldemex
                         case "LC":
                         case "RN":
                         case "RU":
-                            // The rest of the line after column 7 is the time; a line shorter than
-                            // 7 characters throws.
+                            // The rest of the line after column 7 is the time.
                             timing.OnBibFinished(bib, new Time(line.Substring(7, line.Length - 7), false));
                             return true;
 

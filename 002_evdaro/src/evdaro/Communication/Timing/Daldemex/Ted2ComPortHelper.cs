@@ -113,9 +113,9 @@ namespace evdaro.Communication.Timing.Daldemex
             {
                 foreach (string name in hardwareKey.GetValueNames())
                 {
-                    // The value name under SERIALCOMM must contain the device path. The port is
-                    // kept only when its value contains "COM".
-                    if (name.Contains(UsbPathD3))
+                    // The value name under SERIALCOMM is the kernel device name and must name the
+                    // usbser driver. The port is kept only when its value contains "COM".
+                    if (name.IndexOf(cUsbser, StringComparison.OrdinalIgnoreCase) >= 0)
                     {
                         string port = (string)hardwareKey.GetValue(name);
                         if (port.Contains("COM"))

@@ -21,7 +21,7 @@ namespace evdaro.Communication.Timing.Daldemex
                     {
                         return false;
                     }
-                    if (!int.TryParse(line.Substring(1, 4).Trim(), out bib))
+                    if (!int.TryParse(line.Substring(1).Trim(), out bib))
                     {
                         bib = 0;
                     }
@@ -33,13 +33,14 @@ namespace evdaro.Communication.Timing.Daldemex
                     {
                         return false;
                     }
-                    if (!int.TryParse(line.Substring(1, 4).Trim(), out bib))
+                    if (!int.TryParse(line.Substring(1).Trim(), out bib))
                     {
                         bib = 0;
                     }
                     timing.OnBibStaged(bib, StageTypes.Start);
                     return true;
                 case " ":
+                case "\u0000":
                 case "*":
                 case "?":
                 case "i":
